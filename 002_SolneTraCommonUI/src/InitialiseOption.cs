@@ -1,0 +1,12 @@
+namespace SolneTra.Common.UI
+{
+    /// <summary>
+    /// Keys for the options dictionary passed to InitialiseAsync.
+    /// </summary>
+    public enum InitialiseOption
+    {
+        ClientId,
+        AccountDetails,
+        SkipObligationCheck
+    }
+}

@@ -1,0 +1,11 @@
+namespace SolneTra.Domain.Models
+{
+    /// <summary>
+    /// Kinds of income a business can record.
+    /// </summary>
+    public enum IncomeType
+    {
+        Turnover,
+        Other
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolneTra.Domain
+{
+    public enum PaymentType
+    {
+        VAT
+    }
+}
