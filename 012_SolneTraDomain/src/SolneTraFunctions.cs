@@ -120,7 +120,7 @@ namespace SolneTra.Domain
             return sb.ToString();
         }
 
-        public static byte[] PasswordHash(SecureString value, int id)
+        public static byte[] PasswordHash(this SecureString value, int id)
         {
             using (SecureStringWrapper wrappedPassword = new SecureStringWrapper(value))
             {
@@ -128,7 +128,7 @@ namespace SolneTra.Domain
             }
         }
 
-        public static bool CompareByteArrays(byte[] array1, byte[] array2)
+        public static bool CompareByteArrays(this byte[] array1, byte[] array2)
         {
             if (array1 == null && array2 != null) return false;
             if (array1 != null && array2 == null) return false;

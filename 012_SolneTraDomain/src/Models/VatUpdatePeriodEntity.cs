@@ -28,7 +28,7 @@ namespace SolneTra.Domain.Models
         /// </summary>
         public bool IsUpdatePeriodLocked
         {
-            get { return Status != PeriodStatus.Open || HmrcStatus == "F"; }
+            get { return Status != PeriodStatus.None || HmrcStatus == "F"; }
         }
 
         public string SubmissionStatus

@@ -81,11 +81,11 @@ namespace SolneTra.Hmrc.Domain.Models.VAT
         {
             if (transactions != null)
             {
-                var sales = transactions.Where(x => x.TransactionType == VatTransactionType.Sales && !x.IsECTransaction)
+                var sales = transactions.Where(x => x.TransactionType == VatTransactionType.Sale && !x.IsECTransaction)
                     .ToList();
-                var ecSales = transactions.Where(x => x.TransactionType == VatTransactionType.Sales && x.IsECTransaction)
+                var ecSales = transactions.Where(x => x.TransactionType == VatTransactionType.Sale && x.IsECTransaction)
                     .ToList();
-                var purchases = transactions.Where(x => x.TransactionType == VatTransactionType.Purchases)
+                var purchases = transactions.Where(x => x.TransactionType == VatTransactionType.Purchase)
                     .ToList();
                 // VAT figures keep full decimal precision, while the ex-VAT totals below are
                 // rounded to whole units.
