@@ -23,8 +23,8 @@ namespace SolneTra.Domain.Models
         public PeriodDataEntryMode DataEntryMode { get; set; }
 
         /// <summary>
-        /// Locked when Status is anything other than Open, or when HmrcStatus is "F" even if Status
-        /// is still Open.
+        /// Locked when Status is anything other than None (open for data entry), or when HmrcStatus
+        /// is "F" even if Status is still None.
         /// </summary>
         public bool IsUpdatePeriodLocked
         {
