@@ -7,6 +7,8 @@ namespace SolneTra.Common.UI
     {
         ClientId,
         AccountDetails,
-        SkipObligationCheck
+        SkipObligationCheck,
+        ReadOnly,
+        RemoveBackNavigation
     }
 }

@@ -3,7 +3,6 @@ using SolneTra.Common.UI.ViewModels.Shared;
 using System;
 using System.ComponentModel.Composition;
 using System.Reflection;
-using SolneTra.Common.UI.Session;
 using NLog;
 using ILogger = SolneTra.Domain.Interfaces.ILogger;
 

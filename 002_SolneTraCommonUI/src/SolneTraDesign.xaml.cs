@@ -1,11 +1,6 @@
 using System.Runtime.CompilerServices;
 using System.Windows;
 using Microsoft.Win32;
-using SolneTra.Common.UI.Enums;
-using SolneTra.Common.UI.ViewModels.Administration;
-using SolneTra.Common.UI.Views.Administration;
-using SolneTra.Common.UI.Views.Define;
-using SolneTra.Domain.Administration;
 
 namespace SolneTra.Common.UI
 {

@@ -10,11 +10,7 @@ namespace SolneTra.Common.UI
 
     using Microsoft.Win32;
 
-    using SolneTra.Common.UI.ViewModels.Administration;
-    using SolneTra.Common.UI.Views.Administration;
-    using SolneTra.Common.UI.Views.Define;
     using SolneTra.Domain;
-    using SolneTra.Domain.Administration;
 
     public static class UIFunctions
     {
@@ -70,6 +66,8 @@ namespace SolneTra.Common.UI
                     return "FormatListBulletedType";
                 case ModuleType.None:
                     return "Teacher";
+                case ModuleType.VAT:
+                    return "Calculator";
                 default:
                     throw new ArgumentOutOfRangeException(nameof(type));
             }

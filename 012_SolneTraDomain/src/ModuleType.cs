@@ -27,6 +27,10 @@ namespace SolneTra.Domain
         /// <summary>
         /// Corporate Tax
         /// </summary>
-        CT
+        CT,
+        CIS,
+        PAYE,
+        Timesheet,
+        None
     }
 }

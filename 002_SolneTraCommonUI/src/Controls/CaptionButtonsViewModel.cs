@@ -27,7 +27,7 @@ namespace SolneTra.Common.UI.Controls
             get
             {
                 // With no permission service both optional buttons stay collapsed.
-                return permissionService != null && permissionService.HasPermission(SolneTraPermission.CanViewCaptionButtonSettings) ? Visibility.Visible : Visibility.Collapsed;
+                return permissionService != null && permissionService.HasPermission(SolneTraPermission.CanAccessSystemSettings) ? Visibility.Visible : Visibility.Collapsed;
             }
         }
 

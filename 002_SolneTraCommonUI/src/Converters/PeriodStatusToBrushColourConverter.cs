@@ -33,11 +33,11 @@ namespace SolneTra.Common.UI.Converters
 
                 switch (submissionStatus)
                 {
-                    case PeriodStatus.Finalised:
+                    case PeriodStatus.Accepted:
                         return SolneTraDesign.Instance["AcceptedBrush"];
                     case PeriodStatus.Rejected:
                         return SolneTraDesign.Instance["RejectedBrush"];
-                    case PeriodStatus.Submitted:
+                    case PeriodStatus.Finalised:
                         return SolneTraDesign.Instance["PendingBrush"];
                     default:
                         // Any other status falls back to a fixed dark grey rather than a design

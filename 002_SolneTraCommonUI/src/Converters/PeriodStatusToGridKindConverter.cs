@@ -34,11 +34,11 @@ namespace SolneTra.Common.UI.Converters
 
                 switch (submissionStatus)
                 {
-                    case PeriodStatus.Finalised:
+                    case PeriodStatus.Accepted:
                         return PackIconKind.CheckCircle;
                     case PeriodStatus.Rejected:
                         return PackIconKind.CloseCircle;
-                    case PeriodStatus.Submitted:
+                    case PeriodStatus.Finalised:
                         return PackIconKind.PencilLock;
                     default:
                         return PackIconKind.PencilBox;

@@ -26,9 +26,9 @@ namespace SolneTra.Common.UI.Converters
                     var submissionStatus = (PeriodStatus)values[0];
                     var isCurrentPeriod = bool.Parse(values[1].ToString());
 
-                    // A current period that is still NotStarted gets the same "accepted" message
+                    // A current period that is still None gets the same "accepted" message
                     // as a finalised one.
-                    if (isCurrentPeriod && submissionStatus == PeriodStatus.NotStarted)
+                    if (isCurrentPeriod && submissionStatus == PeriodStatus.None)
                     {
                         message = string.Format("This period is locked for editing as the submission has been {0}", "accepted");
                     }
@@ -38,13 +38,13 @@ namespace SolneTra.Common.UI.Converters
                         // own wording explicitly.
                         switch (submissionStatus)
                         {
-                            case PeriodStatus.Finalised:
+                            case PeriodStatus.Accepted:
                                 message = string.Format("This period is locked for editing as the submission has been {0}", "accepted");
                                 break;
                             case PeriodStatus.Rejected:
                                 message = string.Format("This period is locked for editing as the submission has been {0}", "rejected");
                                 break;
-                            case PeriodStatus.Submitted:
+                            case PeriodStatus.Finalised:
                                 message = string.Format("This period is locked for editing as the submission has been {0}", "finalised");
                                 break;
                         }

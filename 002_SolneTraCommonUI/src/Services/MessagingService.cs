@@ -67,7 +67,7 @@ namespace SolneTra.Common.UI.Services
             // Cancel.
             if (result.GetValueOrDefault())
             {
-                response = viewModel.ProcessImmediately ? DialogResponse.FinaliseNow : DialogResponse.FinaliseLater;
+                response = viewModel.ProcessImmediately ? DialogResponse.SubmitImmediately : DialogResponse.DeferSubmission;
             }
 
             return response;
