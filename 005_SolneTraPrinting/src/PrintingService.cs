@@ -25,6 +25,7 @@ namespace SolneTra.Printing
         public PrintingService(IMessagingService messagingService)
         {
 		    this.messagingService = messagingService;
+		    Helpers.FontConfigResolver.Register();
         }
 
 		public void PrintInvoice(InvoiceDetailsEntity details, CompanyDetailsModel company, bool displayPdf = false)

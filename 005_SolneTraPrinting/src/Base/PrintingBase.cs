@@ -50,7 +50,7 @@ namespace SolneTra.Printing.Base
     private List<double> columnTextWidths;
     private List<HorizontalAlignment> columnAlignments;
 
-    private readonly List<Canvas> screenPages = new List<Canvas>();
+    private readonly List<object> screenPages = new List<object>();
     private bool forScreen;
     /// <summary>
     /// This value multiplies RowHeight for every row advance; for example, 1.5 gives 21-point rows.
@@ -64,8 +64,8 @@ namespace SolneTra.Printing.Base
     protected PrintingBase()
     {
       pdfDoc = new PdfDocument();
-      defaultFont = new XFont(FontName, 10, XFontStyle.Regular);
-      defaultBoldFont = new XFont(FontName, 10, XFontStyle.Bold);
+      defaultFont = new XFont(FontName, 10, XFontStyleEx.Regular);
+      defaultBoldFont = new XFont(FontName, 10, XFontStyleEx.Bold);
 
       leftFormat = new XStringFormat { Alignment = XStringAlignment.Near, LineAlignment = XLineAlignment.Center };
       rightFormat = new XStringFormat { Alignment = XStringAlignment.Far, LineAlignment = XLineAlignment.Center };
@@ -120,7 +120,7 @@ namespace SolneTra.Printing.Base
       if (gfx != null) gfx.Dispose();
     }
 
-    public List<Canvas> PrintingScreens { get; set; }
+    public List<object> PrintingScreens { get; set; }
 
     protected void AddNewScreen()
     {
@@ -128,8 +128,9 @@ namespace SolneTra.Printing.Base
 
       var canvas = new Canvas();
       // A screen page is 595 by 842 points, the A4 size in points, so layout matches the PDF
-      // pages.
-      gfx = XGraphics.FromCanvas(canvas, new XSize(595, 842), XGraphicsUnit.Point);
+      // pages. PDFsharp 6 has no canvas renderer, so screen pages are only measured: the page
+      // count matches the PDF, but the canvas stays blank.
+      gfx = XGraphics.CreateMeasureContext(new XSize(595, 842), XGraphicsUnit.Point, XPageDirection.Downwards);
       pageWidth = gfx.PageSize.Width;
 
       // When PrintingScreens is set, pages go to that list, and GetScreenPage and AllScreenPages
@@ -365,9 +366,9 @@ namespace SolneTra.Printing.Base
       SaveToPdf(Title);
     }
 
-    public List<Canvas> ReprintScreens()
+    public List<object> ReprintScreens()
     {
-      PrintingScreens = new List<Canvas>();
+      PrintingScreens = new List<object>();
       RenderDocument(true);
       return PrintingScreens;
     }
@@ -415,7 +416,7 @@ namespace SolneTra.Printing.Base
     /// <summary>
     /// Page numbers start at 1; zero or a negative number makes the list index throw.
     /// </summary>
-    public Canvas GetScreenPage(int pageNumber)
+    public object GetScreenPage(int pageNumber)
     {
       if (screenPages.Count >= pageNumber)
       {
@@ -429,7 +430,7 @@ namespace SolneTra.Printing.Base
 
     public int PageCount { get; private set; }
 
-    public List<Canvas> AllScreenPages => screenPages;
+    public List<object> AllScreenPages => screenPages;
 
     private void CheckRemainingPageSpace()
     {
@@ -454,7 +455,7 @@ namespace SolneTra.Printing.Base
         CheckRemainingPageSpace();
 
         var rect = new XRect(0, yPos, pageWidth, 28);
-        gfx.DrawString(text, new XFont(FontName, fontSize, isBold ? XFontStyle.Bold : XFontStyle.Regular), XBrushes.Black, rect, centerFormat);
+        gfx.DrawString(text, new XFont(FontName, fontSize, isBold ? XFontStyleEx.Bold : XFontStyleEx.Regular), XBrushes.Black, rect, centerFormat);
 
         yPos += RowHeight * LineHeight;
       }

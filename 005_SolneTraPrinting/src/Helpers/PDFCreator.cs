@@ -142,19 +142,19 @@ namespace SolneTra.Printing.Helpers
 
     private XFont GetFont(double size, bool isBold, bool isItalic = false)
     {
-      var fontStyle = XFontStyle.Regular;
+      var fontStyle = XFontStyleEx.Regular;
 
       if (isBold && isItalic)
       {
-        fontStyle = XFontStyle.BoldItalic;
+        fontStyle = XFontStyleEx.BoldItalic;
       }
       else if (isBold)
       {
-        fontStyle = XFontStyle.Bold;
+        fontStyle = XFontStyleEx.Bold;
       }
       else if (isItalic)
       {
-        fontStyle = XFontStyle.Italic;
+        fontStyle = XFontStyleEx.Italic;
       }
 
       return new XFont("Verdana", size, fontStyle);

@@ -13,10 +13,11 @@ namespace SolneTra.Printing.Interfaces
     string Title { get; }
     void SaveToPdf();
 
-    Canvas GetScreenPage(int pageNumber);
+    // Screen pages are WPF Canvases, typed object so that the PDF side loads where WPF is absent.
+    object GetScreenPage(int pageNumber);
     int PageCount { get; }
     int CurrentPage { get; }
 
-    List<Canvas> ReprintScreens();
+    List<object> ReprintScreens();
   }
 }

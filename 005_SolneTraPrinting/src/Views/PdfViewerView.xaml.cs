@@ -98,7 +98,7 @@ namespace SolneTra.Printing.Views
 
             for (var i = 0; i < canvasesToPrint.Count; i++)
             {
-                var canvas = canvasesToPrint[i];
+                var canvas = (Canvas)canvasesToPrint[i];
                 canvas.Measure(new Size(dialog.PrintableAreaWidth, dialog.PrintableAreaHeight));
                 canvas.Arrange(new Rect(0, 0, 793.33333333333337d, 1122.6666666666667d));
 
@@ -183,7 +183,7 @@ namespace SolneTra.Printing.Views
 
             if (pageNumber != printSinglePageDocument.CurrentPage)
             {
-                this.PdfPageViewer.SetCanvas(printSinglePageDocument.GetScreenPage(pageNumber));
+                this.PdfPageViewer.SetCanvas((Canvas)printSinglePageDocument.GetScreenPage(pageNumber));
                 // The label is read back from the document after GetScreenPage, rather than taken
                 // from pageNumber.
                 this.CurrentPage.Text = printSinglePageDocument.CurrentPage.ToString();
