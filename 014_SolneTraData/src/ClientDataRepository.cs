@@ -19,7 +19,7 @@ namespace SolneTra.Data
         }
         public async Task<IEnumerable<ClientEntity>> GetAllClientsAsync()
         {
-            if (HasPermission(SolneTraPermission.ViewClients))
+            if (HasPermission(SolneTraPermission.CanViewClients))
             {
                 using (var context = new SolneTraContext())
                 {
@@ -32,9 +32,9 @@ namespace SolneTra.Data
         }
         public async Task<IEnumerable<AuditTrailLogItem>> GetAuditLogDetailsAsync(int id)
         {
-            if (!HasPermission(SolneTraPermission.ViewAuditTrailLogs))
+            if (!HasPermission(SolneTraPermission.CanViewClientAuditLog))
             {
-                throw new InvalidPermissionException(SolneTraPermission.ViewAuditTrailLogs);
+                throw new InvalidPermissionException(SolneTraPermission.CanViewClientAuditLog);
             }
             using (var context = new SolneTraContext())
             {
@@ -47,15 +47,15 @@ namespace SolneTra.Data
             using (var context = new SolneTraContext())
             {
                 return await context.UserAuditTrails
-                    .Where(x => x.AuditTrailLogItems == null || x.AuditTrailLogItems.Any(t => t.Description.Contains($@"ClientId = {id},"))).ToListAsync()
+                    .Where(x => x.ClientId == id).ToListAsync()
                     .ConfigureAwait(false);
             }
         }
         public async Task<BusinessEntity> GetBusinessClientAsync(int id)
         {
-            if (!HasPermission(SolneTraPermission.ViewClients))
+            if (!HasPermission(SolneTraPermission.CanViewClients))
             {
-                throw new InvalidPermissionException(SolneTraPermission.ViewClients);
+                throw new InvalidPermissionException(SolneTraPermission.CanViewClients);
             }
             using (var context = new SolneTraContext())
             {
@@ -72,9 +72,9 @@ namespace SolneTra.Data
         }
         public async Task<ClientEntity> GetClientAsync(int id)
         {
-            if (!HasPermission(SolneTraPermission.ViewClients))
+            if (!HasPermission(SolneTraPermission.CanViewClients))
             {
-                throw new InvalidPermissionException(SolneTraPermission.ViewClients);
+                throw new InvalidPermissionException(SolneTraPermission.CanViewClients);
             }
             using (var context = new SolneTraContext())
             {
@@ -91,9 +91,9 @@ namespace SolneTra.Data
         }
         public async Task<ClientEntity> GetClientFromVatNumberAsync(string vatNumber)
         {
-            if (!HasPermission(SolneTraPermission.ViewClients))
+            if (!HasPermission(SolneTraPermission.CanViewClients))
             {
-                throw new InvalidPermissionException(SolneTraPermission.ViewClients);
+                throw new InvalidPermissionException(SolneTraPermission.CanViewClients);
             }
             using (var context = new SolneTraContext())
             {
@@ -111,9 +111,9 @@ namespace SolneTra.Data
         }
         public async Task<IndividualEntity> GetIndividualClientAsync(int id)
         {
-            if (!HasPermission(SolneTraPermission.ViewClients))
+            if (!HasPermission(SolneTraPermission.CanViewClients))
             {
-                throw new InvalidPermissionException(SolneTraPermission.ViewClients);
+                throw new InvalidPermissionException(SolneTraPermission.CanViewClients);
             }
             using (var context = new SolneTraContext())
             {
@@ -125,14 +125,14 @@ namespace SolneTra.Data
         {
             if (entity != null)
             {
-                if (!HasPermission(SolneTraPermission.AddClient) && entity.Id == 0)
+                if (!HasPermission(SolneTraPermission.CanCreateClient) && entity.Id == 0)
                 {
-                    throw new InvalidPermissionException(SolneTraPermission.AddClient);
+                    throw new InvalidPermissionException(SolneTraPermission.CanCreateClient);
                 }
 
-                if (!HasPermission(SolneTraPermission.EditClient) && entity.Id > 0)
+                if (!HasPermission(SolneTraPermission.CanEditClient) && entity.Id > 0)
                 {
-                    throw new InvalidPermissionException(SolneTraPermission.EditClient);
+                    throw new InvalidPermissionException(SolneTraPermission.CanEditClient);
                 }
                 using (var context = new SolneTraContext(auditDetails))
                 {
@@ -213,7 +213,7 @@ namespace SolneTra.Data
                 context.Relationship.Add(new RelationshipEntity
                 {
                     ClientId = individualId,
-                    RelationshipType = RelationshipType.SoleTrader,
+                    RelationshipType = RelationshipType.HasTrade,
                     RelatedClientId = savedClient.Id
                     
                 });
@@ -244,9 +244,9 @@ namespace SolneTra.Data
         }
         public async Task DeleteClientSoftAsync(int clientId)
         {
-            if (!HasPermission(SolneTraPermission.DeleteClient))
+            if (!HasPermission(SolneTraPermission.CanDeleteClient))
             {
-                throw new InvalidPermissionException(SolneTraPermission.DeleteClient);
+                throw new InvalidPermissionException(SolneTraPermission.CanDeleteClient);
             }
             if (clientId > 0)
             {
@@ -298,9 +298,9 @@ namespace SolneTra.Data
         }
         public async Task DeleteClientHardAsync(int clientId)
         {
-            if (!HasPermission(SolneTraPermission.HardDeleteClient))
+            if (!HasPermission(SolneTraPermission.CanHardDeleteClient))
             {
-                throw new InvalidPermissionException(SolneTraPermission.HardDeleteClient);
+                throw new InvalidPermissionException(SolneTraPermission.CanHardDeleteClient);
             }
             if (clientId > 0)
             {
@@ -358,13 +358,17 @@ namespace SolneTra.Data
         {
             using (var context = new SolneTraContext())
             {
-                var clients = await context.DeletedClients.Where(x => x.DateHardDeleted == null)
-                    .Select(x => new DeletedClientModel
+                var clients = await (from x in context.DeletedClients.Where(x => x.DateHardDeleted == null)
+                    join c in context.Clients on x.ClientId equals c.Id
+                    select new DeletedClientModel
                     {
-                        Id = x.ClientId,
-                        ClientName = x.Client.ClientName,
+                        ClientId = x.ClientId,
+                        ClientName = (c as BusinessEntity).ClientName,
                         DateDeleted = x.DateDeleted,
-                        VatNumber = x.Client.VATNumber
+                        VatNumber = (c as BusinessEntity).VATNumber,
+                        Title = (c as IndividualEntity).Title,
+                        FirstName = (c as IndividualEntity).FirstName,
+                        LastName = (c as IndividualEntity).LastName
                     }).ToListAsync().ConfigureAwait(false);
                 return clients;
             }
@@ -427,7 +431,7 @@ namespace SolneTra.Data
                 if (client != null)
                 {
                     client.AuthToken = authToken;
-                    context.Entry(client).Property(x => x.Password).IsModified = true;
+                    context.Entry(client).Property(x => x.AuthToken).IsModified = true;
                     await context.SaveChangesAsync().ConfigureAwait(false);
                 }
             }

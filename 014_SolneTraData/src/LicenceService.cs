@@ -73,7 +73,7 @@ namespace SolneTra.Data
                 LicenceEntity licence = await context.Licences.FirstOrDefaultAsync(x => x.IsActive && x.LicenceType == licenceType).ConfigureAwait(false);
                 if (licence == null) { return true; }
 
-                int noOfUsers = context.Users.Count(x => x.AccountStatus == UserAccountStatus.Active);
+                int noOfUsers = context.Users.Count(x => x.AccountStatus == AccountStatus.Active);
 
                 if (licence.NumberOfUsers != -1 && noOfUsers > licence.NumberOfUsers) { return (await context.LicenceUsers.FirstOrDefaultAsync(x => x.LicenceId == licence.Id && x.UserId == userId).ConfigureAwait(false) != null); }
 
@@ -149,7 +149,7 @@ namespace SolneTra.Data
                         Expires = GetDateFromStringImport(details[2]),
                         HasInvoiceDetails = false,
                         IsActive = false,
-                        LicenceType = LicenceType.Vat,
+                        LicenceType = LicenceType.VAT,
                         NumberOfSubmissions = int.Parse(details[3]),
                         NumberOfUsers = int.Parse(details[4]),
                         VisibleId = visibleId
@@ -247,7 +247,7 @@ namespace SolneTra.Data
                                 CanBeDismissed = false,
                                 IsDismissed = false,
                                 Message = "Your VAT licence has expired, you will be unable to submit any returns.",
-                                Severity = NotificationSeverity.High,
+                                Severity = NotificationSeverity.Critical,
                                 Type = NotificationType.VATLicence,
                                 SubType = NotificationSubType.LicenceExpired
                             });
@@ -257,25 +257,25 @@ namespace SolneTra.Data
 
                         if ((daysUntil <= 30) && (daysUntil > 20))
                         {
-                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.LicenceExpiresIn30Days, vatLicence.Expires.ToShortDateString());
+                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.Licence30Day, vatLicence.Expires.ToShortDateString());
                             return;
                         }
 
                         if ((daysUntil <= 20) && (daysUntil > 10))
                         {
-                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.LicenceExpiresIn20Days, vatLicence.Expires.ToShortDateString());
+                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.Licence20Day, vatLicence.Expires.ToShortDateString());
                             return;
                         }
 
                         if ((daysUntil <= 10) && (daysUntil > 5))
                         {
-                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.LicenceExpiresIn10Days, vatLicence.Expires.ToShortDateString());
+                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.Licence10Day, vatLicence.Expires.ToShortDateString());
                             return;
                         }
 
                         if ((daysUntil <= 5) && (daysUntil >= 0))
                         {
-                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.LicenceExpiresIn5Days, vatLicence.Expires.ToShortDateString());
+                            await CheckForLicenceNotificationAsync(NotificationType.VATLicence, NotificationSubType.Licence5Day, vatLicence.Expires.ToShortDateString());
                         }
                     }
                 }
@@ -290,10 +290,10 @@ namespace SolneTra.Data
             await systemNotificationService.RemoveNotificationsBasedOnTypeAsync(notificationType);
             await systemNotificationService.AddNotificationAsync(new NotificationEntity
             {
-                CanBeDismissed = notificationSubType != NotificationSubType.LicenceExpiresIn5Days,
+                CanBeDismissed = notificationSubType != NotificationSubType.Licence5Day,
                 IsDismissed = false,
                 Message = $"Your VAT licence is due to expire {licenceExpires}.",
-                Severity = NotificationSeverity.Medium,
+                Severity = NotificationSeverity.Warning,
                 Type = notificationType,
                 SubType = notificationSubType
             });

@@ -55,11 +55,19 @@ namespace SolneTra.Data
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show("An error occurred while attempting to read settings file. The error thrown was: " +
-                                               Environment.NewLine + Environment.NewLine +
-                                               "Error: " + ex.Message, "Load settings failed",
-                                               System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                ShowReadError(ex);
             }
+        }
+
+        // Kept apart (and not inlined) so that reading the file needs WPF only when it fails: a
+        // runtime without WPF (Mono) cannot compile a method naming MessageBox.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static void ShowReadError(Exception ex)
+        {
+            System.Windows.MessageBox.Show("An error occurred while attempting to read settings file. The error thrown was: " +
+                                           Environment.NewLine + Environment.NewLine +
+                                           "Error: " + ex.Message, "Load settings failed",
+                                           System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
         }
 
         private void ReadLine(string line)

@@ -85,10 +85,10 @@ namespace SolneTra.Data
             }
 
             // The list is cleared first so modules from an earlier user never carry over. Only the
-            // fraud prevention headers module is tracked.
+            // VAT module is tracked.
             this.viewableModules.Clear();
-            this.viewableModules.Add(LicenceType.FraudPreventionHeaders, 
-                await this.licenceService.HasLicenceToViewModuleAsync(LicenceType.FraudPreventionHeaders, userId));
+            this.viewableModules.Add(LicenceType.VAT, 
+                await this.licenceService.HasLicenceToViewModuleAsync(LicenceType.VAT, userId));
         }
 
         /// <summary>
@@ -103,16 +103,16 @@ namespace SolneTra.Data
             this.IsAnonymousRole = true;
             this.permissions = new List<SolneTraPermission>()
                                    {
-                                       SolneTraPermission.UserManagementView,
-                                       SolneTraPermission.UserManagementUpdate,
-                                       SolneTraPermission.UserManagementDelete,
-                                       SolneTraPermission.SystemConfigurationUpdate
+                                       SolneTraPermission.CanAccessPermissionSettings,
+                                       SolneTraPermission.CanAccessPermissionSettings,
+                                       SolneTraPermission.CanAccessPermissionSettings,
+                                       SolneTraPermission.CanAccessSystemSettings
             };
             
             this.viewableModules.Clear();
-            // The anonymous role may always view the fraud prevention headers module, with no
+            // The anonymous role may always view the VAT module, with no
             // licence lookup.
-            this.viewableModules.Add(LicenceType.FraudPreventionHeaders, true);
+            this.viewableModules.Add(LicenceType.VAT, true);
         }
 
         /// <summary>

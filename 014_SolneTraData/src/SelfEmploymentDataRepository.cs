@@ -28,7 +28,7 @@ namespace SolneTra.Data
             {
                 return await context.IncomeAndExpenses.Where(x =>
                 x.SourceId == selfEmploymentId &&
-                x.IncomeExpenseType == IncomeExpenseType.SelfEmployment &&
+                x.SourceType == SourceType.SelfEmployment &&
                 x.TransactionType == TransactionType.Expense).OrderByDescending(y =>
                 y.Date).ToListAsync().ConfigureAwait(false);
             }
@@ -40,7 +40,7 @@ namespace SolneTra.Data
             {
                 return await context.IncomeAndExpenses.Where(x =>
                 x.SourceId == selfEmploymentId &&
-                x.IncomeExpenseType == IncomeExpenseType.SelfEmployment &&
+                x.SourceType == SourceType.SelfEmployment &&
                 x.TransactionType == TransactionType.Income).OrderByDescending(y =>
                 y.Date).ToListAsync().ConfigureAwait(false);
             }

@@ -283,12 +283,12 @@ namespace SolneTra.Data
         {
             var fileSettings = new LocalSettingsReader();
             this.HmrcApiConfig = new HmrcApiConfiguration(
-                fileSettings.GetValue(LocalSettingFileKey.HmrcRestApiUrl),
-                fileSettings.GetValue(LocalSettingFileKey.HmrcRestApiClientId),
-                fileSettings.GetValue(LocalSettingFileKey.HmrcRestApiClientSecret));
-            this.AwsSettings = new AwsSettings(fileSettings.GetValue(LocalSettingFileKey.AwsServiceUrl),
-                fileSettings.GetValue(LocalSettingFileKey.AwsLicenceComment));
-            this.SystemEmailKey = fileSettings.GetValue(LocalSettingFileKey.SystemEmailKey);
+                fileSettings.GetValue(LocalSettingFileKey.HmrcApiKey),
+                fileSettings.GetValue(LocalSettingFileKey.HmrcApiSecret),
+                fileSettings.GetValue(LocalSettingFileKey.HmrcServerToken));
+            this.AwsSettings = new AwsSettings(fileSettings.GetValue(LocalSettingFileKey.AwsApiKey),
+                fileSettings.GetValue(LocalSettingFileKey.AwsApiSecret));
+            this.SystemEmailKey = fileSettings.GetValue(LocalSettingFileKey.SendGridApiKey);
         }
 
         public void SetAntiFraudHeaderNextCheckDate(DateTime nextCheck)

@@ -94,7 +94,7 @@ namespace SolneTra.Data
                 // ToListAsync runs the query before the context is disposed; a lazy query returned
                 // from here would fail once enumerated.
                 return await context.Submissions
-                    .Where(x => x.ClientId == clientId && x.Status == SubmissionStatus.Pending)
+                    .Where(x => x.ClientId == clientId && x.Status == SubmissionStatus.None)
                     .ToListAsync()
                     .ConfigureAwait(false);
             }
@@ -116,10 +116,10 @@ namespace SolneTra.Data
 
             using (var context = new SolneTraContext(this.auditDetails))
             {
-                // Completed means any status other than Pending, so both Success and Failure
-                // submissions are returned, newest status change first.
+                // Completed means any status other than None (pending), so both Accepted and
+                // Rejected submissions are returned, newest status change first.
                 return await context.Submissions
-                    .Where(x => x.ClientId == clientId && x.Status != SubmissionStatus.Pending)
+                    .Where(x => x.ClientId == clientId && x.Status != SubmissionStatus.None)
                     .OrderByDescending(y => y.DateStatusUpdated)
                     .ToListAsync()
                     .ConfigureAwait(false);
@@ -158,9 +158,9 @@ namespace SolneTra.Data
                     submission.CorrelationId = correlationId;
                     // DateTime.Now stores local time, not UTC.
                     submission.DateStatusUpdated = DateTime.Now;
-                    // Any outcome that is not accepted is stored as Failure, which moves the
+                    // Any outcome that is not accepted is stored as Rejected, which moves the
                     // submission out of the pending list.
-                    submission.Status = accepted ? SubmissionStatus.Success : SubmissionStatus.Failure;
+                    submission.Status = accepted ? SubmissionStatus.Accepted : SubmissionStatus.Rejected;
 
                     // Flags these four columns as modified so the update writes them even when a
                     // new value equals the stored one.
@@ -193,10 +193,10 @@ namespace SolneTra.Data
         {
             using (var context = new SolneTraContext())
             {
-                // With accepted true this looks for Success; with false it looks for Pending, not
-                // Failure. Among matches the newest DateCreated wins.
+                // With accepted true this looks for Accepted; with false it looks for None (pending),
+                // not Rejected. Among matches the newest DateCreated wins.
                 var submission = await context.Submissions
-                    .Where(x => x.RelatedEntityId == relatedEntityId && x.SubmissionType == submissionType && x.Status == (accepted ? SubmissionStatus.Success : SubmissionStatus.Pending))
+                    .Where(x => x.RelatedEntityId == relatedEntityId && x.SubmissionType == submissionType && x.Status == (accepted ? SubmissionStatus.Accepted : SubmissionStatus.None))
                     .OrderByDescending(x => x.DateCreated)
                     .FirstOrDefaultAsync().ConfigureAwait(false);
 

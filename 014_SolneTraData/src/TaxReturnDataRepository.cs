@@ -85,7 +85,7 @@ namespace SolneTra.Data
 
                 if (client is BusinessEntity)
                 {
-                    supplements.FirstOrDefault(x => x.SupplementType == SupplementType.Business);
+                    supplements.FirstOrDefault(x => x.SupplementType == SupplementType.CTTrade);
                 }
             }
 

@@ -510,7 +510,7 @@ namespace SolneTra.Data
                 {
                     // The licence limit is checked before the password, so an over-limit account
                     // is refused even with a correct password, and the message says so.
-                    if(!await licenceService.CanUserSignInWithCurrentLicenceLimits(LicenceType.Trail_30_Day, LoggedInUser.Id).ConfigureAwait(false))
+                    if(!await licenceService.CanUserSignInWithCurrentLicenceLimits(LicenceType.VAT, LoggedInUser.Id).ConfigureAwait(false))
                     {
                         LoggedInUser = null;
                         throw new ApplicationException("You have reached your user limit on the currently active licence. Please contact support to increase your licence.");
@@ -806,9 +806,9 @@ namespace SolneTra.Data
         {
             using (var context = new SolneTraContext(auditDetails))
             {
-                // NotActivated accounts count as active here, so any account that is neither
-                // deleted nor in another status makes this true.
-                return await context.Users.AnyAsync(x => x.AccountStatus == AccountStatus.Active || x.AccountStatus == AccountStatus.NotActivated).ConfigureAwait(false);
+                // Pending (not yet activated) accounts count as active here, so any account that is
+                // neither deleted nor in another status makes this true.
+                return await context.Users.AnyAsync(x => x.AccountStatus == AccountStatus.Active || x.AccountStatus == AccountStatus.Pending).ConfigureAwait(false);
             }
         }
 
@@ -873,7 +873,7 @@ namespace SolneTra.Data
                 {
                     existingDevice.DeviceId = deviceId;
                     context.Entry(existingDevice).Property(x => x.DeviceId).IsModified = true;
-                    context.SaveChangesAsync().ConfigureAwait(false);
+                    context.SaveChanges();
                 }
             }
         }

@@ -22,7 +22,7 @@ namespace SolneTra.Data
         {
             new VatRateEntity(new DateTime(2010, 1, 1), null, VatType.Standard, 20m),
             new VatRateEntity(new DateTime(2010, 1, 1), null, VatType.Reduced, 5m),
-            new VatRateEntity(new DateTime(2010, 1, 1), null, VatType.Zero, decimal.Zero)
+            new VatRateEntity(new DateTime(2010, 1, 1), null, VatType.ZeroExcept, decimal.Zero)
         };
         #endregion
 
@@ -434,7 +434,7 @@ namespace SolneTra.Data
                 // Every bucket except Accepted requires HmrcStatus "O". Accepted takes either
                 // PeriodStatus.Accepted or HmrcStatus "F", so a period with "F" is counted there
                 // whatever its local Status is.
-                list.Add(new KeyValuePair<string, int>("Data entry", result.Count(x => x.Status == PeriodStatus.Active && x.HmrcStatus == "O")));
+                list.Add(new KeyValuePair<string, int>("Data entry", result.Count(x => x.Status == PeriodStatus.None && x.HmrcStatus == "O")));
                 list.Add(new KeyValuePair<string, int>("Finalised", result.Count(x => x.Status == PeriodStatus.Finalised && x.HmrcStatus == "O")));
                 list.Add(new KeyValuePair<string, int>("Accepted", result.Count(x => x.Status == PeriodStatus.Accepted || x.HmrcStatus == "F")));
                 list.Add(new KeyValuePair<string, int>("Rejected", result.Count(x => x.Status == PeriodStatus.Rejected && x.HmrcStatus == "O")));
@@ -583,6 +583,22 @@ namespace SolneTra.Data
             {
                 return await context.BulkImportHistory.OrderByDescending(x => x.Id)
                     .ToListAsync().ConfigureAwait(false);
+            }
+        }
+
+        public async Task<IEnumerable<VatImportItemDetail>> GetImportItemsAsync(int bulkImportHistoryId)
+        {
+            using (var context = new SolneTraContext())
+            {
+                // Left joins: an item whose client or period is gone keeps empty name, VAT number and period end.
+                return await (from i in context.ImportItemDetails
+                              where i.BulkImportHistoryId == bulkImportHistoryId
+                              join c in context.Clients.OfType<BusinessEntity>() on i.ClientId equals c.Id into clients
+                              from c in clients.DefaultIfEmpty()
+                              join p in context.VatUpdatePeriods on i.PeriodId equals p.Id into periods
+                              from p in periods.DefaultIfEmpty()
+                              select new VatImportItemDetail { Id = i.Id, BulkImportHistoryId = i.BulkImportHistoryId, ClientId = i.ClientId, PeriodId = i.PeriodId, ClientName = c.ClientName, VATNumber = c.VATNumber, PeriodEnd = (DateTime?)p.PeriodEnd, PeriodStatus = i.PeriodStatus })
+                              .ToListAsync().ConfigureAwait(false);
             }
         }
 

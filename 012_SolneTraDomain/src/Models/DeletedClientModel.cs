@@ -6,6 +6,7 @@ namespace SolneTra.Domain.Models
     {
         public int ClientId { get; set; }
         public string ClientName { get; set; }
+        public string VatNumber { get; set; }
         public string DeletedBy { get; set; }
         public DateTime DateDeleted { get; set; }
         public string Title { get; set; }
