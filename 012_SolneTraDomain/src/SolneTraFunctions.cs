@@ -181,7 +181,7 @@ namespace SolneTra.Domain
             {
                 using (var client = new WebClient())
                 {
-                    using (client.OpenRead("http://clients3.google.com/generate_204"))
+                    using (client.OpenRead(ConfigurationManager.AppSettings["ConnectivityProbeUrl"] ?? "http://clients3.google.com/generate_204"))
                     {
                         return true;
                     }

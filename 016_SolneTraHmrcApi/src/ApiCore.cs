@@ -197,12 +197,16 @@ namespace SolneTra.Hmrc.Api
         }
         /// <summary>
         /// Dev mode sends every call, including the token endpoints, to the sandbox host. A token
-        /// from one host is only used against that same host.
+        /// from one host is only used against that same host. The HmrcApiUrl app setting, when
+        /// set, replaces both hosts.
         /// </summary>
         private string ApiUriToUse
         {
             get
             {
+                var configured = System.Configuration.ConfigurationManager.AppSettings["HmrcApiUrl"];
+                if (!string.IsNullOrEmpty(configured)) return configured;
+
                 if (dataRepository.Settings.IsRunningInDevMode)
                 {
                     return BaseURISandbox;
@@ -510,7 +514,7 @@ namespace SolneTra.Hmrc.Api
         {
             logger.ProcedureInitiated("URI = '{0}', API Version = {1}", uri, version);
 
-            SubmissionStatus status = SubmissionStatus.Unknown;
+            SubmissionStatus status = SubmissionStatus.None;
 
             var apiRunStatus = ApiRunStatus.Normal;
             while (apiRunStatus != ApiRunStatus.Done)
@@ -531,7 +535,7 @@ namespace SolneTra.Hmrc.Api
                             // HttpHeaders.GetValues throws if that header is missing.
                             await dataRepository.Submissions.UpdateSubmissionStatusAsync(submissionId, await webResponse.Content.ReadAsStringAsync(), webResponse.Headers.GetValues("X-CorrelationId").FirstOrDefault(), true);
                             apiRunStatus = ApiRunStatus.Done;
-                            status = SubmissionStatus.Success;
+                            status = SubmissionStatus.Accepted;
                         }
                         else
                         {
@@ -540,7 +544,7 @@ namespace SolneTra.Hmrc.Api
                             await dataRepository.Submissions.UpdateSubmissionStatusAsync(submissionId, await webResponse.Content.ReadAsStringAsync(), string.Empty, false);
 
                             apiRunStatus = await ProcessErrorResponseAsync(webResponse);
-                            status = SubmissionStatus.Fail;
+                            status = SubmissionStatus.Rejected;
                             if (apiRunStatus == ApiRunStatus.Redirect)
                             {
                                 uri = webResponse?.Headers?.Location?.ToString();
@@ -649,9 +653,9 @@ namespace SolneTra.Hmrc.Api
         /// </summary>
         private string BuildUri(string uri)
         {
-            // Port = -1 keeps the port out of the resulting string, so the default https port is
-            // implied.
-            var uriBuilder = new UriBuilder(ApiUriToUse + uri) { Port = -1 };
+            // Port = -1 keeps a default port out of the resulting string; any other port is kept.
+            var uriBuilder = new UriBuilder(ApiUriToUse + uri);
+            if (uriBuilder.Uri.IsDefaultPort) uriBuilder.Port = -1;
 
             if (queryParameters != null && queryParameters.Any())
             {

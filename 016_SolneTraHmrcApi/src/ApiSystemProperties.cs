@@ -50,7 +50,7 @@ namespace SolneTra.Hmrc.Api
             if (string.IsNullOrEmpty(WindowSize))
                 WindowSize = GetWindowSizeDefault();
 
-            VendorLicenceId = GetLicenseId(licenceService, LicenceType.Personal);
+            VendorLicenceId = GetLicenseId(licenceService, LicenceType.VAT);
             ProductName = Uri.EscapeDataString(SoftwareName);
             VendorVersion = GetFileVersion();
 
@@ -100,9 +100,13 @@ namespace SolneTra.Hmrc.Api
 
             try
             {
-                Window win = System.Windows.Application.Current.MainWindow;
-                if (win != null)
-                    result = $"width={win.ActualWidth}&height={win.ActualHeight}";
+                // A local function, so that where WPF cannot load (as under Mono) the failure is caught here.
+                string MainWindowSize()
+                {
+                    Window win = System.Windows.Application.Current.MainWindow;
+                    return win != null ? $"width={win.ActualWidth}&height={win.ActualHeight}" : string.Empty;
+                }
+                result = MainWindowSize();
             }
             catch (Exception ex)
             {
@@ -266,7 +270,9 @@ namespace SolneTra.Hmrc.Api
             {
                 // Reads a non-public static WPF property by reflection. If it is missing, an
                 // exception is logged and the screen string stays empty.
-                var dpi = (int)typeof(SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null, null);
+                // A local function, so that where WPF cannot load (as under Mono) the failure is caught here.
+                int Dpi() => (int)typeof(SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null, null);
+                var dpi = Dpi();
 
                 // The scale is relative to 96 DPI, for example 144 / 96 = 1.5. A single
                 // system-wide value is applied to every screen.

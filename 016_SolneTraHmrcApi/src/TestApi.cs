@@ -53,7 +53,7 @@ namespace SolneTra.Hmrc.Api
 
         public async Task<TestFraudPreventionHeadersResponse> TestFraudPreventionHeaders()
         {
-            return await apiCore.GetAsync<TestFraudPreventionHeadersResponse>("test/fraud-prevention-headers/validate", useJwt: true);
+            return await apiCore.GetAsync<TestFraudPreventionHeadersResponse>("test/fraud-prevention-headers/validate", ensureIsAuthorised: true);
         }
 
         public void SaveTestCaseToFile(string clientId, HmrcApiTestId testId, List<KeyValuePair<string, string>> data, string govTestScenario = "")

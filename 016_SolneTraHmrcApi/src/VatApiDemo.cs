@@ -7,7 +7,6 @@ using Newtonsoft.Json.Linq;
 using SolneTra.Domain.Models;
 using SolneTra.Hmrc.Api.Model;
 using SolneTra.Hmrc.Domain.Models.VAT;
-using SolneTra.Hmrc.Domain.Models.VAT.HmrcReturns;
 using TaxPeriod = SolneTra.Hmrc.Domain.Models.VAT.TaxPeriod;
 using System.ComponentModel.Composition;
 using SolneTra.Domain.Interfaces;
@@ -178,7 +177,7 @@ namespace SolneTra.Hmrc.Api
 			await this.dataRepository.Submissions.UpdateSubmissionStatusAsync(submissionId, $"{{'processingDate': '{processingDate}+0000', 'paymentIndicator': '{indicator}', 'formBundleNumber': '{formBundleNumber}', 'chargeRefNumber': '{charge}'}}", Guid.NewGuid().ToString(), true);
 
 			await Task.Delay(750);
-			return SubmissionStatus.AcceptedByHmrc;
+			return SubmissionStatus.Accepted;
         }
 
         public async Task<HmrcVatPeriod> ViewVATReturnAsync(BusinessEntity client, string periodId)

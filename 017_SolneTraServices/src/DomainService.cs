@@ -123,7 +123,7 @@ namespace SolneTra.Services
                         RelatedEntityId = period.Id,
                         Description = "VAT Period (" + period.PeriodStart.ToShortDateString() + " to " + period.PeriodEnd.ToShortDateString() + ")",
                         Request = JsonConvert.SerializeObject(vatPeriod, Formatting.Indented, new DecimalFormatConverter()),
-                        Status = SubmissionStatus.Pending,
+                        Status = SubmissionStatus.None,
                         DateCreated = DateTime.Now
                     };
 
@@ -136,7 +136,7 @@ namespace SolneTra.Services
                     await this.dataRepository.VAT.UpdateVatTransactionsWithPeriodIdAsync(items, period.Id);
 
                     // update the period
-                    period.Status = PeriodStatus.Finalized;
+                    period.Status = PeriodStatus.Finalised;
 
                     await this.dataRepository.VAT.UpdateVatPeriodStatusAsync(period.Id, period.Status);
                 }
@@ -147,7 +147,7 @@ namespace SolneTra.Services
                     // rethrown, so the caller only sees a return value of 0.
                     this.logger.Error(ex);
 
-                    period.Status = PeriodStatus.Default;
+                    period.Status = PeriodStatus.None;
 
                     // reset the period status
                     await this.dataRepository.VAT.UpdateVatPeriodStatusAsync(period.Id, period.Status);
@@ -207,7 +207,7 @@ namespace SolneTra.Services
                         }
                         else
                         {
-                            // Unsupported types fall into the general catch and are marked Error.
+                            // Unsupported types fall into the general catch and are marked Rejected.
                             // The reset below only handles VatPeriod, so nothing else is rolled
                             // back for them.
                             throw new NotSupportedException();
@@ -216,10 +216,10 @@ namespace SolneTra.Services
                         // send to hmrc
                         await submissionObject.SubmitPendingSubmissionAsync(s);
                         
-                        // The submission object sets the status, and only Success triggers the
-                        // accepted-period updates. Any other status that is not Error leaves the
+                        // The submission object sets the status, and only Accepted triggers the
+                        // accepted-period updates. Any other status that is not Rejected leaves the
                         // period as it is.
-                        if (s.Status == SubmissionStatus.Success)
+                        if (s.Status == SubmissionStatus.Accepted)
                         {
                             // update UI with submission update
                             await this.eventAggregator.PublishOnUIThreadAsync(
@@ -256,7 +256,7 @@ namespace SolneTra.Services
 
                     catch (HmrcApiException ex)
                     {
-                        s.Status = SubmissionStatus.Error;
+                        s.Status = SubmissionStatus.Rejected;
                         this.logger.Error(ex);
                         exceptions.Add(ex);
 
@@ -271,19 +271,19 @@ namespace SolneTra.Services
                     }
                     catch (Exception ex)
                     {
-                        s.Status = SubmissionStatus.Error;
+                        s.Status = SubmissionStatus.Rejected;
                         this.logger.Error(ex);
                         exceptions.Add(ex);
                     }
 
                     // update period to default status if submission failed
-                    if (s.Status == SubmissionStatus.Error)
+                    if (s.Status == SubmissionStatus.Rejected)
                     {
                         if (s.SubmissionType == SubmissionType.VatPeriod)
                         {
-                            // A failed period goes back to Default, and its transactions lose the
+                            // A failed period goes back to None, and its transactions lose the
                             // period id, so the period can be finalised again.
-                            await this.dataRepository.VAT.UpdateVatPeriodStatusAsync(s.RelatedEntityId, PeriodStatus.Default);
+                            await this.dataRepository.VAT.UpdateVatPeriodStatusAsync(s.RelatedEntityId, PeriodStatus.None);
                             await this.dataRepository.VAT.RemoveVatTransactionsPeriodIdAsync(s.RelatedEntityId);
 
                             // remove from UI
@@ -292,7 +292,7 @@ namespace SolneTra.Services
                                     ModuleType.VAT,
                                     s.RelatedEntityId,
                                     null,
-                                    PeriodStatus.Default));
+                                    PeriodStatus.None));
                         }
                     }
                 }
@@ -308,7 +308,7 @@ namespace SolneTra.Services
             {
                 // Users who are allowed to create licences get InvalidLicenceException. Everyone
                 // else gets InvalidOperationException with the same reason.
-                if (this.permissionService.HasPermission(SolneTraPermission.EntityCreateLicence))
+                if (this.permissionService.HasPermission(SolneTraPermission.CanAccessLicenceSettings))
                 {
                     throw new InvalidLicenceException(result.FailedReason);
                 }
@@ -334,7 +334,7 @@ namespace SolneTra.Services
                     this.logger.Info($"Remove status for VAT period {submission.RelatedEntityId}");
                     // The period is reset before the submission is deleted, so a failure partway
                     // through leaves the submission in place for another reset attempt.
-                    await this.dataRepository.VAT.UpdateVatPeriodStatusAsync(submission.RelatedEntityId, PeriodStatus.Default);
+                    await this.dataRepository.VAT.UpdateVatPeriodStatusAsync(submission.RelatedEntityId, PeriodStatus.None);
 
                     this.logger.Info("Remove the update id from transaction records");
                     await this.dataRepository.VAT.RemoveVatTransactionsPeriodIdAsync(submission.RelatedEntityId);
@@ -374,7 +374,7 @@ namespace SolneTra.Services
             {
                 // determine if we need to check for new details
                 doLookUp =
-                    await this.DoHmrcSyncCheckAsync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatObligation);
+                    await this.DoHmrcSyncCheckAsync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatUpdatePeriod);
             }
 
             this.logger.Info($"doLookUp = {doLookUp}");
@@ -414,7 +414,7 @@ namespace SolneTra.Services
 
                             // An existing period is matched on period key and dates together. A
                             // match is updated in place, and anything else is inserted as a new
-                            // Default period.
+                            // period with status None.
                             if (exists != null)
                             {
                                 // update with new details
@@ -434,7 +434,7 @@ namespace SolneTra.Services
                                     HmrcStatus = o.Status,
                                     PeriodEnd = o.End,
                                     PeriodStart = o.Start,
-                                    Status = PeriodStatus.Default,
+                                    Status = PeriodStatus.None,
                                     LastHmrcSync = DateTime.Now,
                                     ReceivedDate = o.Received
                                 };
@@ -450,7 +450,7 @@ namespace SolneTra.Services
 
                     // The sync time is recorded only after all obligations have been saved. An
                     // exception partway through leaves the old time, so the next call retries.
-                    await this.dataRepository.UpdateLastHmrcSync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatObligation);
+                    await this.dataRepository.UpdateLastHmrcSync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatUpdatePeriod);
                 }
             }
         }
@@ -472,7 +472,7 @@ namespace SolneTra.Services
             {
                 // determine if we need to check for new details
                 doLookUp =
-                    await this.DoHmrcSyncCheckAsync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatLiability);
+                    await this.DoHmrcSyncCheckAsync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatLiabilities);
             }
 
             if (doLookUp)
@@ -500,13 +500,13 @@ namespace SolneTra.Services
                             Due = x.Due,
                             From = x.TaxPeriod.From,
                             To = x.TaxPeriod.To,
-                            LiabilityType = LiabilityType.Vat,
+                            LiabilityType = LiabilityType.VAT,
                             OriginalAmount = x.OriginalAmount,
                             OutstandingAmount = x.OutstandingAmount
                         }));
                     }
 
-                    await this.dataRepository.UpdateLastHmrcSync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatLiability);
+                    await this.dataRepository.UpdateLastHmrcSync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatLiabilities);
                 }
             }
         }
@@ -528,7 +528,7 @@ namespace SolneTra.Services
             {
                 // determine if we need to check for new details
                 doLookUp =
-                    await this.DoHmrcSyncCheckAsync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatPayment);
+                    await this.DoHmrcSyncCheckAsync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatPayments);
             }
 
             if (doLookUp)
@@ -554,13 +554,13 @@ namespace SolneTra.Services
                         {
                             ClientId = clientId,
                             Amount = x.Amount,
-                            PaymentType = PaymentType.Vat,
+                            PaymentType = PaymentType.VAT,
                             Received = x.Received
                         }));
                     }
 
                     // update last sync
-                    await this.dataRepository.UpdateLastHmrcSync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatPayment);
+                    await this.dataRepository.UpdateLastHmrcSync(clientId, ModuleType.VAT, ClientHmrcSyncType.VatPayments);
                 }
             }
         }
@@ -582,10 +582,10 @@ namespace SolneTra.Services
                     var client = await this.dataRepository.Clients.GetBusinessClientAsync(updatePeriod.ClientId);
 
                     // Return figures are fetched only for a client with a VAT number, a period
-                    // key, an authority status of "F" in any case, and a local status of Default.
+                    // key, an authority status of "F" in any case, and a local status of None.
                     if (client != null && !string.IsNullOrEmpty(client.VATNumber) && !string.IsNullOrEmpty(updatePeriod.HmrcStatus) &&
                         updatePeriod.HmrcStatus.ToUpper() == "F" && !string.IsNullOrEmpty(updatePeriod.HmrcPeriodId) &&
-                        updatePeriod.Status == PeriodStatus.Default)
+                        updatePeriod.Status == PeriodStatus.None)
                     {
                         // see if we have a submission for this period
                         var vatReturnDetails = await this.dataRepository.VAT.GetVatSummaryAsync(updatePeriod.Id);

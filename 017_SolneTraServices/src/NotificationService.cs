@@ -50,7 +50,7 @@ namespace SolneTra.Services
             {
                 using (SecureStringWrapper apiSecrete = new SecureStringWrapper(dataRepository.Settings.AwsSettings.AwsApiSecret))
                 {
-                    AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), Amazon.RegionEndpoint.EUWest2);
+                    AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), DynamoDbConfig());
                     var item = new Dictionary<string, AttributeValue>
                     {
                         ["Id"] = new AttributeValue { S = globalId },
@@ -88,7 +88,7 @@ namespace SolneTra.Services
             {
                 using (SecureStringWrapper apiSecrete = new SecureStringWrapper(dataRepository.Settings.AwsSettings.AwsApiSecret))
                 {
-                    AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), Amazon.RegionEndpoint.EUWest2);
+                    AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), DynamoDbConfig());
                     var item = new Dictionary<string, AttributeValue>
                     {
                         ["Id"] = new AttributeValue { S = details.Id.ToString() },
@@ -139,7 +139,7 @@ namespace SolneTra.Services
             {
                 using (SecureStringWrapper apiSecrete = new SecureStringWrapper(dataRepository.Settings.AwsSettings.AwsApiSecret))
                 {
-                    AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), Amazon.RegionEndpoint.EUWest2);
+                    AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), DynamoDbConfig());
                     
                     // Placeholder names are used for every attribute so that the update expression
                     // never clashes with a DynamoDB reserved word.
@@ -257,7 +257,7 @@ namespace SolneTra.Services
                             {
                                 using (SecureStringWrapper apiSecrete = new SecureStringWrapper(dataRepository.Settings.AwsSettings.AwsApiSecret))
                                 {
-                                    using (AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), Amazon.RegionEndpoint.EUWest2))
+                                    using (AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), DynamoDbConfig()))
                                     {
                                         var item = new Dictionary<string, AttributeValue>();
                                         item["Id"] = new AttributeValue { S = await dataRepository.GetDatabaseIdAsync() };
@@ -325,7 +325,7 @@ namespace SolneTra.Services
                 {
                     using (SecureStringWrapper apiSecrete = new SecureStringWrapper(dataRepository.Settings.AwsSettings.AwsApiSecret))
                     {
-                        using (AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), Amazon.RegionEndpoint.EUWest2))
+                        using (AmazonDynamoDBClient client = new AmazonDynamoDBClient(apiKey.ToString(), apiSecrete.ToString(), DynamoDbConfig()))
                         {
                             // The ids are gathered first and then deleted one by one, each with
                             // its own request.
@@ -351,6 +351,15 @@ namespace SolneTra.Services
             {
                 logger.Error(ex);
             }
+        }
+
+        /// <summary>
+        /// DynamoDB in EU (London), or at the address the DynamoDbUrl app setting names.
+        /// </summary>
+        private static AmazonDynamoDBConfig DynamoDbConfig()
+        {
+            var url = System.Configuration.ConfigurationManager.AppSettings["DynamoDbUrl"];
+            return string.IsNullOrEmpty(url) ? new AmazonDynamoDBConfig { RegionEndpoint = Amazon.RegionEndpoint.EUWest2 } : new AmazonDynamoDBConfig { ServiceURL = url, AuthenticationRegion = "eu-west-2" };
         }
 
         /// <summary>

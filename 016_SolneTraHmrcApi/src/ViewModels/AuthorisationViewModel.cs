@@ -9,8 +9,8 @@ namespace SolneTra.Hmrc.Api.ViewModels
     using System.IO;
     using System.Diagnostics;
     using System.Security;
-    using Domain.Helpers;
-    using Domain.Interfaces;
+    using SolneTra.Domain.Helpers;
+    using SolneTra.Domain.Interfaces;
 
     internal class AuthorisationViewModel : Screen
     {
@@ -50,7 +50,7 @@ namespace SolneTra.Hmrc.Api.ViewModels
 
         public AuthorisationViewModel(string apiUriToUse, string redirectUri, string scope, SecureString clientId, ILogger logger)
         {
-            this.DisplayName = "Sign into you HMRC portal...";
+            this.DisplayName = "Sign into your HMRC portal...";
             this.redirectUri = redirectUri;
             this.logger = logger;
 
@@ -111,7 +111,7 @@ namespace SolneTra.Hmrc.Api.ViewModels
         /// <summary>
         /// Navigating is handled as well as navigated, as the code wasnt coming back otherwise
         /// </summary>
-        public void WebBrowserNavigating(NavigationEventArgs e)
+        public void WebBrowserNavigating(NavigatingCancelEventArgs e)
         {
             // Same logic as WebBrowserNavigated, so the code is caught whichever event fires
             // first. Keep the two methods in step.

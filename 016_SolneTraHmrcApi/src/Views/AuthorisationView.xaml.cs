@@ -1,4 +1,6 @@
 using System.Windows;
+using System.Windows.Navigation;
+using SolneTra.Hmrc.Api.ViewModels;
 
 namespace SolneTra.Hmrc.Api.Views
 {
@@ -8,6 +10,11 @@ namespace SolneTra.Hmrc.Api.Views
         {
             InitializeComponent();
         }
+
+        /// <summary>The browser's navigation events go to the view model, which watches for the redirect.</summary>
+        private void WebBrowser_Navigating(object sender, NavigatingCancelEventArgs e) => (DataContext as AuthorisationViewModel)?.WebBrowserNavigating(e);
+
+        private void WebBrowser_Navigated(object sender, NavigationEventArgs e) => (DataContext as AuthorisationViewModel)?.WebBrowserNavigated(e);
 
 	    /// <summary>
 	    /// If the window opens partly off-screen to the top or left, it is moved on-screen, shrunk,

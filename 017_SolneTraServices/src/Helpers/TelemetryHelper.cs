@@ -76,7 +76,7 @@ namespace SolneTra.Services.Helpers
             TotalClientCount = clients.Count();
             // The three type counts need not add up to the total when a client has some other
             // business type.
-            SoleTradeCount = clients.Count(x => x.BusinessType == Domain.Models.BusinessType.Soletrader);
+            SoleTradeCount = clients.Count(x => x.BusinessType == Domain.Models.BusinessType.SoleTrader);
             PartnershipCount = clients.Count(x => x.BusinessType == Domain.Models.BusinessType.Partnership);
             LimitedCompanyCount = clients.Count(x => x.BusinessType == Domain.Models.BusinessType.LimitedCompany);
         }
@@ -92,7 +92,7 @@ namespace SolneTra.Services.Helpers
         private async Task SetSubmissionCountAsync()
         {
             var submissions = await dataRepository.Submissions.GetAllSubmissionsAsync();
-            PendingSubmissions = submissions.Count(x => x.Status == Domain.Models.SubmissionStatus.Pending);
+            PendingSubmissions = submissions.Count(x => x.Status == Domain.Models.SubmissionStatus.None);
             AcceptedSubmissions = submissions.Count(x => x.Status == Domain.Models.SubmissionStatus.Accepted);
             RejectedSubmissions = submissions.Count(x => x.Status == Domain.Models.SubmissionStatus.Rejected);
         }

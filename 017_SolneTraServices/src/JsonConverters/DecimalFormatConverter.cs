@@ -4,16 +4,15 @@ using System;
 namespace SolneTra.Services.JsonConverters
 {
     /// <summary>
-    /// Writes decimals as strings fixed to two places, e.g. 12.5 becomes "12.50"; reading is not
+    /// Writes decimals as JSON numbers fixed to two places, e.g. 12.5 becomes 12.50; reading is not
     /// supported.
     /// </summary>
     internal class DecimalFormatConverter : JsonConverter
     {
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            // The current culture formats the text, so the decimal separator depends on the
-            // machine's settings.
-            writer.WriteValue(((decimal)value).ToString("0.00"));
+            // The invariant culture formats the number, whatever the machine's settings.
+            writer.WriteRawValue(((decimal)value).ToString("0.00", System.Globalization.CultureInfo.InvariantCulture));
         }
         public override bool CanConvert(Type objectType)
         {

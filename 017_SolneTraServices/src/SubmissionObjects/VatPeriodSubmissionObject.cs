@@ -46,7 +46,7 @@ namespace SolneTra.Services.SubmissionObjects
                 if (status == SubmissionStatus.Accepted)
                 {
                     submission.Status = status;
-                    await dataRepository.VAT.UpdateVatPeriodStatusAsync(submission.RelatedEntityId, PeriodStatus.Completed);
+                    await dataRepository.VAT.UpdateVatPeriodStatusAsync(submission.RelatedEntityId, PeriodStatus.Accepted);
                 }
             }
         }
