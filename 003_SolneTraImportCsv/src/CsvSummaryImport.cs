@@ -26,7 +26,7 @@ namespace SolneTra.Import.Csv
             this.dataRepository = dataRepository;
         }
 
-        public ImportType ImportType => ImportType.FromCSVFile;
+        public ImportType ImportType => ImportType.VAT;
 
         public string Name => "CSV File";
 

@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using Caliburn.Micro;
-using SolneTra.Common.Extensions;
 using SolneTra.Common.UI.Interfaces;
 using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Interfaces.Imports;

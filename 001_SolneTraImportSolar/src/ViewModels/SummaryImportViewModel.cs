@@ -37,7 +37,7 @@ namespace SolneTra.Import.Solar.ViewModels
 		/// <summary>
 		/// Caliburn.Micro guard for the Import button; the Path setter raises its change notice.
 		/// </summary>
-		public bool CanImport => !string.IsNullOrEmpty(Path);
+		public bool CanImportAsync => !string.IsNullOrEmpty(Path);
 		public async Task ImportAsync()
 		{
 			try
@@ -102,7 +102,7 @@ namespace SolneTra.Import.Solar.ViewModels
 				{
 					path = value;
 					NotifyOfPropertyChange();
-					NotifyOfPropertyChange(() => CanImport);
+					NotifyOfPropertyChange(() => CanImportAsync);
 				}
 			}
 		}

@@ -186,7 +186,7 @@ namespace SolneTra.Import.Csv.ViewModels
                     {
                         sb.AppendLine(x);
                     });
-                    messagingService.ShowMessage(sb.ToString(), DialogType.Ok);
+                    messagingService.ShowMessage(sb.ToString(), DialogType.Message);
                 }
                 else
                 {
@@ -253,13 +253,13 @@ namespace SolneTra.Import.Csv.ViewModels
                         }
                         else
                         {
-                            messagingService.ShowMessage("The import file contains no rows", DialogType.Ok);
+                            messagingService.ShowMessage("The import file contains no rows", DialogType.Message);
                         }
                     }
                 }
                 else
                 {
-                    messagingService.ShowMessage("Unable to load csv file", DialogType.Ok);
+                    messagingService.ShowMessage("Unable to load csv file", DialogType.Message);
                 }
             }
             catch (Exception ex)

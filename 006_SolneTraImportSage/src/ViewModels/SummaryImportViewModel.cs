@@ -35,7 +35,7 @@ namespace SolneTra.Import.Sage.ViewModels
         /// Caliburn.Micro guard for Import, refreshed from the Path setter so the button enables
         /// once a path is set.
         /// </summary>
-        public bool CanImport => !string.IsNullOrEmpty(Path);
+        public bool CanImportAsync => !string.IsNullOrEmpty(Path);
 
         public async Task ImportAsync()
         {
@@ -74,7 +74,7 @@ namespace SolneTra.Import.Sage.ViewModels
                     // after both awaits succeed, so a failure leaves VatSummary null and the
                     // dialog open.
                     await dataRepository.VAT.UpdateVatSummaryAsync(vat);
-                    await dataRepository.VAT.AddImportUsageAsync(ImportProcess.Summary);
+                    await dataRepository.VAT.AddImportUsageAsync(ImportProcess.Sage);
 
                     this.VatSummary = vat;
 
@@ -132,8 +132,8 @@ namespace SolneTra.Import.Sage.ViewModels
 
                 path = value;
                 this.NotifyOfPropertyChange(nameof(this.Path));
-                // Path change also changes CanImport, so both notifications are needed.
-                this.NotifyOfPropertyChange(() => this.CanImport);
+                // Path change also changes CanImportAsync, so both notifications are needed.
+                this.NotifyOfPropertyChange(() => this.CanImportAsync);
             }
         }
 

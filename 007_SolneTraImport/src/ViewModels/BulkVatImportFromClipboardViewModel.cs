@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Windows;
 using Caliburn.Micro;
-using SolneTra.Common.Extensions;
 using SolneTra.Common.UI.Interfaces;
 using SolneTra.Domain;
 using SolneTra.Domain.Models;

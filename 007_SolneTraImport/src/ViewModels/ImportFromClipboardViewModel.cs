@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using SolneTra.Common.Extensions;
 using SolneTra.Domain.Models;
 
 namespace SolneTra.Import.ViewModels
@@ -32,11 +31,16 @@ namespace SolneTra.Import.ViewModels
             this.periodId = periodId;
         }
 
-        public async Task ImportAsync()
+        public Task ImportAsync() => ImportTextAsync(Clipboard.GetText());
+
+        /// <summary>
+        /// Imports the given clipboard text (read by ImportAsync).
+        /// </summary>
+        internal async Task ImportTextAsync(string data)
         {
             Errors = new List<string>();
             // Errors must be set before ReadClipboard, which adds to it.
-            decimal[] box = ReadClipboard();
+            decimal[] box = ReadClipboard(data);
             if (!Errors.Any())
             {
                 try
@@ -65,7 +69,7 @@ namespace SolneTra.Import.ViewModels
                     // The summary is saved before the usage record, and VatSummary is set only
                     // after both calls succeed.
                     await dataRepository.VAT.UpdateVatSummaryAsync(vat);
-                    await dataRepository.VAT.AddImportUsageAsync(ImportProcess.Manual);
+                    await dataRepository.VAT.AddImportUsageAsync(ImportProcess.Clipboard);
                     VatSummary = vat;
                     if (Parent is Screen parent)
                     {
@@ -114,10 +118,9 @@ namespace SolneTra.Import.ViewModels
             DisplayErrors = false;
         }
 
-        private decimal[] ReadClipboard()
+        private decimal[] ReadClipboard(string data)
         {
             decimal[] box = new decimal[9];
-            string data = Clipboard.GetText();
             if (!string.IsNullOrEmpty(data))
             {
                 // Nine or more lines are read as one box per line, in the order Box 1 to 9; any
