@@ -1,4 +1,4 @@
-namespace SolneTra.ExcelBridge.Properties {
+namespace SolneTra.ExcelVATBridge.Properties {
     
     
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
