@@ -80,23 +80,9 @@ namespace SolneTra.Tests.Api
         public virtual async Task InitializeAsync()
         {
             // The local settings file as installed: the application's HMRC, AWS and SendGrid credentials.
-            string Line(LocalSettingFileKey key, string value) =>
-                SolneTraFunctions.Encrypt(key + "=::=" + SolneTraFunctions.Encrypt(string.Join(";", value.Select(c => (int)c))));
-            var file = Path.Combine(SolneTraFunctions.GetWorkingFolderPath(), "locals.dat");
-            var existing = File.Exists(file) ? File.ReadAllBytes(file) : null;
-            File.WriteAllLines(file, new[]
-            {
-                Line(LocalSettingFileKey.HmrcApiKey, "solnetra-client"), Line(LocalSettingFileKey.HmrcApiSecret, "solnetra-secret"), Line(LocalSettingFileKey.HmrcServerToken, "server-token"),
-                Line(LocalSettingFileKey.AwsApiKey, "aws-key"), Line(LocalSettingFileKey.AwsApiSecret, "aws-secret"), Line(LocalSettingFileKey.SendGridApiKey, "SG.solnetra")
-            });
-            try
-            {
-                await Data.Settings.InitialiseAsync(true);
-            }
-            finally
-            {
-                if (existing == null) File.Delete(file); else File.WriteAllBytes(file, existing);
-            }
+            await WithLocalSettingsAsync(() => Data.Settings.InitialiseAsync(true),
+                (LocalSettingFileKey.HmrcApiKey, "solnetra-client"), (LocalSettingFileKey.HmrcApiSecret, "solnetra-secret"), (LocalSettingFileKey.HmrcServerToken, "server-token"),
+                (LocalSettingFileKey.AwsApiKey, "aws-key"), (LocalSettingFileKey.AwsApiSecret, "aws-secret"), (LocalSettingFileKey.SendGridApiKey, "SG.solnetra"));
             await SignInOwnerAsync();
             Client = Business("Acme Ltd", Vrn);
             await Data.Clients.SaveClientDetailsAsync(Client);

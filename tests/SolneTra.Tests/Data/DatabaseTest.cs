@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
+using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -57,6 +58,38 @@ namespace SolneTra.Tests.Data
         }
 
         protected static SecureString Secure(string text) => SolneTraFunctionsTests.Secure(text);
+
+        /// <summary>
+        /// Runs the action with the local settings file (locals.dat) holding these values as the installer writes
+        /// them, then puts the file back. An unawaited settings load of an earlier test may still hold the file
+        /// open, so the write waits for it.
+        /// </summary>
+        protected static async Task WithLocalSettingsAsync(Func<Task> action, params (LocalSettingFileKey Key, string Value)[] settings)
+        {
+            var file = Path.Combine(SolneTraFunctions.GetWorkingFolderPath(), "locals.dat");
+            var lines = settings.Select(x => SolneTraFunctions.Encrypt(x.Key + "=::=" + SolneTraFunctions.Encrypt(string.Join(";", x.Value.Select(c => (int)c))))).ToArray();
+            for (int attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    var existing = File.Exists(file) ? File.ReadAllBytes(file) : null;
+                    File.WriteAllLines(file, lines);
+                    try
+                    {
+                        await action();
+                    }
+                    finally
+                    {
+                        if (existing == null) File.Delete(file); else File.WriteAllBytes(file, existing);
+                    }
+                    return;
+                }
+                catch (IOException) when (attempt < 20)
+                {
+                    await Task.Delay(100);
+                }
+            }
+        }
 
         /// <summary>A user as the create-account screens add one: pending, then given a password and activated.</summary>
         protected async Task<UserEntity> AddActiveUserAsync(string email, string name, int? roleId)

@@ -51,26 +51,12 @@ namespace SolneTra.Tests.Data
         }
 
         [Fact]
-        public void LocalSettingsFile_DeclaredKeysReachTheirSlots()
+        public async Task LocalSettingsFile_DeclaredKeysReachTheirSlots()
         {
-            string Line(LocalSettingFileKey key, string value) =>
-                SolneTraFunctions.Encrypt(key + "=::=" + SolneTraFunctions.Encrypt(string.Join(";", value.Select(c => (int)c))));
-            var file = Path.Combine(SolneTraFunctions.GetWorkingFolderPath(), "locals.dat");
-            var existing = File.Exists(file) ? File.ReadAllBytes(file) : null;
-            File.WriteAllLines(file, new[]
-            {
-                Line(LocalSettingFileKey.HmrcApiKey, "client-id"), Line(LocalSettingFileKey.HmrcApiSecret, "client-secret"),
-                Line(LocalSettingFileKey.HmrcServerToken, "server-token"), Line(LocalSettingFileKey.AwsApiKey, "aws-key"),
-                Line(LocalSettingFileKey.AwsApiSecret, "aws-secret"), Line(LocalSettingFileKey.SendGridApiKey, "mail-key")
-            });
-            try
-            {
-                Data.Settings.LoadRemoteSettingsFile();
-            }
-            finally
-            {
-                if (existing == null) File.Delete(file); else File.WriteAllBytes(file, existing);
-            }
+            await WithLocalSettingsAsync(() => { Data.Settings.LoadRemoteSettingsFile(); return Task.CompletedTask; },
+                (LocalSettingFileKey.HmrcApiKey, "client-id"), (LocalSettingFileKey.HmrcApiSecret, "client-secret"),
+                (LocalSettingFileKey.HmrcServerToken, "server-token"), (LocalSettingFileKey.AwsApiKey, "aws-key"),
+                (LocalSettingFileKey.AwsApiSecret, "aws-secret"), (LocalSettingFileKey.SendGridApiKey, "mail-key"));
 
             Assert.Equal("client-id", Plain(Data.Settings.HmrcApiConfig.ClientId));
             Assert.Equal("client-secret", Plain(Data.Settings.HmrcApiConfig.ClientSecret));
