@@ -459,10 +459,10 @@ namespace SolneTra.Data
                               {
                                   ClientId = c.Id,
                                   PeriodId = p.Id,
-                                  ClientName = c is BusinessEntity ? ((BusinessEntity)c).ClientName : null,
-                                  Title = c is IndividualEntity ? ((IndividualEntity)c).Title : null,
-                                  FirstName = c is IndividualEntity ? ((IndividualEntity)c).FirstName : null,
-                                  LastName = c is IndividualEntity ? ((IndividualEntity)c).LastName : null,
+                                  ClientName = c is BusinessEntity ? (c as BusinessEntity).ClientName : null,
+                                  Title = c is IndividualEntity ? (c as IndividualEntity).Title : null,
+                                  FirstName = c is IndividualEntity ? (c as IndividualEntity).FirstName : null,
+                                  LastName = c is IndividualEntity ? (c as IndividualEntity).LastName : null,
                                   ClientRef = c.Reference,
                                   Status = p.HmrcStatus == "F" ? PeriodStatus.Accepted : p.Status
                               }).OrderBy(x => x.ClientName).ToListAsync().ConfigureAwait(false);

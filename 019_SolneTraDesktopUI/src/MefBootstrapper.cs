@@ -194,7 +194,7 @@ namespace SolneTra.Desktop.UI
       }
       try
       {
-        IoC.Get<IMessagingService>().ShowMessage("Unhandled exception:" + Environment.NewLine + Environment.NewLine + e.Exception.Message);
+        IoC.Get<IMessagingService>().ShowMessage("Unhandled exception:" + Environment.NewLine + Environment.NewLine + e.Exception.Message, DialogType.Error);
       }
       catch
       {

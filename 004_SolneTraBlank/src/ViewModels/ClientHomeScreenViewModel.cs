@@ -61,7 +61,7 @@ namespace SolneTra.Blank.ViewModels
         /// <summary>
         /// Gets the module type for this tile/view model.
         /// </summary>
-        public ModuleType ModuleType { get { return ModuleType.SubMenu; } }
+        public ModuleType ModuleType { get { return ModuleType.Blank; } }
 
         #endregion Public Properties
 

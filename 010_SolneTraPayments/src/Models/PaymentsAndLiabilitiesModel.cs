@@ -19,7 +19,7 @@ namespace SolneTra.Payments.Models
         public PaymentsAndLiabilitiesModel(PaymentEntity entity)
         {
             this.IsPayment = true;
-            this.LiabilityType = entity.PaymentType;
+            this.LiabilityType = (LiabilityType)entity.PaymentType;
             this.Amount = entity.Amount;
             this.Date = entity.Received;
         }

@@ -96,7 +96,7 @@ namespace SolneTra.Payments.ViewModels
         /// <value> The type of the module.</value>
         public ModuleType ModuleType
         {
-            get { return ModuleType.Payments; }
+            get { return ModuleType.PyamentsAndLiabilities; }
         }
 
         #endregion

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using SolneTra.Common.UI.Enum;
 using SolneTra.Common.UI.Events;
 using SolneTra.Common.UI.Helpers;
 using SolneTra.Common.UI.Interfaces;
@@ -11,8 +10,6 @@ using SolneTra.Common.UI.Model;
 using SolneTra.Domain;
 using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Models;
-using SolneTra.Domain.Repositories;
-using SolneTra.Hmrc.Domain.Helpers;
 using SolneTra.Hmrc.Domain.Models.VAT;
 
 namespace SolneTra.VAT.Model

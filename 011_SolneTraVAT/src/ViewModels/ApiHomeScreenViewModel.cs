@@ -96,7 +96,7 @@ namespace SolneTra.VAT.ViewModels
             tutorialService.HideTutorialTips();
             ActivateItem(vatSummaryViewModel);
             // Not awaited, so the summary screen is shown without waiting for the tips.
-            tutorialService.DisplayTutorialTipsForSectionAsync(Common.UI.Interfaces.TutorialSections.VAT, 0);
+            tutorialService.DisplayTutorialTipsForSectionAsync(Common.UI.Interfaces.TutorialSections.Client, 0);
         }
 
         public async Task DisplayPeriodDetails()

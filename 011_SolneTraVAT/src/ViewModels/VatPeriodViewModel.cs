@@ -10,7 +10,6 @@ using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Interfaces.Imports;
 using SolneTra.Domain.Interfaces.Services;
 using SolneTra.Domain.Models;
-using SolneTra.Hmrc.VAT4.Domain;
 using SolneTra.VAT.Model;
 using System;
 using System.Collections;
@@ -109,7 +108,7 @@ namespace SolneTra.VAT.ViewModels
             {
                 // Only item-mode periods can hold transactions dated before the period start; the
                 // list for an unlocked period loads every available transaction up to PeriodEnd.
-                return updatePeriod.DataEntryMode == PeriodDataEntryMode.Items
+                return updatePeriod.DataEntryMode == PeriodDataEntryMode.Transaction
                        && Transactions.Result != null
                        && Transactions.Result.OfType<VatTransactionEntity>().Any(x => x.TransactionDate < PeriodStart);
             }
@@ -123,7 +122,7 @@ namespace SolneTra.VAT.ViewModels
 
         public DateTime PeriodStart { get; private set; }
         public DateTime PeriodEnd { get; private set; }
-        public PeriodStatus PeriodStatus => updatePeriod != null ? updatePeriod.Status : PeriodStatus.Pending;
+        public PeriodStatus PeriodStatus => updatePeriod != null ? updatePeriod.Status : PeriodStatus.None;
         public string HmrcStatus => updatePeriod?.HmrcStatus;
         public NotifyTaskCompletion<ListCollectionView> Transactions
         {
@@ -160,7 +159,7 @@ namespace SolneTra.VAT.ViewModels
             }
         }
 
-        public bool CanFinalisePeriod => !IsReadOnly;
+        public bool CanFinalisePeriodAsync => !IsReadOnly;
         public bool CanImport => !IsReadOnly;
         public bool IsReadOnly
         {
@@ -345,7 +344,7 @@ namespace SolneTra.VAT.ViewModels
 
                     RefreshBasicControl();
 
-                    if (this.updatePeriod.DataEntryMode == PeriodDataEntryMode.Items)
+                    if (this.updatePeriod.DataEntryMode == PeriodDataEntryMode.Transaction)
                     {
                         Transactions = new NotifyTaskCompletion<ListCollectionView>(GetTransactionData());
 
@@ -372,7 +371,7 @@ namespace SolneTra.VAT.ViewModels
                     Refresh();
                     // The last argument asks for the submission of a completed period; it is
                     // evaluated from the status after the HMRC check above.
-                    SubmissionId = await dataRepository.Submissions.GetSubmissionIdAsync(updatePeriod.Id, SubmissionType.VAT, updatePeriod.Status == PeriodStatus.Complete);
+                    SubmissionId = await dataRepository.Submissions.GetSubmissionIdAsync(updatePeriod.Id, SubmissionType.VatPeriod, updatePeriod.Status == PeriodStatus.Accepted);
 
                     await SetUserRecentListAsync();
                 }
@@ -404,7 +403,17 @@ namespace SolneTra.VAT.ViewModels
         {
             if (SelectedTransaction != null)
             {
-                messagingService.DisplayDialog(new VatTransactionViewModel(dataRepository, updatePeriod.ClientId, PeriodStart, PeriodEnd, this, SelectedTransaction, PeriodStatus != PeriodStatus.Pending));
+                messagingService.DisplayDialog(new VatTransactionViewModel(dataRepository, updatePeriod.ClientId, PeriodStart, PeriodEnd, this, SelectedTransaction, PeriodStatus != PeriodStatus.None));
+            }
+        }
+
+        public async Task Delete()
+        {
+            var entity = SelectedTransaction;
+            if (entity != null && messagingService.ShowMessage("Are you sure you wish to delete this transaction?", DialogType.Question) == DialogResponse.Yes)
+            {
+                await dataRepository.VAT.DeleteTransactionAsync(entity);
+                await UpdateTransactionDetailsAsync(entity, DBAction.Deleted);
             }
         }
 
@@ -412,7 +421,7 @@ namespace SolneTra.VAT.ViewModels
         {
             VatTransactionEntity selectedItem = entity;
 
-            if (action == DBAction.Delete)
+            if (action == DBAction.Deleted)
             {
                 Transactions.Result.Remove(entity);
                 await VatPeriod.RemoveTransaction(entity);
@@ -463,7 +472,7 @@ namespace SolneTra.VAT.ViewModels
 
                 if (VatPeriod.Validate().Any())
                 {
-                    messagingService.ShowMessage("Unable to finalise VAT period as it contains 1 or more validation errors.");
+                    messagingService.ShowMessage("Unable to finalise VAT period as it contains 1 or more validation errors.", DialogType.Error);
                 }
                 else
                 {
@@ -479,11 +488,11 @@ namespace SolneTra.VAT.ViewModels
                             // below can navigate to it.
                             SubmissionId = await domainService.FinaliseVatPeriodAsync(updatePeriod);
 
-                            if (response == DialogResponse.SaveAndPrint)
+                            if (response == DialogResponse.DeferSubmission)
                             {
                                 Refresh();
 
-                                messagingService.ShowMessage("VAT period has successfully been finalised", DialogType.Information);
+                                messagingService.ShowMessage("VAT period has successfully been finalised", DialogType.Message);
 
                                 await eventAggregator.PublishOnUIThreadAsync(new UpdatePeriodStatusChangedEvent(ModuleType.VAT, updatePeriod.Id, VatPeriod.NetVatDue, updatePeriod.Status));
 
@@ -624,7 +633,7 @@ namespace SolneTra.VAT.ViewModels
                 Description = "VAT Period : " + updatePeriod.PeriodStart.ToShortDateString() + " - " + updatePeriod.PeriodEnd.ToShortDateString(),
                 ModuleType = ModuleType.VAT,
                 RelatedEntityId = updatePeriod.Id,
-                SubmissionType = SubmissionType.VAT,
+                SubmissionType = SubmissionType.VatPeriod,
                 LastAccessed = DateTime.Now
             };
 
@@ -701,7 +710,7 @@ namespace SolneTra.VAT.ViewModels
             NotifyOfPropertyChange(() => CanDelete);
             NotifyOfPropertyChange(() => CanView);
             NotifyOfPropertyChange(() => CanClearFilter);
-            NotifyOfPropertyChange(() => CanFinalisePeriod);
+            NotifyOfPropertyChange(() => CanFinalisePeriodAsync);
             NotifyOfPropertyChange(() => IsReadOnly);
             NotifyOfPropertyChange(() => PeriodStatus);
         }

@@ -1,15 +1,12 @@
 using Caliburn.Micro;
 using SolneTra.Common.UI.BaseClasses;
-using SolneTra.Common.UI.Enum;
 using SolneTra.Common.UI.Events;
 using SolneTra.Common.UI.Helpers;
 using SolneTra.Common.UI.Interfaces;
 using SolneTra.Common.UI.Model;
 using SolneTra.Domain;
-using SolneTra.Domain.Args;
 using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Models;
-using SolneTra.Hmrc.Domain.Helpers;
 using System;
 using System.ComponentModel;
 using System.Linq;
@@ -249,7 +246,7 @@ namespace SolneTra.VAT.ViewModels
                 if (this.SelectedUpdatePeriod != null)
                 {
                     var result = this.messagingService.ShowMessage($"Are you sure you wish to delete the VAT details for update period '{this.SelectedUpdatePeriod.PeriodStart.ToShortDateString()} to {this.SelectedUpdatePeriod.PeriodEnd.ToShortDateString()}'",
-                            DialogType.Yes_No, "Confirm VAT period delete");
+                            DialogType.Question, "Confirm VAT period delete");
                     if (result == DialogResponse.Yes)
                     {
                         await this.dataRepository.VAT.DeleteUpdatePeriodAsync(this.SelectedUpdatePeriod);
@@ -281,7 +278,7 @@ namespace SolneTra.VAT.ViewModels
                 DateTime end;
                 if (!task.IsFaulted && !this.UpdatePeriods.Result.SourceCollection.Cast<VatUpdatePeriodEntity>().Any() &&
                     this.messagingService.ShowMessage("Do you wish to retrieve VAT periods from HMRC?"
-                        , DialogType.Yes_No, null) == DialogResponse.Yes)
+                        , DialogType.Question, null) == DialogResponse.Yes)
                 {
                     start = DateTime.Now;
                     await this.domainService.CheckObligationPeriodsAsync(this.clientId, true, true, true);
@@ -349,7 +346,7 @@ namespace SolneTra.VAT.ViewModels
         /// </summary>
         public void Handle(UpdatePeriodStatusChangedEvent message)
         {
-            if (message != null && message.ModuleType == ModuleType.Vat)
+            if (message != null && message.ModuleType == ModuleType.VAT)
             {
                 var item = this.updatePeriods.Result.SourceCollection.Cast<VatUpdatePeriodEntity>().FirstOrDefault(x => x.Id == message.Id);
                 if (item != null)

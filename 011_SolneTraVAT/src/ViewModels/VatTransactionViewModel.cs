@@ -219,7 +219,7 @@ namespace SolneTra.VAT.ViewModels
             {
                 var x = this.refreshTransactionsFunc;
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
-                await x.UpdateTransactionDetailsAsync(result, DBAction.Add);
+                await x.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 return true;
             }
             return false;
@@ -231,7 +231,7 @@ namespace SolneTra.VAT.ViewModels
             {
                 var x = this.refreshTransactionsFunc;
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
-                await x.UpdateTransactionDetailsAsync(result, DBAction.Add);
+                await x.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 // After saving, a fresh transaction replaces the current one and Refresh rebinds
                 // every property to it. The chosen VAT type and transaction type carry over in the
                 // view model, not in the new entity.
@@ -273,7 +273,7 @@ namespace SolneTra.VAT.ViewModels
                     return VatType.Reduced;
 
                 case "Zero/Except":
-                    return VatType.ZeroRated;
+                    return VatType.ZeroExcept;
 
                 default:
                     return VatType.Standard;

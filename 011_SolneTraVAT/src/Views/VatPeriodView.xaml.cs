@@ -37,7 +37,7 @@ namespace SolneTra.VAT.Views
                 scrollToViewIndex = -75;
             }
 
-            await IoC.Get<ITutorialService>().DisplayTutorialTipsForSectionAsync(Common.UI.Interfaces.TutorialSections.VATPeriod, scrollToViewIndex);
+            await IoC.Get<ITutorialService>().DisplayTutorialTipsForSectionAsync(Common.UI.Interfaces.TutorialSections.Vat, scrollToViewIndex);
         }
     }
 }

@@ -41,16 +41,11 @@ namespace SolneTra.PracticeStats.ViewModels
             Year = year.ToString();
             Month = new DateTimeFormatInfo().GetMonthName(month);
 
-            // The data task starts here; filtering and printing read Result, so they expect the
-            // load to have finished.
+            // The data task starts here; the filter is attached when the load finishes
+            // (GetPeriodStatusData), and later status changes only call Refresh, which re-runs it.
             ClientPeriodData = new NotifyTaskCompletion<ICollectionView>(GetPeriodStatusData(month, year));
+            ClientPeriodData.PropertyChanged += (s, e) => NotifyOfPropertyChange(() => CanPrintStatus);
 
-            if(!ClientPeriodData.IsFaulted)
-            {
-                // The filter is attached once; later status changes only call Refresh, which
-                // re-runs it.
-                ClientPeriodData.Result.Filter = new Predicate<object>(ClientFilter);
-            }
             // Setting the index after the filter is attached makes the first list show the clicked
             // status.
             SelectedStatusIndex = GetIndexFromStaus(status);
@@ -109,7 +104,7 @@ namespace SolneTra.PracticeStats.ViewModels
             if (client != null)
             {
                 await eventAggregator.PublishOnUIThreadAsync(new ChangeClientEvent(client.ClientId, true));
-                await eventAggregator.PublishOnUIThreadAsync(new ChangeClientViewEvent(ModuleType.UpdatePeriod, client.PeriodId));
+                await eventAggregator.PublishOnUIThreadAsync(new ChangeClientViewEvent(ModuleType.VAT, client.PeriodId));
                 Close();
             }
         }
@@ -119,7 +114,7 @@ namespace SolneTra.PracticeStats.ViewModels
         /// filtered list disables printing.
         /// </summary>
         public bool CanPrintStatus =>
-            ClientPeriodData.Result.Cast<ClientPeriodStatus>().Any();
+            ClientPeriodData.Result != null && ClientPeriodData.Result.Cast<ClientPeriodStatus>().Any();
 
 
         public void PrintStatus()
@@ -154,12 +149,14 @@ namespace SolneTra.PracticeStats.ViewModels
         private async Task<ICollectionView> GetPeriodStatusData(int month, int year)
         {
             var periods = await dataRepository.VAT.GetUpdatePeriodListForMonthAsync(month, year);
-            return CollectionViewSource.GetDefaultView(periods);
+            var view = CollectionViewSource.GetDefaultView(periods);
+            view.Filter = new Predicate<object>(ClientFilter);
+            return view;
         }
 
         /// <summary>
-        /// Must stay the inverse of GetIndexFromStaus: 1 Locked, 2 Accepted, 3 Finalised, 4
-        /// Rejected; unknown indexes fall back to Locked.
+        /// Must stay the inverse of GetIndexFromStaus: 1 None (data entry), 2 Accepted, 3 Finalised, 4
+        /// Rejected; unknown indexes fall back to None.
         /// </summary>
         private PeriodStatus GetStausFromIndex(int index)
         {
@@ -172,7 +169,7 @@ namespace SolneTra.PracticeStats.ViewModels
                 case 4:
                     return PeriodStatus.Rejected;
                 default:
-                    return PeriodStatus.Locked;
+                    return PeriodStatus.None;
             }
         }
 
@@ -184,7 +181,7 @@ namespace SolneTra.PracticeStats.ViewModels
         {
             switch (status)
             {
-                case PeriodStatus.Locked:
+                case PeriodStatus.None:
                     return 1;
                 case PeriodStatus.Accepted:
                     return 2;

@@ -158,7 +158,7 @@ namespace SolneTra.PracticeStats.ViewModels
                 // totals.
                 var b = allClients.Where(x => x is BusinessEntity).Cast<BusinessEntity>();
                 total = b.Count();
-                soleTrades = b.Count(x => x.BusinessType == BusinessType.SoleTrade);
+                soleTrades = b.Count(x => x.BusinessType == BusinessType.SoleTrader);
                 partnerships = b.Count(x => x.BusinessType == BusinessType.Partnership);
                 llps = b.Count(x => x.BusinessType == BusinessType.LimitedCompany);
             }
@@ -253,7 +253,7 @@ namespace SolneTra.PracticeStats.ViewModels
 
         /// <summary>
         /// The slice title is mapped back to a status; titles not listed, such as "data entry", map
-        /// to Locked.
+        /// to None (the data-entry status).
         /// </summary>
         public void PieClick(ChartPoint p)
         {
@@ -272,7 +272,7 @@ namespace SolneTra.PracticeStats.ViewModels
                         status = PeriodStatus.Rejected;
                         break;
                     default:
-                        status = PeriodStatus.Locked;
+                        status = PeriodStatus.None;
                         break;
                 }
 

@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using LiveCharts;
+using SolneTra.PracticeStats.ViewModels;
 
 namespace SolneTra.PracticeStats.Views
 {
@@ -13,6 +16,14 @@ namespace SolneTra.PracticeStats.Views
         public PracticeStatsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Hands the clicked slice to the view model's DataClickCommand as the chart point it expects.
+        /// </summary>
+        private void Slice_Click(object sender, RoutedEventArgs e)
+        {
+            (DataContext as PracticeStatsViewModel)?.DataClickCommand.Execute(new ChartPoint { SeriesView = (sender as FrameworkElement)?.DataContext as ISeriesView });
         }
     }
 }

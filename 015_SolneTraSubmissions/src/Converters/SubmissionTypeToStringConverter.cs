@@ -13,7 +13,7 @@ namespace SolneTra.Submissions.Converters
         {
             // The unboxing cast throws on null or on a value that is not a SubmissionType.
             var submissionType = (SubmissionType) value;
-            if (submissionType == SubmissionType.VATPeriod)
+            if (submissionType == SubmissionType.VatPeriod)
             {
                 return "Vat Period";
             }

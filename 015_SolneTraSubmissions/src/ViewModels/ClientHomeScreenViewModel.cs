@@ -17,7 +17,6 @@ using SolneTra.Domain.Models;
 using SolneTra.Hmrc.Domain.Interfaces;
 using SolneTra.Hmrc.Domain.Models;
 using SolneTra.Hmrc.Domain.Models.VAT;
-using SolneTra.Submissions.Models;
 
 namespace SolneTra.Submissions.ViewModels
 {
@@ -63,7 +62,7 @@ namespace SolneTra.Submissions.ViewModels
             return true;
         }
 
-        public ModuleType ModuleType { get { return ModuleType.Submissions; } }
+        public ModuleType ModuleType { get { return ModuleType.Submission; } }
 
         /// <summary>
         /// Selects the submission with this id, looking in the pending list first. If it is not
@@ -131,7 +130,7 @@ namespace SolneTra.Submissions.ViewModels
             set
             {
                 selectedPendingSubmission = value;
-                NotifyOfPropertyChange(() => CanResetHmrcStatus);
+                NotifyOfPropertyChange(() => CanResetHmrcStatusAsync);
                 NotifyOfPropertyChange(() => SelectedPendingSubmission);
                 this.SetSelectedSubmission(true);
             }
@@ -155,14 +154,14 @@ namespace SolneTra.Submissions.ViewModels
             {
                 selectedSubmission = value;
                 NotifyOfPropertyChange(() => SelectedSubmission);
-                NotifyOfPropertyChange(() => CanPrint);
+                NotifyOfPropertyChange(() => CanPrintSubmissionDetailsAsync);
             }
         }
 
         /// <summary>
         /// Only completed submissions can be printed; a pending one has no HMRC outcome yet.
         /// </summary>
-        public bool CanPrint => this.SelectedSubmission != null && this.SelectedSubmission.Status != SubmissionStatus.Pending;
+        public bool CanPrintSubmissionDetailsAsync => this.SelectedSubmission != null && this.SelectedSubmission.Status != SubmissionStatus.None;
 
         public BindableCollection<SelectableSubmissionEntity> PendingSubmissions { get; private set; }
 
@@ -177,9 +176,9 @@ namespace SolneTra.Submissions.ViewModels
             get { return this.PendingSubmissions == null ? 0 : this.PendingSubmissions.Count(x => x.IsSelected); }
         }
 
-        public bool CanSubmitToHMRC { get { return SelectedCount > 0; } }
+        public bool CanSubmitToHMRCAsync { get { return SelectedCount > 0; } }
 
-        public bool CanResetHmrcStatus { get { return this.SelectedPendingSubmission != null; } }
+        public bool CanResetHmrcStatusAsync { get { return this.SelectedPendingSubmission != null; } }
 
         public Screen RequestDetails { get; private set; }
 
@@ -234,7 +233,7 @@ namespace SolneTra.Submissions.ViewModels
 
         /// <summary>
         /// After the user confirms, the selected pending submission is reset and the related VAT
-        /// period is set back to NotStarted. The item is then removed from the pending list.
+        /// period is set back to None. The item is then removed from the pending list.
         /// </summary>
         public async Task ResetHmrcStatusAsync()
         {
@@ -247,14 +246,14 @@ namespace SolneTra.Submissions.ViewModels
                         await this.domainService.ResetPendingSubmissionAsync(this.selectedPendingSubmission.Model);
                         // The period id is read before the removal and the clearing of the
                         // selection below. Those steps null selectedPendingSubmission.
-                        await this.eventAggregator.PublishOnUIThreadAsync(new UpdatePeriodStatusChangedEvent(ModuleType.VAT, this.selectedPendingSubmission.Model.RelatedEntityId, status: PeriodStatus.NotStarted));
+                        await this.eventAggregator.PublishOnUIThreadAsync(new UpdatePeriodStatusChangedEvent(ModuleType.VAT, this.selectedPendingSubmission.Model.RelatedEntityId, null, PeriodStatus.None));
                         this.PendingSubmissions.Remove(this.selectedPendingSubmission);
                         this.SelectedPendingSubmission = null;
                         this.SelectedSubmission = null;
-                        NotifyOfPropertyChange(() => CanSubmitToHMRC);
-                        NotifyOfPropertyChange(() => CanResetHmrcStatus);
+                        NotifyOfPropertyChange(() => CanSubmitToHMRCAsync);
+                        NotifyOfPropertyChange(() => CanResetHmrcStatusAsync);
                         NotifyOfPropertyChange(() => SelectedSubmission);
-                        messagingService.ShowMessage("The HMRC status was successfully reset", DialogType.Information);
+                        messagingService.ShowMessage("The HMRC status was successfully reset", DialogType.Message);
                     }
                 }
             }
@@ -286,7 +285,7 @@ namespace SolneTra.Submissions.ViewModels
             var client = await this.dataRepository.Clients.GetClientAsync(this.dataRepository.CurrentClientId);
             var update = await this.dataRepository.VAT.GetUpdatePeriodAsync(this.SelectedSubmission.RelatedEntityId);
 
-            if (client != null && update != null && this.SelectedSubmission != null && this.SelectedSubmission.Status != SubmissionStatus.Pending && this.SelectedSubmission.SubmissionType == SubmissionType.VATPeriod)
+            if (client != null && update != null && this.SelectedSubmission != null && this.SelectedSubmission.Status != SubmissionStatus.None && this.SelectedSubmission.SubmissionType == SubmissionType.VatPeriod)
             {
                 this.printingService.PrintVATSubmissionReport(client as BusinessEntity, this.SelectedSubmission, update.PeriodStart, update.PeriodEnd);
             }
@@ -416,7 +415,7 @@ namespace SolneTra.Submissions.ViewModels
         private void RefreshSelectedItems()
         {
             NotifyOfPropertyChange(() => SelectedCount);
-            NotifyOfPropertyChange(() => CanSubmitToHMRC);
+            NotifyOfPropertyChange(() => CanSubmitToHMRCAsync);
         }
 
         private void RefreshGrid()
@@ -486,7 +485,7 @@ namespace SolneTra.Submissions.ViewModels
                 {
                     this.selectedPendingSubmission = null;
                     this.NotifyOfPropertyChange(() => SelectedPendingSubmission);
-                    this.NotifyOfPropertyChange(() => CanResetHmrcStatus);
+                    this.NotifyOfPropertyChange(() => CanResetHmrcStatusAsync);
                 }
 
                 if (this.SelectedPreviousSubmission != null)

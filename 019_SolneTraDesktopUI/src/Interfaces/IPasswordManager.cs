@@ -1,7 +1,6 @@
 using System.Security;
 using System.Data.SqlClient;
 using SolneTra.Domain.Interfaces;
-using SolneTra.Domain.ViewModels;
 
 namespace SolneTra.Desktop.UI.Interfaces
 {

@@ -213,7 +213,7 @@ namespace SolneTra.Desktop.UI.Services
 
                 // Without SettingsView permission this tip is left out, and the tip before it
                 // links straight to the profile tip.
-                if (this.permissionService.HasPermission(SolneTraPermission.SettingsView) &&
+                if (this.permissionService.HasPermission(SolneTraPermission.CanAccessSystemSettings) &&
                     !displayedTips.Contains((int) HelpScreensId.HomeSettings))
                     this.homeTipsToShow.Insert(0, new ShowTutorialTipEvent((int) HelpScreensId.HomeSettings,
                         new Thickness(0, 25, 173, 0), VerticalAlignment.Top, HorizontalAlignment.Right,
@@ -235,7 +235,7 @@ namespace SolneTra.Desktop.UI.Services
                 // This is the last tip inserted, so it heads the Home list and is the first one
                 // shown. A tip skipped because it was already displayed drops out of the chain in
                 // the same way.
-                if (this.permissionService.HasPermission(SolneTraPermission.ClientCreate) &&
+                if (this.permissionService.HasPermission(SolneTraPermission.CanCreateClient) &&
                     !displayedTips.Contains((int) HelpScreensId.HomeCreateClient))
                     this.homeTipsToShow.Insert(0, new ShowTutorialTipEvent((int) HelpScreensId.HomeCreateClient,
                         new Thickness(40, 0, 0, 90), VerticalAlignment.Bottom, HorizontalAlignment.Left,

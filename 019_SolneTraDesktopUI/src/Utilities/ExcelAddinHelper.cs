@@ -37,10 +37,10 @@ namespace SolneTra.Desktop.UI.Utilities
 
         public ExcelAddinHelper()
         {
-            // Opened read-only; either key may be null, and a null key is skipped by every method
-            // below.
-            excel32BitKey = Registry.CurrentUser.OpenSubKey(KeyLocation32Bit);
-            excel64BitKey = Registry.CurrentUser.OpenSubKey(KeyLocation64Bit);
+            // Opened writable, as install may create the Addins key under them; either key may be
+            // null, and a null key is skipped by every method below.
+            excel32BitKey = Registry.CurrentUser.OpenSubKey(KeyLocation32Bit, true);
+            excel64BitKey = Registry.CurrentUser.OpenSubKey(KeyLocation64Bit, true);
 
             // Checks for version 15.0 or 16.0 under both registry views. If the lookup throws, the
             // flag stays false.

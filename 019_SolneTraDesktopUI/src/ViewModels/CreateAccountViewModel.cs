@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using Screen = Caliburn.Micro.Screen;
 using Caliburn.Micro;
 using SolneTra.Desktop.UI.ViewModels.Users;
 using SolneTra.Common.UI;
@@ -119,13 +120,13 @@ namespace SolneTra.Desktop.UI.ViewModels
                 }
 
                 // Only the hash of this six-character code is stored on the user; the plain code
-                // is not kept on the user record.
+                // is mailed to the user, who types it in on the verification screen.
                 string verificationCodeText = SolneTraFunctions.GetUniqueKey(6);
 
                 var user = new SolneTra.Domain.Models.UserEntity()
                 {
                     GlobalId = Guid.NewGuid(),
-                    AccountStatus = AccountStatus.NotConfirmed,
+                    AccountStatus = AccountStatus.Pending,
                     ColourTheme = "Blue",
                     DisplayName = CompanyDetails.FirstName + " " + CompanyDetails.Surname,
                     Email = CompanyDetails.Email,
@@ -137,10 +138,11 @@ namespace SolneTra.Desktop.UI.ViewModels
                 // The user is added first; if a later step throws, the user may already exist
                 // without saved company details.
                 await this.dataRepository.Users.AddNewUserAsync(user);
+                await this.mailManager.MailActivationCodeAsync(user.Email, user.DisplayName, verificationCodeText);
                 await this.dataRepository.Settings.SaveCompanyDetailsAsync(CompanyDetails);
                 await this.notificationService.AccountCreatedAsync(CompanyDetails, await this.dataRepository.GetDatabaseIdAsync());
 
-                // The user is passed to verification with its status still NotConfirmed.
+                // The user is passed to verification with its status still Pending.
                 await navigationService.NavigateToViewAsync(new VerifyAccountViewModel(user, navigationService, messagingService, dataRepository, mailManager, notificationService, true, tutorialService));
             }
             catch (Exception ex)
@@ -187,7 +189,7 @@ namespace SolneTra.Desktop.UI.ViewModels
                         }
                         else
                         {
-                            messagingService.ShowMessage("The selected folder does not contain a valid MTD SolneTra database file. Please select a different folder.", DialogType.Instance, "Invalid MTD SolneTra netwrok folder");
+                            messagingService.ShowMessage("The selected folder does not contain a valid MTD SolneTra database file. Please select a different folder.", DialogType.Message, "Invalid MTD SolneTra netwrok folder");
                         }
                     }
                 }

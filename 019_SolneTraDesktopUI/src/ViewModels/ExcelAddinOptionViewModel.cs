@@ -23,7 +23,7 @@ namespace SolneTra.Desktop.UI.ViewModels
             using (ExcelAddinHelper helper = new ExcelAddinHelper())
             {
                 helper.InstallVatAddin();
-                messagingService.ShowMessage("Excel add-in successfully installed", DialogType.Information);
+                messagingService.ShowMessage("Excel add-in successfully installed", DialogType.Message);
             }
 
             ((Screen)Parent)?.TryClose();

@@ -3,16 +3,13 @@ using SolneTra.Common.UI;
 using SolneTra.Common.UI.Events;
 using SolneTra.Common.UI.Helpers;
 using SolneTra.Common.UI.Interfaces;
-using SolneTra.Desktop.UI.Properties;
 using SolneTra.Desktop.UI.Utilities;
 using SolneTra.Desktop.UI.ViewModels.BulkImport;
 using SolneTra.Desktop.UI.ViewModels.Clients;
 using SolneTra.Domain;
-using SolneTra.Domain.Events;
 using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Interfaces.Services;
 using SolneTra.Domain.Models;
-using SolneTra.Domain.Services;
 using SolneTra.PracticeStats.ViewModels;
 using System;
 using System.Collections;
@@ -192,7 +189,7 @@ namespace SolneTra.Desktop.UI.ViewModels
                     screenNavigationService.NavigateToViewAsync<ClientSummaryViewModel>(model.ClientName,
                         new Dictionary<InitialiseOption, object>
                         {
-                            {InitialiseOption.EntityId, model.Id}
+                            {InitialiseOption.ClientId, model.Id}
                         });
         }
 
@@ -205,7 +202,7 @@ namespace SolneTra.Desktop.UI.ViewModels
         {
             if (message != null && message.ClientChanged != null && ExistingClients != null)
             {
-                if (message.Action == DBAction.Insert)
+                if (message.Action == DBAction.Created)
                 {
                     await AddToClientListAsync(message.ClientChanged);
                 }
@@ -218,7 +215,7 @@ namespace SolneTra.Desktop.UI.ViewModels
 
                     if (vModel != null)
                     {
-                        if (message.Action == DBAction.Update)
+                        if (message.Action == DBAction.Updated)
                         {
                             vModel.DisplayName = message.ClientChanged.DisplayName;
                             vModel.ClientName = message.ClientChanged.DisplayName;
@@ -426,7 +423,7 @@ namespace SolneTra.Desktop.UI.ViewModels
         {
             // Actions are available when the user has at least one of the import or recycle bin
             // permissions.
-            get { return this.permissionService.HasPermission(SolneTraPermission.ImportFromPractice) || this.permissionService.HasPermission(SolneTraPermission.ClientsRecycleBin); }
+            get { return this.permissionService.HasPermission(SolneTraPermission.CanBulkImportVatPeriods) || this.permissionService.HasPermission(SolneTraPermission.CanHardDeleteClient); }
         }
 
         public NotifyTaskCompletion<BindableCollection<NotificationEntity>> Notifications { get; private set; }
@@ -446,16 +443,16 @@ namespace SolneTra.Desktop.UI.ViewModels
 
         public async Task NavigateToLicenceScreenAsync()
         {
-            if (permissionService.HasPermission(SolneTraPermission.LicenceRead))
+            if (permissionService.HasPermission(SolneTraPermission.CanAccessLicenceSettings))
             {
                 await IoC.Get<IEventAggregator>()
-                    .PublishOnUIThreadAsync(new WindowControlClickEvent(WindowControlEvent.Licence, true));
+                    .PublishOnUIThreadAsync(new WindowControlClickEvent(WindowControlEvent.Settings, true));
             }
             else
             {
                 IoC.Get<IMessagingService>()
                     .ShowMessage("You do not have permissions to view system licence details",
-                        DialogType.Information, null, false);
+                        DialogType.Message, null, false);
             }
         }
 
@@ -494,7 +491,7 @@ namespace SolneTra.Desktop.UI.ViewModels
                 return new BindableCollection<NotificationEntity>();
 
             // The licence expiry check is awaited before notifications are read.
-            await licenceService.CheckForLicenceExpireMessagesAsync(LicenceType.System);
+            await licenceService.CheckForLicenceExpireMessagesAsync(LicenceType.VAT);
 
             return new BindableCollection<NotificationEntity>(await systemNotificationService.GetAllNotificationsAsync());
         }
@@ -512,7 +509,7 @@ namespace SolneTra.Desktop.UI.ViewModels
             if (client != null)
             {
                 // display if of correct type
-                if (client.ClientType == ClientType.Individual && !displaySoleTrades)
+                if (client.ClientType == ClientType.SoleTrade && !displaySoleTrades)
                     display = false;
 
                 if (client.ClientType == ClientType.Partnership && !displayPartnerships)
@@ -580,8 +577,8 @@ namespace SolneTra.Desktop.UI.ViewModels
                 await screenNavigationService.NavigateToViewAsync<ClientSummaryViewModel>("",
                     new Dictionary<InitialiseOption, object>
                     {
-                        {InitialiseOption.EntityId, message.ClientId},
-                        {InitialiseOption.SkipApiLookup, message.SkipApiLookup}
+                        {InitialiseOption.ClientId, message.ClientId},
+                        {InitialiseOption.SkipObligationCheck, message.SkipApiLookup}
                     });
         }
 

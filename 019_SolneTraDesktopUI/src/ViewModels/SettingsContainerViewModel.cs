@@ -11,7 +11,7 @@ using SolneTra.Domain.Interfaces;
 using SolneTra.Domain;
 using MaterialDesignThemes.Wpf;
 
-namespace SolneTra.Desktop.UI.ViewModels
+namespace SolneTra.Desktop.UI.ViewModels.Settings
 {
     [Export(typeof(SettingsContainerViewModel))]
     internal class SettingsContainerViewModel : Screen
@@ -82,19 +82,19 @@ namespace SolneTra.Desktop.UI.ViewModels
 
         private int? GetScreenToDisplay()
         {
-            if(permissionService.HasPermission(SolneTraPermission.ManageCompanyDetails))
+            if(permissionService.HasPermission(SolneTraPermission.CanAccessGeneralSettings))
             {
                 return 0;
             }
-            if(permissionService.HasPermission(SolneTraPermission.ManageSubmissions))
+            if(permissionService.HasPermission(SolneTraPermission.CanAccessDataSettings))
             {
                 return 1;
             }
-            if(permissionService.HasPermission(SolneTraPermission.ManageEmails))
+            if(permissionService.HasPermission(SolneTraPermission.CanAccessPermissionSettings))
             {
                 return 2;
             }
-            if(permissionService.HasPermission(SolneTraPermission.ManageLicence))
+            if(permissionService.HasPermission(SolneTraPermission.CanAccessLicenceSettings))
             {
                 return 3;
             }

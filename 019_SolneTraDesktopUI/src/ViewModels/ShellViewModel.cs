@@ -187,8 +187,8 @@ namespace SolneTra.Desktop.UI.ViewModels
                     }
 
                     break;
-                case WindowControlEvent.Licence:
-                    // The Licence event toggles: if settings are already shown it navigates back
+                case WindowControlEvent.Settings:
+                    // The Settings event toggles: if settings are already shown it navigates back
                     // instead of opening them again.
                     if (this.navigationService.IsViewCurrentlyDisplayed(typeof(Settings.SettingsContainerViewModel)))
                     {
@@ -229,8 +229,8 @@ namespace SolneTra.Desktop.UI.ViewModels
             // At most one of these three flags is true. A DialogType other than these three clears
             // all of them.
             this.DisplayErrorSystemMessage = message.DialogType == DialogType.Error;
-            this.DisplayInfoSystemMessage = message.DialogType == DialogType.Information;
-            this.DisplaySuccesssSystemMessage = message.DialogType == DialogType.Success;
+            this.DisplayInfoSystemMessage = message.DialogType == DialogType.Message;
+            this.DisplaySuccesssSystemMessage = message.DialogType == DialogType.Successs;
             this.DisplayLicenceLink = message.DisplayLicenceLink;
             this.SystemMessage = message.Message;
             if (string.IsNullOrEmpty(message.Caption))
@@ -447,7 +447,7 @@ namespace SolneTra.Desktop.UI.ViewModels
         {
             this.DismissSystemMessage();
             // The true argument asks for the licence tab rather than the default settings tab.
-            await IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new WindowControlClickEvent(WindowControlEvent.Licence, true));
+            await IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new WindowControlClickEvent(WindowControlEvent.Settings, true));
         }
 
         private async Task<ClientEntity> GetClientAsync()

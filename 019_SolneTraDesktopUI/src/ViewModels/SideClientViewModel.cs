@@ -73,7 +73,7 @@ namespace SolneTra.Desktop.UI.ViewModels
 
         public bool DisplayAddIndividualClient { get { return dataRepository.Settings.DoIndividuals; } }
 
-        public bool CanCreateClient => permissionService.HasPermission(SolneTraPermission.CreateClient);
+        public bool CanCreateClient => permissionService.HasPermission(SolneTraPermission.CanCreateClient);
 
         public List<RecentItemViewModel> TodayItems { get; private set; }
 
@@ -92,7 +92,7 @@ namespace SolneTra.Desktop.UI.ViewModels
         {
             // Without this permission the groups keep their previous values, or stay null if never
             // loaded.
-            if (!permissionService.HasPermission(SolneTraPermission.AccessRecentList)) return;
+            if (!permissionService.HasPermission(SolneTraPermission.CanViewClients)) return;
             if (recentItems == null)
             {
                 // The first load runs on a worker thread, and the groups are rebuilt there too.

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using Caliburn.Micro;
 using SolneTra.Desktop.UI.ViewModels;
 using SolneTra.Desktop.UI.ViewModels.Clients;
-using SolneTra.Desktop.UI.ViewModels.Security;
 using SolneTra.Domain.Interfaces;
 using TextBox = System.Windows.Controls.TextBox;
 

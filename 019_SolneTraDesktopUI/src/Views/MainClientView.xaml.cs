@@ -101,10 +101,19 @@ namespace SolneTra.Desktop.UI.Views
             }
         }
 
+        /// <summary>
+        /// A tile opens its client, as the View client button does for the selected one.
+        /// </summary>
+        private async void TileClick(object sender, RoutedEventArgs e) =>
+            await ((MainClientViewModel)DataContext).DisplayClientSummaryAsync((ClientTileViewModel)((FrameworkElement)sender).DataContext);
+
+        private async void DismissNotificationClick(object sender, RoutedEventArgs e) =>
+            await ((MainClientViewModel)DataContext).DismissNotificationAsync((SolneTra.Domain.Models.NotificationEntity)((FrameworkElement)sender).DataContext);
+
         private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
            // Clients tutorial tips start at step 0 every time the view loads.
-           await IoC.Get<ITutorialService>().DisplayTutorialTipsForSectionAsync(TutorialSections.Clients, 0);
+           await IoC.Get<ITutorialService>().DisplayTutorialTipsForSectionAsync(TutorialSections.Home, 0);
         }
     }
 }

@@ -7,18 +7,22 @@ namespace MaterialDesignColors
 {
     public class Hue
     {
+        // The colours are kept as object, so a Hue can be made where WPF's Color type cannot be loaded (Mono).
+        private readonly object color;
+        private readonly object foreground;
+
         public Hue(string name, Color color, Color foreground)
         {
             Name = name;
-            Color = color;
-            Foreground = foreground;
+            this.color = color;
+            this.foreground = foreground;
         }
 
         public string Name { get; }
 
-        public Color Color { get; }
+        public Color Color => (Color)color;
 
-        public Color Foreground { get; }
+        public Color Foreground => (Color)foreground;
     }
 
     public class Swatch

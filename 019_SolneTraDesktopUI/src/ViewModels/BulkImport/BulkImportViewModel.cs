@@ -64,12 +64,12 @@ namespace SolneTra.Desktop.UI.ViewModels.BulkImport
             // and nothing is imported.
             if (bulkImportServices == null || !bulkImportServices.Any())
             {
-                messagingService.ShowMessage("No bulk import services located");
+                messagingService.ShowMessage("No bulk import services located", DialogType.Error);
                 return;
             }
             if (bulkImportServices.Count() > 1)
             {
-                messagingService.ShowMessage("Multiple bulk import services located");
+                messagingService.ShowMessage("Multiple bulk import services located", DialogType.Error);
                 return;
             }
 

@@ -104,7 +104,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         {
             get
             {
-                return this.Business.BusinessType == BusinessType.Company;
+                return this.Business.BusinessType == BusinessType.LimitedCompany;
             }
         }
 
@@ -185,7 +185,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
             {
                 DialogResponse response = this.messagingService.ShowMessage(
                                                 "Are you sure you wish to remove the client HMRC credentials?", 
-                                                DialogType.YesNo, 
+                                                DialogType.Question, 
                                                 "Confirm");
 
                 if (response == DialogResponse.Yes)
@@ -198,7 +198,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                     // Clearing the token disables the reset command, so its guard must be re-read.
                     this.NotifyOfPropertyChange(() => this.CanResetCredentialsAsync);
 
-                    this.messagingService.ShowMessage("HMRC credentials successfully reset", DialogType.Information);
+                    this.messagingService.ShowMessage("HMRC credentials successfully reset", DialogType.Message);
                 }
             }
             catch (Exception e)

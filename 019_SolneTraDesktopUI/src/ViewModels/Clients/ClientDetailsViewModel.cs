@@ -105,7 +105,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
 
                 if (email == null)
                 {
-                    email = client.EmailContacts.FirstOrDefault(x => x.Type == EmailContactType.Home);
+                    email = client.EmailContacts.FirstOrDefault(x => x.Type == EmailContactType.Personal);
                 }
 
 
@@ -126,7 +126,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
 
                 if (ph == null)
                 {
-                    ph = client.PhoneContacts.FirstOrDefault(x => x.Type == PhoneContactType.Home);
+                    ph = client.PhoneContacts.FirstOrDefault(x => x.Type == PhoneContactType.Personal);
                 }
 
                 this.Telephone = new Model.PhoneContactModel(ph);
@@ -174,7 +174,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         /// <summary>
         /// Gets a value indicating whether this user can edit a client.
         /// </summary>
-        public bool CanEditClient => this.permissionService.HasPermission(SolneTraPermission.EditClient);
+        public bool CanEditClientDetails => this.permissionService.HasPermission(SolneTraPermission.CanEditClient);
 
 
         #endregion
@@ -209,14 +209,14 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                 this.client = !(this.client is BusinessEntity) ? ((IndividualClientViewModel)view).GetModel() : ((BusinessClientViewModel)view).GetModel();
 
                 this.SetClient(this.client);
-                this.eventAggregator.BeginPublishOnUIThread(new ClientEntityChangedEvent(this.client, DBAction.Edit));
+                this.eventAggregator.BeginPublishOnUIThread(new ClientEntityChangedEvent(this.client, DBAction.Updated));
             }
         }
 
         /// <summary>
         /// Gets a value indicating whether this user can delete a client
         /// </summary>
-        public bool CanDeleteClientAsync => this.permissionService.HasPermission(SolneTraPermission.DeleteClients);
+        public bool CanDeleteClientAsync => this.permissionService.HasPermission(SolneTraPermission.CanDeleteClient);
 
         /// <summary>
         /// Soft delete; afterwards other screens are told, the recent-client list is refreshed, and
@@ -229,10 +229,10 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                 try
                 {
                     string message = "Are you sure you wish to delete this client? Once deleted any related data will be inaccessible.";
-                    if (this.messagingService.ShowMessage(message, DialogType.YesNo, "Confim delete") == DialogResponse.Yes)
+                    if (this.messagingService.ShowMessage(message, DialogType.Question, "Confim delete") == DialogResponse.Yes)
                     {
                         await this.dataRepository.Clients.DeleteClientSoftAsync(this.client.Id);
-                        await this.eventAggregator.PublishOnUIThreadAsync(new ClientEntityChangedEvent(this.client, DBAction.Delete));
+                        await this.eventAggregator.PublishOnUIThreadAsync(new ClientEntityChangedEvent(this.client, DBAction.Deleted));
                         await this.eventAggregator.PublishOnUIThreadAsync(new UserRecentListChangedEvent(null));
                         await this.screenNavigationService.NavigateToHomeViewAsync();
                     }

@@ -46,7 +46,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                     }
                     else
                     {
-                        messagingService.ShowMessage("The entered password is incorrect, please try again.", DialogType.OK);
+                        messagingService.ShowMessage("The entered password is incorrect, please try again.", DialogType.Message);
                     }
                 }
             }

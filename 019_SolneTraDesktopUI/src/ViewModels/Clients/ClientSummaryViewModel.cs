@@ -52,10 +52,10 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                 // instead of only activating it.
                 if (value != null && selectedModule != null && selectedModule.ModuleType == value.ModuleType)
                 {
-                    this.selectedModule = value;
                     value.ResetView();
                 }
 
+                this.selectedModule = value;
                 this.ActivateItem(value);
                 NotifyOfPropertyChange(() => SelectedModule);
             }
@@ -76,14 +76,14 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         }
 
         /// <summary>
-        /// Returns true only when a DatabaseId is given and it loads a client that is not deleted;
+        /// Returns true only when a ClientId is given and it loads a client that is not deleted;
         /// a missing option returns false with no message.
         /// </summary>
         public async Task<bool> InitialiseAsync(IDictionary<InitialiseOption, object> initliseOptions)
         {
-            if (initliseOptions != null && initliseOptions.ContainsKey(InitialiseOption.DatabaseId))
+            if (initliseOptions != null && initliseOptions.ContainsKey(InitialiseOption.ClientId))
             {
-                var databaseId = (int)initliseOptions[InitialiseOption.DatabaseId];
+                var databaseId = (int)initliseOptions[InitialiseOption.ClientId];
                 // A zero id is treated as a caller error, not as "no client".
                 if (databaseId == 0) throw new InvalidOperationException("ClientId is 0 in ClientSummaryViewModel Initialise");
 
@@ -96,10 +96,10 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                     this.dataRepository.CurrentClientId = this.Client.Id;
 
                     var resetView = false;
-                    if (initliseOptions.ContainsKey(InitialiseOption.ResetView))
+                    if (initliseOptions.ContainsKey(InitialiseOption.SkipObligationCheck))
                     {
-                        // ResetView is optional and defaults to false.
-                        resetView = (bool)initliseOptions[InitialiseOption.ResetView];
+                        // SkipObligationCheck is optional and defaults to false.
+                        resetView = (bool)initliseOptions[InitialiseOption.SkipObligationCheck];
                     }
 
                     ClientDetails.SetClient(Client);
@@ -122,7 +122,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
 
                 // Reached when the client is null or flagged deleted, and both cases give the same
                 // message.
-                messagingService.ShowMessage("The client has been deleted", DialogType.OK);
+                messagingService.ShowMessage("The client has been deleted", DialogType.Message);
             }
 
             return false;
@@ -149,7 +149,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
 
         public void AuditTrailLogs()
         {
-            var moduleToSwitchTo = allModules.FirstOrDefault(x => x.ModuleType == ModuleType.AuditLog);
+            var moduleToSwitchTo = allModules.FirstOrDefault(x => x.ModuleType == ModuleType.Blank);
 
             if (moduleToSwitchTo != null)
             {

@@ -70,7 +70,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         {
             if(client != null)
             {
-                var response = messagingService.ShowMessage($"Are you sure you wish to restore the client '{client.DisplayName}'?", DialogType.YesNo, "Confirm restore");
+                var response = messagingService.ShowMessage($"Are you sure you wish to restore the client '{client.DisplayName}'?", DialogType.Question, "Confirm restore");
 
                 if (response == DialogResponse.Yes)
                 {
@@ -99,7 +99,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         {
             if (client != null)
             {
-                var response = messagingService.ShowMessage($"Are you sure you wish to permanently delete the client '{client.DisplayName}'? Once deleted there will be no way to undo this action.", DialogType.YesNo, "Confirm permanent delete");
+                var response = messagingService.ShowMessage($"Are you sure you wish to permanently delete the client '{client.DisplayName}'? Once deleted there will be no way to undo this action.", DialogType.Question, "Confirm permanent delete");
 
                 if (response == DialogResponse.Yes)
                 {

@@ -87,7 +87,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         {
             if(contact != null)
             {
-                var response = messagingService.ShowMessage("Are you sure you wish to delete the selected email contact?", DialogType.YesNo);
+                var response = messagingService.ShowMessage("Are you sure you wish to delete the selected email contact?", DialogType.Question);
 
                 if (response == DialogResponse.Yes)
                 {
@@ -109,7 +109,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         {
             if (contact != null)
             {
-                var response = messagingService.ShowMessage("Are you sure you wish to delete the selected phone contact?", DialogType.YesNo);
+                var response = messagingService.ShowMessage("Are you sure you wish to delete the selected phone contact?", DialogType.Question);
 
                 if (response == DialogResponse.Yes)
                 {

@@ -169,6 +169,44 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
 
         public bool ChangePasswordVisibity => !isNew && Individual.Password != null;
 
+        public bool CanResetCredentialsAsync => !string.IsNullOrEmpty(Individual.AuthToken);
+
+        /// <summary>
+        /// As for a business client: after the user's Yes the client's stored HMRC token is cleared.
+        /// </summary>
+        public async Task ResetCredentialsAsync()
+        {
+            try
+            {
+                if (messagingService.ShowMessage("Are you sure you wish to remove the client HMRC credentials?", DialogType.Question, "Confirm") == DialogResponse.Yes)
+                {
+                    await dataRepository.Clients.SetClientAuthTokenAsync(Individual.Id, string.Empty);
+                    Individual.AuthToken = string.Empty;
+                    NotifyOfPropertyChange(() => CanResetCredentialsAsync);
+                    messagingService.ShowMessage("HMRC credentials successfully reset", DialogType.Message);
+                }
+            }
+            catch (Exception e)
+            {
+                messagingService.DisplayException(e);
+            }
+        }
+
+        /// <summary>
+        /// As for a business client: sets or changes the client password and tells the client list.
+        /// </summary>
+        public async Task ChangePasswordAsync()
+        {
+            var viewmodel = new Users.UpdatePasswordViewModel(dataRepository, messagingService, Individual.Id, Individual.Password != null);
+            if (messagingService.DisplayDialog(viewmodel) == true)
+            {
+                Individual.Password = viewmodel.UpdatedPassword;
+                NotifyOfPropertyChange(() => SetPasswordVisibity);
+                NotifyOfPropertyChange(() => ChangePasswordVisibity);
+                await IoC.Get<IEventAggregator>().PublishOnUIThreadAsync(new Common.UI.Events.ClientPasswordChangedEvent(Individual.Id, Individual.Password != null));
+            }
+        }
+
         #endregion
 
         #region Private Methods

@@ -77,7 +77,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Help
                 isSending = true;
                 NotifyOfPropertyChange(() => CanSendAsync);
                 await mailManager.MailFeedbackAsync(Description, Email, UserDisplayName, Message);
-                messagingService.ShowMessage("Your message was successfully sent", DialogType.Information);
+                messagingService.ShowMessage("Your message was successfully sent", DialogType.Message);
                 Cancel();
             }
             catch (Exception ex)

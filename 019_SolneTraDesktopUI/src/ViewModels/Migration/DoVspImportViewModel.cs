@@ -3,7 +3,6 @@ using Caliburn.Micro;
 using SolneTra.Common.UI.Interfaces;
 using SolneTra.Domain.Interfaces;
 using System.ComponentModel.Composition;
-using SolneTra.Desktop.UI.ViewModels.Home;
 
 namespace SolneTra.Desktop.UI.ViewModels.Migration
 {

@@ -10,9 +10,7 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using SolneTra.Common.UI.Helpers;
 using SolneTra.Common.UI.Interfaces;
-using SolneTra.Desktop.UI.Messages;
 using SolneTra.Desktop.UI.Utilities;
-using SolneTra.Desktop.UI.ViewModels.Home;
 using SolneTra.Domain;
 using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Models;
@@ -100,7 +98,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Migration
             // Do we have any clients for which we don't have details
             if (ExistingClients.Result.Any(x => x.ClientType == 0))
             {
-                messagingService.ShowMessage("Not all client business types are set, please set the type for all clients and try again.");
+                messagingService.ShowMessage("Not all client business types are set, please set the type for all clients and try again.", DialogType.Error);
                 return;
             }
             // Get the details of the selected clients
@@ -204,7 +202,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Migration
                                     {
                                         client.PhoneContacts = new List<PhoneContactEntity>()
                                         {
-                                            new PhoneContactEntity() { PhoneNumber = phone, Type = PhoneContactType.Main, IsPrimary = true}
+                                            new PhoneContactEntity() { PhoneNumber = phone, Type = PhoneContactType.Work, IsPrimary = true}
                                         };
                                     }
 
@@ -225,7 +223,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Migration
                                     {
                                         client.EmailContacts = new List<EmailContactEntity>()
                                         {
-                                            new EmailContactEntity() {EmailAddress = email, Type = EmailContactType.Main, IsPrimary = true}
+                                            new EmailContactEntity() {EmailAddress = email, Type = EmailContactType.Work, IsPrimary = true}
                                         };
                                     }
                                 }

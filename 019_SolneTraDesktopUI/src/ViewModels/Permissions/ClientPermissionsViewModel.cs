@@ -46,22 +46,22 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
             var permissions = new List<SolneTraPermission>();
 
             if (CanCreateClient)
-                permissions.Add(SolneTraPermission.CreateClientPermission);
+                permissions.Add(SolneTraPermission.CanCreateClient);
 
             if (CanDeleteClient)
-                permissions.Add(SolneTraPermission.DeleteClientPermission);
+                permissions.Add(SolneTraPermission.CanDeleteClient);
 
             if (CanEditClient)
-                permissions.Add(SolneTraPermission.EditClientPermission);
+                permissions.Add(SolneTraPermission.CanEditClient);
 
             if (CanViewClients)
-                permissions.Add(SolneTraPermission.ViewClientsPermission);
+                permissions.Add(SolneTraPermission.CanViewClients);
 
             if (CanViewClientAuditLog)
-                permissions.Add(SolneTraPermission.ViewClientAuditLogPermission);
+                permissions.Add(SolneTraPermission.CanViewClientAuditLog);
 
             if (CanHardDeleteClient)
-                permissions.Add(SolneTraPermission.HardDeleteClientPermission);
+                permissions.Add(SolneTraPermission.CanHardDeleteClient);
 
             return permissions;
         }
@@ -96,12 +96,12 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
 
         void SetPermissions(IPermissionService permissionService)
         {
-            CanCreateClient = permissionService.HasPermission(SolneTraPermission.CreateClientPermission);
-            CanDeleteClient = permissionService.HasPermission(SolneTraPermission.DeleteClientPermission);
-            CanEditClient = permissionService.HasPermission(SolneTraPermission.EditClientPermission);
-            CanViewClients = permissionService.HasPermission(SolneTraPermission.ViewClientsPermission);
-            CanViewClientAuditLog = permissionService.HasPermission(SolneTraPermission.ViewClientAuditLogPermission);
-            CanHardDeleteClient = permissionService.HasPermission(SolneTraPermission.HardDeleteClientPermission);
+            CanCreateClient = permissionService.HasPermission(SolneTraPermission.CanCreateClient);
+            CanDeleteClient = permissionService.HasPermission(SolneTraPermission.CanDeleteClient);
+            CanEditClient = permissionService.HasPermission(SolneTraPermission.CanEditClient);
+            CanViewClients = permissionService.HasPermission(SolneTraPermission.CanViewClients);
+            CanViewClientAuditLog = permissionService.HasPermission(SolneTraPermission.CanViewClientAuditLog);
+            CanHardDeleteClient = permissionService.HasPermission(SolneTraPermission.CanHardDeleteClient);
         }
     }
 }

@@ -67,7 +67,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
                     //Save permission service
                     await dataRepository.Users.SaveRoleDetailsAsync(roleId, RoleName, RoleDescription, permissions);
 
-                    messagingService.ShowMessage("Role details successfully updated.", DialogType.Informational);
+                    messagingService.ShowMessage("Role details successfully updated.", DialogType.Message);
 
                     (Parent as Screen)?.TryClose(true);
                 }

@@ -92,7 +92,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
 
             if (CanViewAccountPermissions)
             {
-                selected.Add(SolneTraPermission.CanViewPermissions);
+                selected.Add(SolneTraPermission.CanViewAccountPermissions);
             }
 
             if (CanAccessSystemSettings)
@@ -104,21 +104,21 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
             // CanEditLicence.
             if (CanEditGeneral)
             {
-                selected.Add(SolneTraPermission.CanEditSettings);
+                selected.Add(SolneTraPermission.CanAccessGeneralSettings);
             }
 
             if (CanEditData)
             {
-                selected.Add(SolneTraPermission.CanEditData);
+                selected.Add(SolneTraPermission.CanAccessDataSettings);
             }
 
             if (CanEditPermissions)
             {
-                selected.Add(SolneTraPermission.CanEditPermissions);
+                selected.Add(SolneTraPermission.CanAccessPermissionSettings);
             }
             if (CanEditLicences)
             {
-                selected.Add(SolneTraPermission.CanEditLicence);
+                selected.Add(SolneTraPermission.CanAccessLicenceSettings);
             }
 
             return selected;
@@ -138,14 +138,14 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
 
         private void SetPermissions(IPermissionService permissionService)
         {
-            CanViewAccountPermissions = permissionService.HasPermission(SolneTraPermission.CanViewPermissions);
+            CanViewAccountPermissions = permissionService.HasPermission(SolneTraPermission.CanViewAccountPermissions);
             // Because CanAccessSystemSettings is set before the edit flags, a revoked setting
             // cannot wipe edit grants that are read later in this method.
             CanAccessSystemSettings = permissionService.HasPermission(SolneTraPermission.CanAccessSystemSettings);
-            CanEditGeneral = permissionService.HasPermission(SolneTraPermission.CanEditSettings);
-            CanEditData = permissionService.HasPermission(SolneTraPermission.CanEditData);
-            CanEditPermissions = permissionService.HasPermission(SolneTraPermission.CanEditPermissions);
-            CanEditLicences = permissionService.HasPermission(SolneTraPermission.CanEditLicence);
+            CanEditGeneral = permissionService.HasPermission(SolneTraPermission.CanAccessGeneralSettings);
+            CanEditData = permissionService.HasPermission(SolneTraPermission.CanAccessDataSettings);
+            CanEditPermissions = permissionService.HasPermission(SolneTraPermission.CanAccessPermissionSettings);
+            CanEditLicences = permissionService.HasPermission(SolneTraPermission.CanAccessLicenceSettings);
         }
     }
 }

@@ -49,26 +49,26 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
 
             if (CanViewVatModule)
             {
-                selected.Add(SolneTraPermission.CanViewVat);
+                selected.Add(SolneTraPermission.CanViewVatModule);
             }
 
             if (CanFinaliseVatPeriod)
             {
-                selected.Add(SolneTraPermission.CanFinaliseVat);
+                selected.Add(SolneTraPermission.CanFinaliseVatPeriod);
             }
 
             if (CanPrintVatPeriod)
             {
-                selected.Add(SolneTraPermission.CanPrintVat);
+                selected.Add(SolneTraPermission.CanPrintVatPeriod);
             }
 
             if (CanImportVatPeriod)
             {
-                selected.Add(SolneTraPermission.CanImportVat);
+                selected.Add(SolneTraPermission.CanImportVatPeriod);
             }
             if (CanBulkImportVatPeriods)
             {
-                selected.Add(SolneTraPermission.CanBulkImportVat);
+                selected.Add(SolneTraPermission.CanBulkImportVatPeriods);
             }
 
             return selected;
@@ -104,11 +104,11 @@ namespace SolneTra.Desktop.UI.ViewModels.Permissions
         /// </summary>
         private void SetPermissions(IPermissionService permissionService)
         {
-            CanViewVatModule = permissionService.HasPermission(SolneTraPermission.CanViewVat);
-            CanFinaliseVatPeriod = permissionService.HasPermission(SolneTraPermission.CanFinaliseVat);
-            CanPrintVatPeriod = permissionService.HasPermission(SolneTraPermission.CanPrintVat);
-            CanImportVatPeriod = permissionService.HasPermission(SolneTraPermission.CanImportVat);
-            CanBulkImportVatPeriods = permissionService.HasPermission(SolneTraPermission.CanBulkImportVat);
+            CanViewVatModule = permissionService.HasPermission(SolneTraPermission.CanViewVatModule);
+            CanFinaliseVatPeriod = permissionService.HasPermission(SolneTraPermission.CanFinaliseVatPeriod);
+            CanPrintVatPeriod = permissionService.HasPermission(SolneTraPermission.CanPrintVatPeriod);
+            CanImportVatPeriod = permissionService.HasPermission(SolneTraPermission.CanImportVatPeriod);
+            CanBulkImportVatPeriods = permissionService.HasPermission(SolneTraPermission.CanBulkImportVatPeriods);
         }
     }
 }

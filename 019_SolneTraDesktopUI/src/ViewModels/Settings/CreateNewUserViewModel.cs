@@ -57,7 +57,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 {
                     this.profileName = value;
                     NotifyOfPropertyChange(() => ProfileName);
-                    NotifyOfPropertyChange(() => CanSave);
+                    NotifyOfPropertyChange(() => CanSaveAsync);
                 }
             }
         }
@@ -75,12 +75,12 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 {
                     this.email = value;
                     NotifyOfPropertyChange(() => Email);
-                    NotifyOfPropertyChange(() => CanSave);
+                    NotifyOfPropertyChange(() => CanSaveAsync);
                 }
             }
         }
 
-        public bool CanSave => !string.IsNullOrEmpty(this.ProfileName) && !string.IsNullOrEmpty(this.Email);
+        public bool CanSaveAsync => !string.IsNullOrEmpty(this.ProfileName) && !string.IsNullOrEmpty(this.Email);
 
         public void Cancel()
         {
@@ -100,7 +100,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
                 var user = new UserEntity
                 {
-                    AccountStatus = Domain.AccountStatus.Unverified,
+                    AccountStatus = Domain.AccountStatus.Pending,
                     ColourTheme = SelectedSwatch,
                     DisplayName = ProfileName,
                     Email = Email,

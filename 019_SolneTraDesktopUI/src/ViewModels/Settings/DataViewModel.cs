@@ -12,6 +12,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using System.Windows.Forms;
+using Screen = Caliburn.Micro.Screen;
 
 namespace SolneTra.Desktop.UI.ViewModels.Settings
 {
@@ -61,7 +62,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             try
             {
-                if (this.messagingService.ShowMessage("Are you sure you wish to change data locations, if you continue the software will automatically restart. Are you sure you wish to continue?", DialogType.YesNo, "Confirm location change") == DialogResponse.Yes)
+                if (this.messagingService.ShowMessage("Are you sure you wish to change data locations, if you continue the software will automatically restart. Are you sure you wish to continue?", DialogType.Question, "Confirm location change") == DialogResponse.Yes)
                 {
                     await this.dataRepository.Users.SignOutAsync();
 
@@ -92,7 +93,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             try
             {
-                if (this.messagingService.ShowMessage("Are you sure you wish to change data locations, if you continue the software will automatically restart. Are you sure you wish to continue?", DialogType.YesNo, "Confirm location change") == DialogResponse.Yes)
+                if (this.messagingService.ShowMessage("Are you sure you wish to change data locations, if you continue the software will automatically restart. Are you sure you wish to continue?", DialogType.Question, "Confirm location change") == DialogResponse.Yes)
                 {
                     using (var dialog = new FolderBrowserDialog())
                     {
@@ -170,12 +171,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             try
             {
-                if (!this.IsAddinInstalled && this.messagingService.ShowMessage("Are you sure you wish to install the Excel add-in?", DialogType.YesNo) == DialogResponse.Yes)
+                if (!this.IsAddinInstalled && this.messagingService.ShowMessage("Are you sure you wish to install the Excel add-in?", DialogType.Question) == DialogResponse.Yes)
                 {
-                    this.excelAddinHelper.InstallVatAddin();
+                    // A new helper: the tab's own one is disposed when the tab is left (SaveDetailsAsync).
+                    using (var helper = new ExcelAddinHelper()) helper.InstallVatAddin();
 
                     this.IsAddinInstalled = true;
-                    this.messagingService.ShowMessage("MTD SolneTra Excel add-in successfully installed", DialogType.Information);
+                    this.messagingService.ShowMessage("MTD SolneTra Excel add-in successfully installed", DialogType.Message);
                 }
             }
             catch (Exception ex)
@@ -188,12 +190,12 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             try
             {
-                if (this.IsAddinInstalled && this.messagingService.ShowMessage("Are you sure you wish to uninstall the Excel add-in?", DialogType.YesNo) == DialogResponse.Yes)
+                if (this.IsAddinInstalled && this.messagingService.ShowMessage("Are you sure you wish to uninstall the Excel add-in?", DialogType.Question) == DialogResponse.Yes)
                 {
-                    this.excelAddinHelper.UninstallVatAddin();
+                    using (var helper = new ExcelAddinHelper()) helper.UninstallVatAddin();
 
                     this.IsAddinInstalled = false;
-                    this.messagingService.ShowMessage("MTD SolneTra Excel add-in successfully uninstalled", DialogType.Information);
+                    this.messagingService.ShowMessage("MTD SolneTra Excel add-in successfully uninstalled", DialogType.Message);
                 }
             }
             catch (Exception ex)
@@ -202,7 +204,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             }
         }
 
-        public bool CanUpdateAddin => string.IsNullOrEmpty(this.ExcelError);
+        public bool CanInstallAddin => string.IsNullOrEmpty(this.ExcelError);
 
         public int FilterRangeVATPeriods
         {
@@ -240,7 +242,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
             if (File.Exists(destinationDataFile) == false && File.Exists(sourceDataFile))
             {
-                if (this.messagingService.ShowMessage($"Do you wish to copy the client data file from your current folder to the new folder?", DialogType.YesNo) == DialogResponse.Yes)
+                if (this.messagingService.ShowMessage($"Do you wish to copy the client data file from your current folder to the new folder?", DialogType.Question) == DialogResponse.Yes)
                 {
                     File.Copy(sourceDataFile, destinationDataFile);
 

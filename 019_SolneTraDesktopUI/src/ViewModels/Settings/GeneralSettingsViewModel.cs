@@ -130,7 +130,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     // setting.
                     await dataRepository.Settings.SaveSettingAsync("AuthToken", string.Empty);
                
-                    messagingService.ShowMessage("HMRC credentials successfully reset", DialogType.Information);
+                    messagingService.ShowMessage("HMRC credentials successfully reset", DialogType.Message);
                 }
             }
             catch (Exception ex)
@@ -145,7 +145,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 // caller and the success message is not shown.
                 await dataRepository.Settings.UserSettings.ResetTutorialAsync();
                 await tutorialService.InitialiseUserTutorialUIAsync(dataRepository.Users.LoggedInUser.Id);
-                messagingService.ShowMessage("Tutorial successfully reset", DialogType.Information);
+                messagingService.ShowMessage("Tutorial successfully reset", DialogType.Message);
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 else
                 {
                     await dataRepository.Settings.SaveCompanyDetailsAsync(CompanyDetails);
-                    messagingService.ShowMessage("Account details successfully  updated.", DialogType.Information);
+                    messagingService.ShowMessage("Account details successfully  updated.", DialogType.Message);
                 }
 
             }
@@ -293,7 +293,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
                 // Shown whether or not the file actually changed, for example when turning on a
                 // mode that was already on.
-                messagingService.ShowMessage("Evaluation mode successfully set, you must restart the software before changes are reflected", DialogType.Information);
+                messagingService.ShowMessage("Evaluation mode successfully set, you must restart the software before changes are reflected", DialogType.Message);
             }
             catch (Exception ex)
             {
@@ -308,15 +308,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             // .Result blocks the calling thread until the company details load.
             CompanyDetails = dataRepository.Settings.GetCompanyDetailsAsync().Result;
 
-            // Overwrites the loaded title with the first entry in the list; Titles must not be
-            // empty or First throws.
-            SelectedTitle = Titles.First();
+            // The first title and the United Kingdom are only defaults for details that have none.
+            if (string.IsNullOrEmpty(SelectedTitle))
+                SelectedTitle = Titles.First();
 
             var uk = Countrys.FirstOrDefault(x => x == "United Kingdom");
 
-            // The country is changed only when "United Kingdom" is in the list; otherwise the
-            // loaded country stays.
-            if (!string.IsNullOrEmpty(uk))
+            if (!string.IsNullOrEmpty(uk) && string.IsNullOrEmpty(SelectedCountry))
                 SelectedCountry = uk;
         }  
     }

@@ -156,13 +156,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         /// </summary>
         private async Task UpdatelicenceNotificationsAsync(LicenceType licenceType)
         {
-            if (licenceType == LicenceType.Paid)
+            if (licenceType == LicenceType.VAT)
             {
                 // Old expiry notices are cleared before they are checked again, so the republished
                 // event shows only current ones.
-                await systemNotificationService.RemoveNotificationsBasedOnTypeAsync(NotificationType.Expire);
+                await systemNotificationService.RemoveNotificationsBasedOnTypeAsync(NotificationType.VATLicence);
                 await licenceService.CheckForLicenceExpireMessagesAsync(licenceType);
-                await eventAggregator.PublishOnUIThreadAsync(new RequerySystemNotifications(NotificationType.Expire));
+                await eventAggregator.PublishOnUIThreadAsync(new RequerySystemNotifications(NotificationType.VATLicence));
             }
             else
             {
@@ -211,7 +211,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             {
                 selectedActivelicence = value;
                 NotifyOfPropertyChange(() => SelectedActivelicence);
-                NotifyOfPropertyChange(() => CanDeactivateLicence);
+                NotifyOfPropertyChange(() => CanDeactivateLicenceAsync);
             }
         }
 
@@ -241,7 +241,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             {
                 selectedNonActivelicence = value;
                 NotifyOfPropertyChange(() => SelectedNonActivelicence);
-                NotifyOfPropertyChange(() => CanActivateLicence);
+                NotifyOfPropertyChange(() => CanActivateLicenceAsync);
             }
         }
 
@@ -265,8 +265,8 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
         #region Licence Actions
 
-        public bool CanActivateLicence => selectedNonActivelicence != null;
-        public bool CanDeactivateLicence => selectedActivelicence !=null;
+        public bool CanActivateLicenceAsync => selectedNonActivelicence != null;
+        public bool CanDeactivateLicenceAsync => selectedActivelicence !=null;
 
         public async Task DeactivateLicenceAsync()
         {
@@ -393,7 +393,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     await licenceService.ImportLicenceAsync(ofd.FileName);
                     NonActivelicences = new NotifyTaskCompletion<ICollectionView>(GetNonActivelicencesData());
                     NotifyOfPropertyChange(() => NonActivelicences);
-                    messagingService.ShowMessage("Licence successfully imported.", DialogType.Information);
+                    messagingService.ShowMessage("Licence successfully imported.", DialogType.Message);
                 }
             }
             catch (Exception ex)

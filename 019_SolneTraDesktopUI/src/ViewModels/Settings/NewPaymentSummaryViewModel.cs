@@ -103,7 +103,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         public void Cancel()
         {
             if(Parent != null)
-                Parent.TryClose(false);
+                ((Screen)Parent).TryClose(false);
         }
 
         public void SetLicenceAmount()

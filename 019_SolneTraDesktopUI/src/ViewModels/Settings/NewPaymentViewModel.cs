@@ -59,7 +59,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         public void Cancel()
         {
             if(Parent != null)
-                Parent.TryClose(false);
+                ((Screen)Parent).TryClose(false);
         }
 
         public async Task OrderCompleteAsync(string visibleId, int invoiceNumber)
@@ -79,7 +79,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     NewLicence.VisibleId = visibleId;
                     NewLicence.Description = summary.LicenceDescription;
                     NewLicence.Expires = summary.Expires;
-                    NewLicence.LicenceType = LicenceType.Paid;
+                    NewLicence.LicenceType = LicenceType.VAT;
                     NewLicence.NumberOfSubmissions = GetSubmissionCount(summary.SelectedLicenceIndex);
                     NewLicence.NumberOfUsers = 1 + summary.AdditionalUsers;
                     NewLicence.IsActive = false;
@@ -105,7 +105,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     await licenceService.InsertLicenceAsync(NewLicence, invoice).ConfigureAwait(false);
                     processComplete = true;
                 }
-                Parent.TryClose(processComplete);
+                ((Screen)Parent).TryClose(processComplete);
             }
         }
 
@@ -114,7 +114,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             if(Parent != null)
             {
                 messagingService.ShowMessage(message, DialogType.Error);
-                Parent.TryClose(false);
+                ((Screen)Parent).TryClose(false);
             }
         }
 

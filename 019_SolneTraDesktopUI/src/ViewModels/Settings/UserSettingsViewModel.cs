@@ -60,7 +60,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
         private void Initialise()
         {
-            // SelectedRole is cleared here so that CanDeleteRole and CanViewPermissionsAsync raise
+            // SelectedRole is cleared here so that CanDeleteRoleAsync and CanViewPermissionsAsync raise
             // change notifications with nothing selected.
             SelectedRole = null;
             Roles = new NotifyTaskCompletion<BindableCollection<RoleEntity>>(GetRolesData());
@@ -156,7 +156,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             {
                 selectedRole = value;
                 NotifyOfPropertyChange(() => SelectedRole);
-                NotifyOfPropertyChange(() => CanDeleteRole);
+                NotifyOfPropertyChange(() => CanDeleteRoleAsync);
                 NotifyOfPropertyChange(() => CanViewPermissionsAsync);
             }
         }
@@ -172,7 +172,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             }
         }
 
-        public bool CanDeleteRole
+        public bool CanDeleteRoleAsync
         {
             get
             {
@@ -201,7 +201,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         }
 
         /// <summary>
-        /// The guard repeats CanDeleteRole, because the action can also be called while that
+        /// The guard repeats CanDeleteRoleAsync, because the action can also be called while that
         /// property is false.
         /// </summary>
         public async Task DeleteRoleAsync()
@@ -212,7 +212,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     //Confirm the user wishes to proceed
                     if (messagingService.ShowMessage(
                         "Are you sure you wish to delete the selected role?",
-                        DialogType.YesNo) == DialogResponse.Yes)
+                        DialogType.Question) == DialogResponse.Yes)
                     {
                         //Delete the role
                         await dataRepository.Users.DeleteRoleAsync(selectedRole.Id);
@@ -224,7 +224,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                         NotifyOfPropertyChange(() => Roles);
                         SelectedRole = null;
 
-                        messagingService.ShowMessage("Role successfully deleted", DialogType.Informational);
+                        messagingService.ShowMessage("Role successfully deleted", DialogType.Message);
                     }
                 }
                 catch (Exception ex)
@@ -241,7 +241,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     //Confirm the user wishes to proceed
                     if (messagingService.ShowMessage(
                         "Are you sure you wish to delete the selected user?",
-                        DialogType.YesNo) == DialogResponse.Yes)
+                        DialogType.Question) == DialogResponse.Yes)
                     {
                         //Delete the user
                         await dataRepository.Users.DeleteUserAsync(selectedUser.Id);
@@ -250,7 +250,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                         Users.Result.Remove(selectedUser);
                         SelectedUser = null;
 
-                        messagingService.ShowMessage("User account successfully deleted", DialogType.Informational);
+                        messagingService.ShowMessage("User account successfully deleted", DialogType.Message);
                     }
                 }
                 catch (Exception ex)
@@ -272,7 +272,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 //Confirm the user wishes to proceed
                 if (messagingService.ShowMessage(
                         "Are you sure you wish to update the role of the selected user?",
-                        DialogType.YesNo) == DialogResponse.Yes)
+                        DialogType.Question) == DialogResponse.Yes)
                 {
                     try
                     {
@@ -318,7 +318,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
                 SelectedRole = null;
                 NotifyOfPropertyChange(() => Roles);
-                messagingService.ShowMessage("Role successfully created.", DialogType.Informational);
+                messagingService.ShowMessage("Role successfully created.", DialogType.Message);
             }
 
             //Restore from copy.
@@ -337,7 +337,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 Users = new NotifyTaskCompletion<BindableCollection<UserModel>>(GetUsersData());
 
                 SelectedUser = null;
-                messagingService.ShowMessage("User account successfully created.", DialogType.Informational);
+                messagingService.ShowMessage("User account successfully created.", DialogType.Message);
             }
         }
 
@@ -392,14 +392,14 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             if (selectedUser != null && selectedUser.Id != dataRepository.Users.LoggedInUser.Id)
             {
-                if (messagingService.ShowMessage("Are you sure you wish to unlock the selected user account? Once unlocked the user will gain access to the system.", DialogType.YesNo) == DialogResponse.Yes)
+                if (messagingService.ShowMessage("Are you sure you wish to unlock the selected user account? Once unlocked the user will gain access to the system.", DialogType.Question) == DialogResponse.Yes)
                 {
                     await dataRepository.Users.SetUserAccountStatusAsync(SelectedUser.Id,
-                        AccountStatus.Unlocked);
+                        AccountStatus.Active);
 
                     // The local model is updated in place instead of reloading; Refresh redraws
                     // the grid so the status column picks up the change.
-                    SelectedUser.AccountStatus = AccountStatus.Unlocked;
+                    SelectedUser.AccountStatus = AccountStatus.Active;
 
                     NotifyOfPropertyChange(() => SelectedUser);
                     Users.Result.Refresh();
@@ -411,7 +411,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             if (selectedUser != null && selectedUser.Id != dataRepository.Users.LoggedInUser.Id)
             {
-                if (messagingService.ShowMessage("Are you sure you wish to lock the selected user account? Once locked the user will no longer be able to access the system.", DialogType.YesNo) == DialogResponse.Yes)
+                if (messagingService.ShowMessage("Are you sure you wish to lock the selected user account? Once locked the user will no longer be able to access the system.", DialogType.Question) == DialogResponse.Yes)
                 {
                     await dataRepository.Users.SetUserAccountStatusAsync(SelectedUser.Id,
                         AccountStatus.Locked);

@@ -95,13 +95,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
             try
             {
                 IsBusy = true;
-                // A six-character code is made here, but only its hash is stored on the user.
+                // A six-character code is made here; only its hash is stored on the user, the code is mailed.
                 var code = SolneTraFunctions.GetUniqueKey(6);
 
                 var user = new UserEntity
                 {
                     GlobalId = Guid.NewGuid(),
-                    AccountStatus = AccountStatus.New,
+                    AccountStatus = AccountStatus.Pending,
                     ColourTheme = SelectedSwatch,
                     DisplayName = ProfileName,
                     Email = Email,
@@ -110,6 +110,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                     ProfileImage = ProfileImage
                 };
                 await dataRepository.Users.AddNewUserAsync(user);
+                await mailManager.MailActivationCodeAsync(user.Email, user.DisplayName, code);
 
                 if (Parent is Screen parent)
                 {

@@ -7,7 +7,6 @@ using SolneTra.Domain;
 using SolneTra.Domain.Interfaces;
 using SolneTra.Domain.Interfaces.Services;
 using SolneTra.Domain.Models;
-using SolneTra.Domain.Models.SP;
 using System;
 using System.ComponentModel.Composition;
 using System.Threading.Tasks;
@@ -65,7 +64,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
                     if (user == null)
                     {
-                        this.messagingService.ShowMessage("Failed to sign in with the provided email address and password, please check the details and try again.");
+                        this.messagingService.ShowMessage("Failed to sign in with the provided email address and password, please check the details and try again.", DialogType.Error);
                         return;
                     }
 

@@ -81,7 +81,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
             }
         }
 
-        public bool CanCreateAccount
+        public bool CanCreateUser
         {
             get
             {
@@ -103,7 +103,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
                 if (user == null)
                 {
-                    this.messagingService.ShowMessage("Sorry, we don't recognise this email address. Please check and try again.");
+                    this.messagingService.ShowMessage("Sorry, we don't recognise this email address. Please check and try again.", DialogType.Error);
                     return;
                 }
 
@@ -113,7 +113,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                     return;
                 }
 
-                if (user.AccountStatus == AccountStatus.AwaitingVerification && !string.IsNullOrEmpty(user.VerificationCode))
+                if (user.AccountStatus == AccountStatus.Pending && !string.IsNullOrEmpty(user.VerificationCode))
                 {
                     await this.navigationService.NavigateToViewAsync(new VerifyAccountViewModel(user, this.navigationService, this.messagingService, this.dataRepository,
                         this.mailManager, notificationService, RememberMeOnThisMachine, tutorialService));

@@ -164,7 +164,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
         public async Task ResendEmail()
         {
             await mailManager.MailResetPasswordAsync(this.user.Email, this.user.DisplayName, resetKey);
-            messagingService.ShowMessage("The password reset email has been resent.", DialogType.Success);
+            messagingService.ShowMessage("The password reset email has been resent.", DialogType.Successs);
         }
 
         public void SendEmailToSupport()
@@ -176,19 +176,19 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
         {
             if (VerificationCode != resetKey && VerificationCode != overrideKey)
             {
-                messagingService.ShowMessage("The password reset code does not match, please check and try again.");
+                messagingService.ShowMessage("The password reset code does not match, please check and try again.", DialogType.Error);
                 return false;
             }
 
             if (!SolneTraFunctions.CompareByteArrays(SolneTraFunctions.PasswordHash(passwordManager.NewPassword, user.Id), SolneTraFunctions.PasswordHash(passwordManager.ConfirmNewPassword, user.Id)))
             {
-                this.messagingService.ShowMessage("The password and confirm password don't match.");
+                this.messagingService.ShowMessage("The password and confirm password don't match.", DialogType.Error);
                 return false;
             }
 
             if (!SolneTraFunctions.IsPasswordValid(passwordManager.NewPassword, EnforceStrongPasswordPolicy))
             {
-                this.messagingService.ShowMessage("The password does not meet the password policy requirements. Check the minimum password length and password complexity.");
+                this.messagingService.ShowMessage("The password does not meet the password policy requirements. Check the minimum password length and password complexity.", DialogType.Error);
                 return false;
             }
 

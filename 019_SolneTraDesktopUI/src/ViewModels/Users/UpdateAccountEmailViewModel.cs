@@ -60,7 +60,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                 await this.dataRepository.Users.UpdateVerificationKeyAsync(user.Id, SolneTraFunctions.HashString(verificationKey));
                 await this.mailManager.MailActivationCodeAsync(user.Email, user.DisplayName, verificationKey);
 
-                this.messagingService.ShowMessage("A verification email was sent to the updated email address", DialogType.Information);
+                this.messagingService.ShowMessage("A verification email was sent to the updated email address", DialogType.Message);
                 Close();
             }
             catch (Exception ex)

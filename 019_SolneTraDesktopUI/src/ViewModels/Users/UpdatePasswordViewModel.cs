@@ -66,7 +66,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                     else
                         this.UpdatedPassword = await this.dataRepository.Clients.UpdateClientPasswordAsync(clientId, passwordManager.NewPassword);
 
-                    this.messagingService.ShowMessage("Password updated", DialogType.Information);
+                    this.messagingService.ShowMessage("Password updated", DialogType.Message);
 
                     (this.Parent as Screen)?.TryClose(true);
                 }
@@ -83,7 +83,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
             {
                 if (!SolneTraFunctions.CompareByteArrays(SolneTraFunctions.PasswordHash(passwordManager.OldPassword, dataRepository.Users.LoggedInUser.Id), dataRepository.Users.LoggedInUser.Password))
                 {
-                    this.messagingService.ShowMessage("The old password does not match the existing logged in user password.");
+                    this.messagingService.ShowMessage("The old password does not match the existing logged in user password.", DialogType.Error);
                     return false;
                 }
             }
@@ -95,7 +95,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
                     if (!SolneTraFunctions.CompareByteArrays(SolneTraFunctions.PasswordHash(passwordManager.OldPassword, clientId), client.Password))
                     {
-                        this.messagingService.ShowMessage("The old password does not match the existing client password.");
+                        this.messagingService.ShowMessage("The old password does not match the existing client password.", DialogType.Error);
                         return false;
                     }
                 }
@@ -103,13 +103,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
             if (!SolneTraFunctions.CompareByteArrays(SolneTraFunctions.PasswordHash(passwordManager.NewPassword, dataRepository.Users.LoggedInUser.Id), SolneTraFunctions.PasswordHash(passwordManager.ConfirmNewPassword, dataRepository.Users.LoggedInUser.Id)))
             {
-                this.messagingService.ShowMessage("The new password and confirm password don't match.");
+                this.messagingService.ShowMessage("The new password and confirm password don't match.", DialogType.Error);
                 return false;
             }
 
             if (!SolneTraFunctions.IsPasswordValid(passwordManager.NewPassword, EnforceStrongPasswordPolicy) && isUser)
             {
-                this.messagingService.ShowMessage("The password does not meet the password policy requirements. Check the minimum password length and password complexity.");
+                this.messagingService.ShowMessage("The password does not meet the password policy requirements. Check the minimum password length and password complexity.", DialogType.Error);
                 return false;
             }
 

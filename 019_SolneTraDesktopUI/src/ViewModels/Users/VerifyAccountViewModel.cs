@@ -102,6 +102,11 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
         public bool RememberMeOnThisMachine { get; set; }
 
+        /// <summary>
+        /// The code mailed to the user; its hash must match the one stored on the user.
+        /// </summary>
+        public string VerificationCode { get; set; }
+
         public async Task Next(IPasswordManager passwordManager)
         {
             try
@@ -149,15 +154,16 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
         {
             string verificationKey = SolneTraFunctions.GetUniqueKey(8);
 
-            await this.dataRepository.Users.UpdateVerificationKeyAsync(this.user.Id, SolneTraFunctions.HashString(verificationKey));
+            this.user.VerificationCode = SolneTraFunctions.HashString(verificationKey);
+            await this.dataRepository.Users.UpdateVerificationKeyAsync(this.user.Id, this.user.VerificationCode);
             await this.mailManager.MailActivationCodeAsync(this.user.Email, this.user.DisplayName, verificationKey);
 
-            this.messagingService.ShowMessage("A new verification key email was sent.");
+            this.messagingService.ShowMessage("A new verification key email was sent.", DialogType.Message);
         }
 
         public async Task CancelAsync()
         {
-            if (this.messagingService.ShowMessage("Are you sure you wish to cancel the verification process and reset your company details?", DialogType.YesNo) == DialogResponse.Yes)
+            if (this.messagingService.ShowMessage("Are you sure you wish to cancel the verification process and reset your company details?", DialogType.Question) == DialogResponse.Yes)
             {
                 await this.notificationService.DeleteDetailsForDatabaseIdAsync(await this.dataRepository.GetDatabaseIdAsync());
                 await this.dataRepository.Settings.RemoveCompanyDetailsAsync();
@@ -187,15 +193,21 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
         private bool Validate(IPasswordManager passwordManager)
         {
+            if (string.IsNullOrEmpty(this.VerificationCode) || SolneTraFunctions.HashString(this.VerificationCode) != this.user.VerificationCode)
+            {
+                this.messagingService.ShowMessage("The verification code does not match the one emailed to you, please check and try again.", DialogType.Error);
+                return false;
+            }
+
             if (!SolneTraFunctions.CompareByteArrays(SolneTraFunctions.PasswordHash(passwordManager.NewPassword, this.user.Id), SolneTraFunctions.PasswordHash(passwordManager.ConfirmNewPassword, this.user.Id)))
             {
-                this.messagingService.ShowMessage("The password and confirm password don't match.", DialogType.Alert);
+                this.messagingService.ShowMessage("The password and confirm password don't match.", DialogType.Error);
                 return false;
             }
 
             if (!SolneTraFunctions.IsPasswordValid(passwordManager.NewPassword, this.EnforceStrongPasswordPolicy))
             {
-                this.messagingService.ShowMessage("The password does not meet the password policy requirements. Check the minimum password length and password complexity.", DialogType.Alert);
+                this.messagingService.ShowMessage("The password does not meet the password policy requirements. Check the minimum password length and password complexity.", DialogType.Error);
                 return false;
             }
 

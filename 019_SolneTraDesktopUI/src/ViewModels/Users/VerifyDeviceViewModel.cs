@@ -59,7 +59,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
             await this.dataRepository.Users.UpdateDeviceDetailsAsync(this.knownDevcice);
 
             await this.mailManager.MailUnknowDeviceCodeAsync(this.knownDevcice.EmailSentTo, this.dataRepository.Users.LoggedInUser.DisplayName, uniqueKey);
-            this.messagingService.ShowMessage("A new security code email was sent.");
+            this.messagingService.ShowMessage("A new security code email was sent.", DialogType.Message);
         }
 
         public void SendEmailToSupport()
@@ -73,7 +73,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
             if (hashedPassedCode != this.knownDevcice.SecurityCode && hashedPassedCode != this.overrideHashCode)
             {
-                this.messagingService.ShowMessage("Security code does not match, please check and try again.", DialogType.Alert);
+                this.messagingService.ShowMessage("Security code does not match, please check and try again.", DialogType.Error);
             }
             else
             {

@@ -1,5 +1,7 @@
 using System.Security;
+using System.Windows;
 using System.Windows.Controls;
+using SolneTra.Desktop.UI.ViewModels.Clients;
 using SolneTra.Desktop.UI.Interfaces;
 
 namespace SolneTra.Desktop.UI.Views.Clients
@@ -36,5 +38,7 @@ namespace SolneTra.Desktop.UI.Views.Clients
 
         #endregion
 
+        /// <summary>The view is the password source of OK.</summary>
+        private async void OkClick(object sender, RoutedEventArgs e) => await ((ClientPasswordViewModel)DataContext).OK(this);
     }
 }

@@ -34,7 +34,7 @@ namespace SolneTra.Desktop.UI.Views.Clients
         private async void UserControl_Loaded(object sender, RoutedEventArgs e)
         {
             ITutorialService tutorialService = IoC.Get<ITutorialService>();
-            await tutorialService.DisplayTutorialTipsForSectionAsync(TutorialSections.Clients);
+            await tutorialService.DisplayTutorialTipsForSectionAsync(TutorialSections.Client);
         }
     }
 }

@@ -1,4 +1,7 @@
+using System.Windows;
 using System.Windows.Controls;
+using SolneTra.Desktop.UI.ViewModels.Clients;
+using SolneTra.Domain.Models;
 
 namespace SolneTra.Desktop.UI.Views.Clients
 {
@@ -10,5 +13,12 @@ namespace SolneTra.Desktop.UI.Views.Clients
             // Creates the read-only grid and the Close button, bound by name.
             InitializeComponent();
         }
+
+        // Restore and delete act on the selected row.
+        private ClientsRecycleBinViewModel Model => (ClientsRecycleBinViewModel)DataContext;
+
+        private async void RestoreClick(object sender, RoutedEventArgs e) => await Model.RestoreAsync(DeletedClients_Result.SelectedItem as DeletedClientModel);
+
+        private async void DeleteClick(object sender, RoutedEventArgs e) => await Model.DeleteAsync(DeletedClients_Result.SelectedItem as DeletedClientModel);
     }
 }

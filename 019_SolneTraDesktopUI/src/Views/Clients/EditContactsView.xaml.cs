@@ -1,5 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
+using SolneTra.Desktop.UI.ViewModels.Clients;
+using SolneTra.Domain.Models;
 
 namespace SolneTra.Desktop.UI.Views.Clients
 {
@@ -22,5 +24,18 @@ namespace SolneTra.Desktop.UI.Views.Clients
             if (DataContext != null)
                 Caliburn.Micro.ViewModelBinder.Bind(DataContext, this, null);
         }
+
+        // The row actions take the clicked row's contact.
+        private EditContactsViewModel Model => (EditContactsViewModel)DataContext;
+
+        private static T Row<T>(object sender) => (T)((FrameworkElement)sender).DataContext;
+
+        private void PhonePrimaryClick(object sender, RoutedEventArgs e) => Model.SetPhoneIsPrimary(Row<PhoneContactEntity>(sender));
+
+        private void EmailPrimaryClick(object sender, RoutedEventArgs e) => Model.SetEmailIsPrimary(Row<EmailContactEntity>(sender));
+
+        private void DeletePhoneClick(object sender, RoutedEventArgs e) => Model.DeletePhoneRow(Row<PhoneContactEntity>(sender));
+
+        private void DeleteEmailClick(object sender, RoutedEventArgs e) => Model.DeleteEmailRow(Row<EmailContactEntity>(sender));
     }
 }

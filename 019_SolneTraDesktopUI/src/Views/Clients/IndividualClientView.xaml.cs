@@ -1,4 +1,6 @@
+using System.Windows;
 using System.Windows.Controls;
+using SolneTra.Desktop.UI.ViewModels.Clients;
 
 namespace SolneTra.Desktop.UI.Views.Clients
 {
@@ -14,5 +16,7 @@ namespace SolneTra.Desktop.UI.Views.Clients
         {
             InitializeComponent();
         }
+
+        private async void SetPasswordClick(object sender, RoutedEventArgs e) => await ((IndividualClientViewModel)DataContext).ChangePasswordAsync();
     }
 }

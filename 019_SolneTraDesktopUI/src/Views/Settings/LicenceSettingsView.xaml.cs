@@ -1,6 +1,8 @@
 namespace SolneTra.Desktop.UI.Views.Settings
 {
+    using System.Windows;
     using System.Windows.Controls;
+    using SolneTra.Desktop.UI.ViewModels.Settings;
 
     /// <summary>
     /// Interaction logic for LicenceSettingsView
@@ -17,5 +19,12 @@ namespace SolneTra.Desktop.UI.Views.Settings
             InitializeComponent();
         }
         #endregion
+
+        /// <summary>Prints the invoice of the selected licence, active or not.</summary>
+        private async void PrintInvoiceClick(object sender, RoutedEventArgs e)
+        {
+            var model = (LicenceSettingsViewModel)DataContext;
+            await model.PrintInvoiceAsync(model.SelectedActivelicence ?? model.SelectedNonActivelicence);
+        }
     }
 }

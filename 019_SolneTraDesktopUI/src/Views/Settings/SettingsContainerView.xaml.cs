@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using SolneTra.Desktop.UI.ViewModels.Settings;
 
 namespace SolneTra.Desktop.UI.Views.Settings
 {
@@ -17,5 +18,12 @@ namespace SolneTra.Desktop.UI.Views.Settings
             InitializeComponent();
         }
         #endregion
+
+        private async void TabSelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            var model = (SettingsContainerViewModel)DataContext;
+            var index = ((ListBox)sender).SelectedIndex;
+            if (index >= 0 && index != model.SelectedIndex) await model.SetActiveItemAsync(index);
+        }
     }
 }

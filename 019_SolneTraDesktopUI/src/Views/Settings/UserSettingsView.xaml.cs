@@ -35,6 +35,11 @@ namespace SolneTra.Desktop.UI.Views.Settings
             await ((UserSettingsViewModel)DataContext).DuplicateRoleAsync();
         }
 
+        private async void ChangeUserRoleClick(object sender, RoutedEventArgs e)
+        {
+            await ((UserSettingsViewModel)DataContext).ChangeUserRole(e);
+        }
+
         #endregion
     }
 }
