@@ -211,7 +211,7 @@ namespace SolneTra.Data
                 var activeLicence = await context.Licences.FirstOrDefaultAsync(x => x.LicenceType == licenceType && x.IsActive).ConfigureAwait(false);
                 if (activeLicence != null)
                 {
-                    if (!context.LicenceSubmissions.Any(x => x.ClientId == clientId))
+                    if (!context.LicenceSubmissions.Any(x => x.ClientId == clientId && x.LicenceId == activeLicence.Id))
                     {
                         context.LicenceSubmissions.Add(new LicenceSubmissionEntity
                         {

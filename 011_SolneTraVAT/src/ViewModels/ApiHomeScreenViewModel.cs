@@ -24,6 +24,7 @@ namespace SolneTra.VAT.ViewModels
         private readonly IPermissionService permissionService;
         private readonly ITutorialService tutorialService;
         private readonly IDataRepository dataRepository;
+        private readonly IScreenNavigationService screenNavigationService;
 
         [ImportingConstructor]
         public ApiHomeScreenViewModel([ImportMany(typeof(IVatImportSummaryService))]IEnumerable<IVatImportSummaryService> importServices,
@@ -35,6 +36,7 @@ namespace SolneTra.VAT.ViewModels
             this.permissionService = permissionService;
             this.tutorialService = tutorialService;
             this.dataRepository = dataRepository;
+            this.screenNavigationService = screenNavigationService;
 
             // Both child view models are built here rather than imported, and each gets a callback
             // that switches this conductor to the other screen.
@@ -98,6 +100,11 @@ namespace SolneTra.VAT.ViewModels
             // Not awaited, so the summary screen is shown without waiting for the tips.
             tutorialService.DisplayTutorialTipsForSectionAsync(Common.UI.Interfaces.TutorialSections.Client, 0);
         }
+
+        /// <summary>
+        /// Switches the client summary to the Submissions module, with no submission selected.
+        /// </summary>
+        public Task Submissions() => screenNavigationService.NavigateToViewAsync(ModuleType.Submission, 0);
 
         public async Task DisplayPeriodDetails()
         {

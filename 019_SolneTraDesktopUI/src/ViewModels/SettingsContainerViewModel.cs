@@ -21,6 +21,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         private readonly List<ISettingTab> items;
         private readonly ILogger logger;
 
+        /// <summary>The permission each tab needs, by TabId; the payment history goes with the licence tab.</summary>
+        private static readonly SolneTraPermission[] TabPermissions =
+        {
+            SolneTraPermission.CanAccessGeneralSettings, SolneTraPermission.CanAccessDataSettings, SolneTraPermission.CanAccessPermissionSettings,
+            SolneTraPermission.CanAccessLicenceSettings, SolneTraPermission.CanAccessLicenceSettings
+        };
+
         [ImportingConstructor]
         public SettingsContainerViewModel([ImportMany(typeof(ISettingTab))] IEnumerable<ISettingTab> items, IPermissionService permissionService, IScreenNavigationService screenNavigationService, ILogger logger)
         {
@@ -57,6 +64,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         public async Task SetActiveItemAsync(int index)
         {
             logger.Info("In SetActiveItemAsync");
+            // The view's tab list offers every tab: a tab the user's role does not allow is refused
+            // and the list set back to the tab shown.
+            if (!permissionService.HasPermission(TabPermissions[index]))
+            {
+                NotifyOfPropertyChange(() => SelectedIndex);
+                return;
+            }
             if(ActiveItem != null)
             {
                 await ((ISettingTab)ActiveItem).SaveDetailsAsync();

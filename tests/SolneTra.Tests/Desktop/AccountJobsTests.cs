@@ -16,6 +16,7 @@ namespace SolneTra.Tests.Desktop
     /// that needs WPF, which Mono lacks: the colour theme (ColourThemeHelper), the tutorial and the home
     /// screen. What those steps would start from (the account active, the user signed in) is checked instead.
     /// </summary>
+    [Collection("Database")]
     public class AccountJobsTests : DesktopTest
     {
         private const string ClerkEmail = "clerk@practice.example";

@@ -17,6 +17,7 @@ using Xunit;
 namespace SolneTra.Tests.Desktop
 {
     /// <summary>Help and feedback, the move from the old VSP data, the evaluation screen and the bulk import history.</summary>
+    [Collection("Database")]
     public class HelpMigrationBulkTests : DesktopTest
     {
         [Fact]

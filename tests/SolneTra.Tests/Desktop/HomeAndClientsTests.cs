@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using Microsoft.Win32;
 using SolneTra.Common.UI.Interfaces;
 using SolneTra.Desktop.UI.ViewModels;
@@ -17,6 +18,7 @@ namespace SolneTra.Tests.Desktop
     /// individual client dialogs, the client summary and the recent list hold WPF types (ListCollectionView,
     /// DrawingImage) and are followed through the code instead.
     /// </summary>
+    [Collection("Database")]
     public class HomeAndClientsTests : DesktopTest
     {
         /// <summary>Excel's per-user key, made for a test in Mono's registry when this machine has none.</summary>
@@ -66,6 +68,21 @@ namespace SolneTra.Tests.Desktop
             Assert.Null(window.DialogResult);
             await ask.OK(new Passwords("Open#2"));
             Assert.True(window.DialogResult);
+        }
+
+        /// <summary>The bin as the home screen's "Deleted clients" opens it; restoring also adds a tile to the home list, which holds WPF types.</summary>
+        [Fact]
+        public async Task RecycleBin_SoftDeletedClientListedThenDeletedForGoodOnYes()
+        {
+            await SignInOwnerAsync();
+            var client = await Data.Clients.SaveClientDetailsAsync(Business("Acme Ltd", "123456789"));
+            await Data.Clients.DeleteClientSoftAsync(client.Id);
+            var bin = new ClientsRecycleBinViewModel(Data, null, Messages, new SolneTra.Common.UI.Logger());
+            ScreenExtensions.TryActivate(bin);
+            await bin.DeleteAsync(Assert.Single(await bin.DeletedClients.Task));
+            Assert.Equal(DialogType.Question, LastMessage.Type);
+            Assert.Empty(bin.DeletedClients.Result);
+            Assert.Empty(await Data.Clients.GetDeletedClientsAsync());
         }
 
         [Fact]

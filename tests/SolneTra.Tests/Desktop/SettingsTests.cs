@@ -19,6 +19,7 @@ namespace SolneTra.Tests.Desktop
     /// WPF CollectionViewSource and is left out here; its purchase dialog is run as the tab opens it.
     /// Tab 2 (users and roles) is not composed under Mono either; it is built by hand.
     /// </summary>
+    [Collection("Database")]
     public class SettingsTests : DesktopTest
     {
         private const string ClerkEmail = "clerk@practice.example";
@@ -53,6 +54,17 @@ namespace SolneTra.Tests.Desktop
             Assert.Equal("vat@practice.example", Data.Settings.SystemEmailAddress);
             await general.ResetHMRCAuthorisationAsync();
             Assert.Equal(string.Empty, Data.Settings.AuthToken);
+        }
+
+        [Fact]
+        public async Task Settings_TabListRefusesATabTheRoleDoesNotAllow()
+        {
+            await Data.Users.SaveRoleDetailsAsync(0, "Clerk", "General settings only", new[] { SolneTraPermission.CanAccessGeneralSettings });
+            await AddActiveUserAsync(ClerkEmail, "Carl Clerk", (await Data.Users.GetAllRolesAsync()).Single(r => r.Name == "Clerk").Id);
+            await Data.Users.SignInAsync(ClerkEmail, Secure("Secret#1"), Environment.MachineName);
+            await SaveCompanyAsync(null);
+            var general = Assert.IsType<GeneralSettingsViewModel>(await TabAsync(0));
+            Assert.Same(general, await TabAsync(4));
         }
 
         [Fact]

@@ -84,7 +84,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
         public void Cancel()
         {
-            this.TryClose(false);
+            (this.Parent as Screen)?.TryClose(false);
         }
 
         public async Task SaveAsync()

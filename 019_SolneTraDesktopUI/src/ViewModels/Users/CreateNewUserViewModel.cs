@@ -87,7 +87,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
 
         public void Cancel()
         {
-            TryClose(false);
+            (Parent as Screen)?.TryClose(false);
         }
 
         public async Task Save()

@@ -1,3 +1,4 @@
+using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using SolneTra.Desktop.UI.ViewModels.Users;
@@ -12,5 +13,7 @@ namespace SolneTra.Desktop.UI.Views.Users
         }
 
         private void StoredImageClick(object sender, MouseButtonEventArgs e) => ((ChangeUserProfileImageViewModel)DataContext).SetImageToViewer(sender);
+
+        private void UseImageClick(object sender, RoutedEventArgs e) => Viewer.SetViewableCaptureImage();
     }
 }
