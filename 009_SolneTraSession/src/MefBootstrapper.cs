@@ -6,6 +6,7 @@ using System.ComponentModel.Composition.Hosting;
 using System.ComponentModel.Composition.Primitives;
 using System.Linq;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows;
 
 namespace SolneTra.Session
@@ -36,9 +37,10 @@ namespace SolneTra.Session
 
             }
 
-            // The returned task is not awaited, so settings finish loading after the constructor
-            // returns.
-            IoC.Get<Domain.Interfaces.IDataRepository>().Settings.InitialiseAsync(false);
+            // Settings (the HMRC credentials among them) are loaded before the session is used; on
+            // the thread pool, so waiting does not block on the caller's synchronisation context.
+            var settings = IoC.Get<Domain.Interfaces.IDataRepository>().Settings;
+            Task.Run(() => settings.InitialiseAsync(true)).Wait();
         }
 
         protected override void Configure()

@@ -1,6 +1,7 @@
 // Stand-in for Caliburn.Micro 3's BootstrapperBase (WPF): wires IoC to the overrides and the WPF application events.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Threading;
@@ -17,12 +18,12 @@ namespace Caliburn.Micro
             this.useApplication = useApplication;
         }
 
-        /// <summary>Fills AssemblySource, hooks the application (when used), runs Configure and points IoC here; runs once.</summary>
+        /// <summary>Adds to AssemblySource the assemblies it lacks, hooks the application (when used), runs Configure and points IoC here; runs once.</summary>
         public void Initialize()
         {
             if (isInitialized) return;
             isInitialized = true;
-            AssemblySource.Instance.AddRange(SelectAssemblies());
+            AssemblySource.Instance.AddRange(SelectAssemblies().Except(AssemblySource.Instance).ToList());
             if (useApplication) PrepareApplication();
             Configure();
             IoC.GetInstance = GetInstance;
