@@ -48,19 +48,20 @@ namespace SolneTra.Import.Csv
                     if (result == true)
                     {
                         newClients = true;
-                        // Only the first row with each VAT number receives the new client id, so
-                        // later rows with the same number keep -1.
+                        // Every row with a new client's VAT number receives its id.
                         foreach (var client in  newClientsViewModel.NewClients)
-                            importViewModel.RowsToImport.First(x => x.VatNumber == client.VatNumber).ClientId = client.ClientId;
+                            foreach (var row in importViewModel.RowsToImport.Where(x => x.VatNumber == client.VatNumber))
+                                row.ClientId = client.ClientId;
                     }
                 }
-                var allowProceed = true;
-                // When auto-submission is on, cancelling the finalise dialog stops the process;
-                // without auto-submission the rows are processed with no prompt.
+                var response = DialogResponse.SubmitImmediately;
+                // When auto-submission is on, cancelling the finalise dialog stops the process and
+                // finalising later finalises without submitting; without auto-submission the rows
+                // are processed with no prompt.
                 if (importViewModel.DoAutoSubmission)
-                    allowProceed = messagingService.ShowFinalisePeriodDialog(true) != DialogResponse.Cancel;
-                if (allowProceed)
-                    messagingService.DisplayDialog(new ProcessImportsViewModel(importViewModel.RowsToImport, messagingService, dataRepository, domainService, importViewModel.DoAutoSubmission));
+                    response = messagingService.ShowFinalisePeriodDialog(true);
+                if (response != DialogResponse.Cancel)
+                    messagingService.DisplayDialog(new ProcessImportsViewModel(importViewModel.RowsToImport, messagingService, dataRepository, domainService, importViewModel.DoAutoSubmission, response == DialogResponse.DeferSubmission));
             }
 
             return newClients;

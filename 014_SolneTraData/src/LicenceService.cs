@@ -177,8 +177,8 @@ namespace SolneTra.Data
                             var licenceSubmissions = await context.LicenceSubmissions.Where(x => x.LicenceId == activeLicence.Id).ToListAsync().ConfigureAwait(false);
                             var remaining = activeLicence.NumberOfSubmissions - licenceSubmissions.Count;
 
-                            // Only clients not yet submitted under this licence use up a remaining submission
-                            foreach (int id in clients) { if (!licenceSubmissions.Any(x => x.ClientId == id)) { remaining--; } }
+                            // Each client not yet submitted under this licence uses up one remaining submission
+                            foreach (int id in clients.Distinct()) { if (!licenceSubmissions.Any(x => x.ClientId == id)) { remaining--; } }
 
                             // Check to see if there is still a remaining submission...
                             if (remaining < 0)

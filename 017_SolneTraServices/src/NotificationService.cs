@@ -9,6 +9,7 @@ using SolneTra.Domain.Models;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace SolneTra.Services
@@ -125,8 +126,8 @@ namespace SolneTra.Services
         }
 
         /// <summary>
-        /// Overwrites the twelve contact fields of the existing Clients item with the given Id,
-        /// leaving DatabaseId and DateCreated as they were.
+        /// Overwrites the contact fields that have text on the existing Clients item with the given
+        /// Id, leaving the others, DatabaseId and DateCreated as they were.
         /// </summary>
         public async Task AccountUpdatedAsync(CompanyDetailsModel details)
         {
@@ -159,8 +160,6 @@ namespace SolneTra.Services
                         { "#pc", "Postcode" }
                     };
 
-                    // Unlike AccountCreatedAsync, every field is sent even when it is null or
-                    // empty, so the request can be rejected by DynamoDB for such a value.
                     var itemvalue = new Dictionary<string, AttributeValue>
                     {
                         { ":newttl", new AttributeValue { S = details.Title } },
@@ -177,6 +176,10 @@ namespace SolneTra.Services
                         { ":newpc", new AttributeValue { S = details.Postcode } }
                     };
 
+                    // As in AccountCreatedAsync, a field is only sent when it has text: DynamoDB
+                    // refuses a null or empty value.
+                    var sent = itemvalue.Where(x => string.IsNullOrEmpty(x.Value.S) == false).Select(x => x.Key.Substring(":new".Length)).ToList();
+
                     var request = new UpdateItemRequest
                     {
                         Key = new Dictionary<string, AttributeValue>
@@ -184,9 +187,9 @@ namespace SolneTra.Services
                             { "Id", new AttributeValue { S = details.Id.ToString() } }
                         },
                         TableName = "Clients",
-                        ExpressionAttributeNames = item,
-                        ExpressionAttributeValues = itemvalue,
-                        UpdateExpression = "SET #ttl = :newttl, #sn = :newsn, #fn = :newfn, #cn = :newcn, #e = :newe, #tel = :newtel, #mob = :newmob, #add1 = :newadd1, #add2 = :newadd2, #to = :newto, #c = :newc, #pc = :newpc"
+                        ExpressionAttributeNames = item.Where(x => sent.Contains(x.Key.Substring(1))).ToDictionary(x => x.Key, x => x.Value),
+                        ExpressionAttributeValues = itemvalue.Where(x => sent.Contains(x.Key.Substring(":new".Length))).ToDictionary(x => x.Key, x => x.Value),
+                        UpdateExpression = "SET " + string.Join(", ", sent.Select(x => $"#{x} = :new{x}"))
                     };
 
                     await client.UpdateItemAsync(request);

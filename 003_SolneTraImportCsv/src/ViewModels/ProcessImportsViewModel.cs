@@ -12,8 +12,8 @@ using System.Threading.Tasks;
 namespace SolneTra.Import.Csv.ViewModels
 {
     /// <summary>
-    /// Saves each imported row as its client's period summary (finalising and submitting it when
-    /// doAutoSubmission is set) and records the run in the bulk import history. Rows with errors are
+    /// Saves each imported row as its client's period summary (finalising it when doAutoSubmission
+    /// is set, and submitting it unless deferSubmission is set) and records the run in the bulk import history. Rows with errors are
     /// listed first and skipped.
     /// </summary>
     internal class ProcessImportsViewModel : Screen
@@ -23,17 +23,19 @@ namespace SolneTra.Import.Csv.ViewModels
         private readonly IDataRepository dataRepository;
         private readonly IDomainService domainService;
         private readonly bool doAutoSubmission;
+        private readonly bool deferSubmission;
         private ImportPeriodData selectedRow;
         private string successMessage;
         private string failedMessage;
 
-        public ProcessImportsViewModel(IEnumerable<ImportPeriodData> rows, IMessagingService messagingService, IDataRepository dataRepository, IDomainService domainService, bool doAutoSubmission)
+        public ProcessImportsViewModel(IEnumerable<ImportPeriodData> rows, IMessagingService messagingService, IDataRepository dataRepository, IDomainService domainService, bool doAutoSubmission, bool deferSubmission)
         {
             this.rows = rows.ToList();
             this.messagingService = messagingService;
             this.dataRepository = dataRepository;
             this.domainService = domainService;
             this.doAutoSubmission = doAutoSubmission;
+            this.deferSubmission = deferSubmission;
         }
 
         public ImportPeriodData SelectedRow
@@ -147,7 +149,8 @@ namespace SolneTra.Import.Csv.ViewModels
             {
                 var submission = await dataRepository.Submissions.GetSubmissionAsync(await domainService.FinaliseVatPeriodAsync(period))
                     ?? throw new InvalidOperationException("Failed to finalise the VAT period");
-                await domainService.SubmitPendingSubmissionsAsync(new List<SubmissionEntity> { submission });
+                if (!deferSubmission)
+                    await domainService.SubmitPendingSubmissionsAsync(new List<SubmissionEntity> { submission });
                 period = await dataRepository.VAT.GetUpdatePeriodAsync(period.Id);
             }
             return period;

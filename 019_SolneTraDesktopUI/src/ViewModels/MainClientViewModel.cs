@@ -140,9 +140,7 @@ namespace SolneTra.Desktop.UI.ViewModels
         public NotifyTaskCompletion<ListCollectionView> ExistingClients { get; private set; }
 
         /// <summary>
-        /// Adds a client to both the entity list and the tile view. Null clients are ignored. The
-        /// tile's ClientType is left unset here, so the type filters use its default for tiles
-        /// added this way.
+        /// Adds a client to both the entity list and the tile view. Null clients are ignored.
         /// </summary>
         public async Task AddToClientListAsync(ClientEntity client, bool displayClient = true)
         {
@@ -156,7 +154,9 @@ namespace SolneTra.Desktop.UI.ViewModels
                         ClientName = client.DisplayName,
                         Reference = client.Reference,
                         UTR = client.UTR,
-                        ImageSource = Functions.GetProfileImage(client)
+                        IsProtected = client.Password != null,
+                        ImageSource = Functions.GetProfileImage(client),
+                        ClientType = Functions.GetClientType(client)
                     };
 
                 // allClients and the tile view are kept in step; removals in the change handler

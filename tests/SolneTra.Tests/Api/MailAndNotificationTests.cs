@@ -71,7 +71,8 @@ namespace SolneTra.Tests.Api
         [Fact]
         public async Task Account_OfflineIsRefusedAndNothingIsSent()
         {
-            Server.Dispose();
+            // The connectivity probe fails while DynamoDB's stand-in still answers.
+            SetAppSetting("ConnectivityProbeUrl", Server.BaseAddress + "no-probe");
 
             await Assert.ThrowsAsync<InvalidOperationException>(() => Cloud.TermsAcceptanceAsync("owner@practice.example", "db-1", "user-1"));
             Assert.Equal(0, Server.DynamoDb.Count("UserTaCAccepted"));

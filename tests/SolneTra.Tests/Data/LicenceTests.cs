@@ -44,7 +44,8 @@ namespace SolneTra.Tests.Data
         public async Task SubmissionRequest_UsedUpOrExpiredLicenceIsRefused()
         {
             await BuyLicenceAsync("SOLNE-1", 100, 1, -1);
-            Assert.True((await Licences.CanFulfilSubmissionRequestsAsync(new[] { 1 }, LicenceType.VAT)).CanFulfilRequest);
+            // Two pending periods of one client take one submission.
+            Assert.True((await Licences.CanFulfilSubmissionRequestsAsync(new[] { 1, 1 }, LicenceType.VAT)).CanFulfilRequest);
             await Licences.SetLicenceItemAsUsedAsync(1, LicenceType.VAT);
 
             Assert.True((await Licences.CanFulfilSubmissionRequestsAsync(new[] { 1 }, LicenceType.VAT)).CanFulfilRequest);

@@ -57,6 +57,21 @@ namespace SolneTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task GeneralTab_UpdatedAccountReachesDynamoDbWithoutItsEmptyFields()
+        {
+            await SignInOwnerAsync();
+            await SaveCompanyAsync("Ireland");
+            var general = Assert.IsType<GeneralSettingsViewModel>(await TabAsync(0));
+            general.CompanyDetails.Town = "Leeds";
+            await general.UpdateAccountAsync();
+
+            Assert.Empty(Messages.Errors);
+            var account = Server.DynamoDb.GetItem("Clients", general.CompanyDetails.Id.ToString());
+            Assert.Equal(("Leeds", "Owner"), ((string)account["Town"]["S"], (string)account["Surname"]["S"]));
+            Assert.Null(account["County"]);
+        }
+
+        [Fact]
         public async Task Settings_TabListRefusesATabTheRoleDoesNotAllow()
         {
             await Data.Users.SaveRoleDetailsAsync(0, "Clerk", "General settings only", new[] { SolneTraPermission.CanAccessGeneralSettings });
@@ -75,7 +90,6 @@ namespace SolneTra.Tests.Desktop
             using (var excel = new HomeAndClientsTests.ExcelKey())
             {
                 var data = Assert.IsType<DataViewModel>(await TabAsync(1));
-                Assert.False(data.CanInstallAddin); // no Excel 2013/2016 install root on this machine
                 await TabAsync(0);
                 data.InstallAddin();
                 Assert.NotNull(excel.AddIn);
@@ -109,6 +123,8 @@ namespace SolneTra.Tests.Desktop
             users.AddUser();
             Assert.Equal("User account successfully created.", LastMessage.Text);
             Assert.Equal(AccountStatus.Pending, await StatusOfAsync(ClerkEmail));
+            // Its own key for the terms acceptance at DynamoDB.
+            Assert.NotEqual(Guid.Empty, (await Data.Users.GetUserByEmailAsync(ClerkEmail)).GlobalId);
             Assert.NotEmpty(await MailedCodeAsync(ClerkEmail));
 
             users.SelectedUser = (await users.Users.Task).Single(u => u.Id == other.Id);

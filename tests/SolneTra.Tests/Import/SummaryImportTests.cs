@@ -44,7 +44,8 @@ namespace SolneTra.Tests.Import
             return DialogResponse.Ok;
         }
 
-        public DialogResponse ShowFinalisePeriodDialog(bool fromBulkImport = false) => DialogResponse.SubmitImmediately;
+        public DialogResponse Finalise = DialogResponse.SubmitImmediately;
+        public DialogResponse ShowFinalisePeriodDialog(bool fromBulkImport = false) => Finalise;
         public bool? DisplayDialog<T>(DialogBase<T> dialog) where T : class, new() => throw new NotSupportedException();
         public bool? DisplayDialog<T>(bool displayCaption = false) where T : Screen => throw new NotSupportedException();
         public bool? DisplayWindow(Screen window, bool isModal = false) => throw new NotSupportedException();

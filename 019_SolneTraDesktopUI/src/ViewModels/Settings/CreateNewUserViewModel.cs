@@ -100,6 +100,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
                 var user = new UserEntity
                 {
+                    GlobalId = Guid.NewGuid(),
                     AccountStatus = Domain.AccountStatus.Pending,
                     ColourTheme = SelectedSwatch,
                     DisplayName = ProfileName,

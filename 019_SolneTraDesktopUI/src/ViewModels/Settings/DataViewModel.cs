@@ -231,8 +231,10 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
             if (sourceFolder == SolneTraFunctions.GetWorkingFolderPath())
             {
                 File.Copy(sourceDataFile, $"{sourceDataFile }_bak_{DateTime.Now.ToString("ddMMyy_HHmmss")}");
-                File.Copy(sourceEvalFile, $"{sourceEvalFile }_bak_{DateTime.Now.ToString("ddMMyy_HHmmss")}");
-                File.Copy(sourceMappingFile, $"{sourceMappingFile }_bak_{DateTime.Now.ToString("ddMMyy_HHmmss")}");
+                if (File.Exists(sourceEvalFile))
+                    File.Copy(sourceEvalFile, $"{sourceEvalFile }_bak_{DateTime.Now.ToString("ddMMyy_HHmmss")}");
+                if (File.Exists(sourceMappingFile))
+                    File.Copy(sourceMappingFile, $"{sourceMappingFile }_bak_{DateTime.Now.ToString("ddMMyy_HHmmss")}");
             }
 
             if (File.Exists(sourceMappingFile) && File.Exists(destinationMappingFile) == false)

@@ -207,6 +207,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                 else
                 {
                     await dataRepository.Settings.SaveCompanyDetailsAsync(CompanyDetails);
+                    await notificationService.AccountUpdatedAsync(CompanyDetails);
                     messagingService.ShowMessage("Account details successfully  updated.", DialogType.Message);
                 }
 
