@@ -295,6 +295,23 @@ namespace SolneTra.Data
             }
         }
 
+        public async Task UpdateVatPeriodDataEntryModeAsync(int periodId, PeriodDataEntryMode dataEntryMode)
+        {
+            this.logger.ProcedureInitiated("VAT Period Id = {0}, data entry mode = {1}", periodId, dataEntryMode);
+
+            using (var context = new SolneTraContext(this.auditDetails))
+            {
+                var item = context.VatUpdatePeriods.Find(periodId);
+                if (item != null)
+                {
+                    item.DataEntryMode = dataEntryMode;
+                    context.VatUpdatePeriods.Attach(item);
+                    context.Entry(item).Property(x => x.DataEntryMode).IsModified = true;
+                    await context.SaveChangesAsync().ConfigureAwait(false);
+                }
+            }
+        }
+
         public async Task UpdateVatPeriodObligationDetailsAsync(int periodId, string periodKey, DateTime periodDue, DateTime? periodRecieved, string status)
         {
             this.logger.ProcedureInitiated("VAT Period Id = {0}", periodId);

@@ -30,7 +30,7 @@ namespace SolneTra.Printing.Base
     private const double PageBorderBottom = 800;
     private const double PageBorderLeft = 35;
 
-    private readonly PdfDocument pdfDoc;
+    private PdfDocument pdfDoc;
     private readonly XPen linePen = new XPen(XColors.DarkGray, 1);
 
     private readonly XFont defaultFont;
@@ -111,6 +111,8 @@ namespace SolneTra.Printing.Base
       }
       else
       {
+        // Each render starts a new document, so saving again holds the pages once.
+        pdfDoc = new PdfDocument();
         AddNewPdfPage();
       }
     }

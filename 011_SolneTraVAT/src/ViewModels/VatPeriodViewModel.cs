@@ -114,6 +114,16 @@ namespace SolneTra.VAT.ViewModels
             }
         }
 
+        /// <summary>
+        /// Whether the period is entered as transactions rather than as the nine boxes; setting it
+        /// saves the period's mode and loads the period again in it.
+        /// </summary>
+        public bool IsTransactionMode
+        {
+            get => updatePeriod?.DataEntryMode == PeriodDataEntryMode.Transaction;
+            set => _ = ChangeDataEntryModeAsync(value ? PeriodDataEntryMode.Transaction : PeriodDataEntryMode.Summary);
+        }
+
         public bool CanAddTransaction => !IsReadOnly;
         public bool CanDelete => SelectedTransaction != null && !IsReadOnly;
         public bool CanView => SelectedTransaction != null;
@@ -383,6 +393,23 @@ namespace SolneTra.VAT.ViewModels
             finally
             {
                 IsInitialising = false;
+            }
+        }
+
+        private async Task ChangeDataEntryModeAsync(PeriodDataEntryMode dataEntryMode)
+        {
+            try
+            {
+                var period = updatePeriod;
+                period.DataEntryMode = dataEntryMode;
+                await dataRepository.VAT.UpdateVatPeriodDataEntryModeAsync(period.Id, dataEntryMode);
+                // InitialiseAsync loads only a period other than the current one.
+                updatePeriod = null;
+                await InitialiseAsync(period);
+            }
+            catch (Exception ex)
+            {
+                messagingService.DisplayException(ex);
             }
         }
 

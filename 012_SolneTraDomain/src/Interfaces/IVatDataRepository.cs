@@ -42,6 +42,8 @@ namespace SolneTra.Domain.Interfaces
 
         Task UpdateVatPeriodStatusAsync(int periodId, PeriodStatus status);
 
+        Task UpdateVatPeriodDataEntryModeAsync(int periodId, PeriodDataEntryMode dataEntryMode);
+
         /// <summary>
         /// status holds the obligation flag, F for fulfilled or O for open.
         /// </summary>

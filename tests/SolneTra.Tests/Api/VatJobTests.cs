@@ -91,6 +91,19 @@ namespace SolneTra.Tests.Api
         }
 
         [Fact]
+        public async Task Finalise_PeriodSwitchedToTransactionsSendsTheirTotals()
+        {
+            var period = await PeriodWithSummaryAsync(100m, 20m);
+            await Data.VAT.UpdateVatPeriodDataEntryModeAsync(period.Id, PeriodDataEntryMode.Transaction);
+            await Data.VAT.SaveTransactionAsync(new VatTransactionEntity { ClientId = Client.Id, TransactionType = VatTransactionType.Sale, TransactionDate = QuarterStart.AddDays(1), Description = "Invoice 1", NetAmount = 125m, VatPaid = 25m, GrossAmount = 150m, VatRate = 20m });
+
+            await Domain.FinaliseVatPeriodAsync(await Data.VAT.GetUpdatePeriodAsync(period.Id));
+
+            var request = JObject.Parse((await Data.Submissions.GetAllPendingSubmissionsAsync(Client.Id)).Single().Request);
+            Assert.Equal((25m, 125m), ((decimal)request["vatDueSales"], (decimal)request["totalValueSalesExVAT"]));
+        }
+
+        [Fact]
         public async Task Submit_WithoutActiveLicenceIsRefusedBeforeHmrc()
         {
             var period = await PeriodWithSummaryAsync(100m, 20m);

@@ -73,7 +73,7 @@ namespace SolneTra.Tests.Printing
         }
 
         [Fact]
-        public void VatSummaryReport_PrintsTheNineBoxes()
+        public void VatSummaryReport_PrintsTheNineBoxesAndSavesAgainAlike()
         {
             var summary = new VatSummaryEntity { VatDueSales = 1234.56m, VatDueAcquisitions = 10m, TotalVatDue = 1244.56m, VatReclaimedCurrPeriod = 244.06m, NetVatDue = 1000.50m, TotalValueSalesExVAT = 6172m, TotalValuePurchasesExVAT = 1220m, TotalValueGoodsSuppliedExVAT = 0m, TotalAcquisitionsExVAT = 50m };
             printing.PrintVATSummaryReport(client, summary, new DateTime(2024, 1, 1), new DateTime(2024, 3, 31));
@@ -83,6 +83,9 @@ namespace SolneTra.Tests.Printing
             Assert.Contains("(Period 01/01/2024 to 31/03/2024)", text);
             foreach (var figure in new[] { "£1,234.56", "£10.00", "£1,244.56", "£244.06", "£1,000.50", "£6,172)", "£1,220)", "£0)", "£50)" })
                 Assert.Contains(figure, text);
+            // A cancelled save renders too; the next save holds the pages once.
+            ((PdfViewerViewModel)viewer.Window).PrintDocument.RenderPage(false);
+            Assert.Equal(text, SavedPdfText());
         }
 
         [Fact]
