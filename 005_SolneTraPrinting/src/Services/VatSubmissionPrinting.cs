@@ -69,11 +69,11 @@ namespace SolneTra.Printing.Services
                             errorResponse = JsonConvert.DeserializeObject<HmrcPostErrorResponse>(submission.Response);
                         }
 
-                        // An error list that is empty leaves rejectedResponse null, so no response
-                        // section is printed for it.
-                        if (errorResponse != null && errorResponse.Errors.Any())
+                        // An error list that is empty is printed as HMRC's top-level code and
+                        // message, as the submissions screen shows it.
+                        if (errorResponse != null)
                         {
-                            rejectedResponse = new List<HmrcError>(errorResponse.Errors);
+                            rejectedResponse = new List<HmrcError>(errorResponse.Errors.Any() ? errorResponse.Errors : new[] { new HmrcError { Code = errorResponse.Code, Message = errorResponse.Message } });
                         }
                     }
                 }

@@ -190,16 +190,13 @@ namespace SolneTra.Payments.ViewModels
             {
                 filterFrom = value;
                 // Moving the start past the end drags the end along with it so the range never
-                // inverts; this branch skips the refresh.
+                // inverts; the grid is refreshed either way.
                 if (filterFrom > filterTo)
                 {
                     filterTo = filterFrom;
                     NotifyOfPropertyChange(() => FilterTo);
                 }
-                else
-                {
-                    RefreshGrid();
-                }
+                RefreshGrid();
 
                 NotifyOfPropertyChange("FilterFrom");
             }
@@ -218,10 +215,7 @@ namespace SolneTra.Payments.ViewModels
                     filterFrom = filterTo;
                     NotifyOfPropertyChange(() => FilterFrom);
                 }
-                else
-                {
-                    RefreshGrid();
-                }
+                RefreshGrid();
 
                 NotifyOfPropertyChange("FilterTo");
             }

@@ -185,8 +185,8 @@ namespace SolneTra.VAT.ViewModels
         }
 
         /// <summary>
-        /// Setting From past To moves To up to match. That branch notifies FilterTo but does not
-        /// refresh the view.
+        /// Setting From past To moves To up to match and notifies FilterTo; the view is refreshed
+        /// either way.
         /// </summary>
         public DateTime FilterFrom
         {
@@ -199,10 +199,7 @@ namespace SolneTra.VAT.ViewModels
                     this.filterTo = this.filterFrom;
                     this.NotifyOfPropertyChange(() => this.FilterTo);
                 }
-                else
-                {
-                    this.UpdatePeriods?.Result?.Refresh();
-                }
+                this.UpdatePeriods?.Result?.Refresh();
 
                 this.NotifyOfPropertyChange("FilterFrom");
             }
@@ -210,7 +207,7 @@ namespace SolneTra.VAT.ViewModels
 
         /// <summary>
         /// Setting To before From moves From down to match, and, as with FilterFrom, the view is
-        /// then not refreshed.
+        /// refreshed either way.
         /// </summary>
         public DateTime FilterTo
         {
@@ -223,10 +220,7 @@ namespace SolneTra.VAT.ViewModels
                     this.filterFrom = this.filterTo;
                     this.NotifyOfPropertyChange(() => this.FilterFrom);
                 }
-                else
-                {
-                    this.UpdatePeriods?.Result?.Refresh();
-                }
+                this.UpdatePeriods?.Result?.Refresh();
                 this.NotifyOfPropertyChange("FilterTo");
             }
         }

@@ -54,8 +54,9 @@ namespace SolneTra.VAT.ViewModels
             }
             // Setting the VAT type here calls Calculate, which does nothing until the dialog is
             // initialised. An edited transaction keeps its stored rate and amounts until a field
-            // changes, and its type always shows as Standard.
-            this.SelectedVatType = "Standard";
+            // changes; its type shows as the first whose rate for its date is the stored rate
+            // (Standard when none is, as with an overridden rate). A new one starts at Standard.
+            this.SelectedVatType = transaction == null ? "Standard" : this.VatTypes.FirstOrDefault(x => this.dataRepository.VAT.GetTaxRateForDate(this.TransactionDate, this.GetTypeFromDescriptin(x)) == this.VatRate) ?? "Standard";
             this.SelectedTransactionType = this.TransactionTypes.FirstOrDefault(x => (VatTransactionType)x.Enum == this.transaction.TransactionType);
         }
 
@@ -233,9 +234,10 @@ namespace SolneTra.VAT.ViewModels
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
                 await x.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 // After saving, a fresh transaction replaces the current one and Refresh rebinds
-                // every property to it. The chosen VAT type and transaction type carry over in the
-                // view model, not in the new entity.
+                // every property to it. The chosen VAT type carries over in the view model and the
+                // chosen transaction type in the new entity too.
                 this.transaction = this.CreateNewTransaction();
+                this.transaction.TransactionType = (VatTransactionType)Convert.ToInt32(this.SelectedTransactionType.Enum);
                 this.Refresh();
             }
         }

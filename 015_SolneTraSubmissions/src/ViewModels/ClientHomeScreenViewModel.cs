@@ -82,11 +82,10 @@ namespace SolneTra.Submissions.ViewModels
                 if (previous != null)
                 {
                     // This widens the start of the date range so the selected row passes the grid
-                    // filter. It writes the field directly, so the setter's notifications and grid
-                    // refresh do not run.
+                    // filter. It goes through the property, so the grid is refreshed.
                     if (previous.DateStatusUpdated.GetValueOrDefault().Date < filterFrom.Date)
                     {
-                        filterFrom = previous.DateStatusUpdated.GetValueOrDefault().Date;
+                        FilterFrom = previous.DateStatusUpdated.GetValueOrDefault().Date;
                     }
                     this.SelectedPreviousSubmission = previous;
                     this.NotifyOfPropertyChange<SubmissionEntity>(() => SelectedPreviousSubmission);
@@ -297,7 +296,7 @@ namespace SolneTra.Submissions.ViewModels
 
         /// <summary>
         /// The range always keeps From no later than To. Moving From past To drags To along with
-        /// it, and in that case the grid is not refreshed.
+        /// it, and the grid is refreshed either way.
         /// </summary>
         public DateTime FilterFrom
         {
@@ -306,18 +305,14 @@ namespace SolneTra.Submissions.ViewModels
             {
                 filterFrom = value;
 
-                // Raising From above To changes the To field directly. The grid is not refreshed
-                // on this path.
+                // Raising From above To changes the To field directly.
                 if (filterFrom > filterTo)
                 {
                     filterTo = filterFrom;
 
                     this.NotifyOfPropertyChange(() => FilterTo);
                 }
-                else
-                {
-                    this.RefreshGrid();
-                }
+                this.RefreshGrid();
 
                 this.NotifyOfPropertyChange("FilterFrom");
             }
@@ -330,18 +325,14 @@ namespace SolneTra.Submissions.ViewModels
             {
                 filterTo = value;
 
-                // Lowering To below From changes the From field directly. The grid is not
-                // refreshed on this path.
+                // Lowering To below From changes the From field directly.
                 if (filterTo < filterFrom)
                 {
                     filterFrom = filterTo;
 
                     this.NotifyOfPropertyChange(() => FilterFrom);
                 }
-                else
-                {
-                    this.RefreshGrid();
-                }
+                this.RefreshGrid();
 
                 this.NotifyOfPropertyChange("FilterTo");
             }

@@ -86,21 +86,25 @@ namespace SolneTra.Tests.Desktop
         }
 
         [Fact]
-        public void EditContacts_SavedRowDeletedIsKeptFlaggedBlankRowsDroppedFirstLeftIsPrimary()
+        public void EditContacts_SavedRowDeletedOrBlankedIsKeptFlaggedNewBlankRowsDroppedFirstLeftIsPrimary()
         {
             bool? closed = null;
             var saved = new EmailContactEntity { Id = 4, EmailAddress = "old@acme.example", IsPrimary = true };
+            var phone = new PhoneContactEntity { Id = 5, PhoneNumber = "01632 960000" };
             var edit = new EditContactsViewModel(new[] { saved, new EmailContactEntity { EmailAddress = "new@acme.example" } },
-                null, Messages, update => closed = update);
+                new[] { phone }, Messages, update => closed = update);
             edit.DeleteEmailRow(saved);
             edit.AddEmailRow();
+            phone.PhoneNumber = " ";
+            edit.AddPhoneRow();
             edit.OK();
 
             Assert.True(closed);
             Assert.True(saved.IsDeleted);
             Assert.Equal(new[] { "old@acme.example", "new@acme.example" }, edit.EmailContacts.Select(x => x.EmailAddress));
             Assert.True(edit.EmailContacts[1].IsPrimary);
-            Assert.Empty(edit.PhoneContacts);
+            Assert.Same(phone, Assert.Single(edit.PhoneContacts));
+            Assert.True(phone.IsDeleted);
         }
     }
 }

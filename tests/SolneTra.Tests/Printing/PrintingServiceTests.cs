@@ -103,6 +103,17 @@ namespace SolneTra.Tests.Printing
         }
 
         [Fact]
+        public void VatSubmissionReport_RejectedWithoutAnErrorListPrintsHmrcsCodeAndMessage()
+        {
+            var submission = new SubmissionEntity { Status = SubmissionStatus.Rejected, Response = "{'code':'DUPLICATE_SUBMISSION','message':'The VAT return was already submitted.'}" };
+            printing.PrintVATSubmissionReport(client, submission, new DateTime(2024, 1, 1), new DateTime(2024, 3, 31));
+
+            var text = SavedPdfText();
+            Assert.Contains("(DUPLICATE_SUBMISSION)", text);
+            Assert.Contains("(The VAT return was already submitted.)", text);
+        }
+
+        [Fact]
         public void ClientStatusReport_ListsEveryClientWithItsStatus()
         {
             var rows = new List<ClientPeriodStatus>

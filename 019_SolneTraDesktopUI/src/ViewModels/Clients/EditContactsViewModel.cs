@@ -160,8 +160,8 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
         }
 
         /// <summary>
-        /// Rows with a blank or whitespace-only value are dropped, even saved ones, before a
-        /// primary is chosen.
+        /// Rows with a blank or whitespace-only value are flagged deleted before a primary is
+        /// chosen: saved ones stay in the list for the caller to delete, unsaved ones are dropped.
         /// </summary>
         public void OK()
         {
@@ -172,7 +172,11 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                 {
                     if (email.EmailAddress == null || string.IsNullOrEmpty(email.EmailAddress.Trim()))
                     {
-                        emailContacts.Add(email);
+                        email.IsDeleted = true;
+                        if (email.Id == 0)
+                        {
+                            emailContacts.Add(email);
+                        }
                     }
                 }
                 this.EmailContacts.RemoveRange(emailContacts);
@@ -185,7 +189,11 @@ namespace SolneTra.Desktop.UI.ViewModels.Clients
                 {
                     if (phone.PhoneNumber == null || string.IsNullOrEmpty(phone.PhoneNumber.Trim()))
                     {
-                        phoneContacts.Add(phone);
+                        phone.IsDeleted = true;
+                        if (phone.Id == 0)
+                        {
+                            phoneContacts.Add(phone);
+                        }
                     }
                 }
                 this.PhoneContacts.RemoveRange(phoneContacts);

@@ -454,20 +454,14 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
                     LicenceType licenceType = selectedNonActivelicence.LicenceType;
                     await licenceService.ActivateLicenceAsync(selectedNonActivelicence.Id);
                     // Only one licence of each type stays active: any active ones of the same type
-                    // are taken out of the active list and added back to the freshly reloaded
-                    // inactive list.
+                    // are taken out of the active list, and the reloaded inactive list already
+                    // holds them, as activation has just deactivated them in storage.
                     var inactiveList =
                         Activelicences.Result.Where(x => x.LicenceType == selectedNonActivelicence.LicenceType)
                             .ToList();
                     Activelicences.Result.RemoveRange(inactiveList);
                     Activelicences.Result.Add(selectedNonActivelicence);
-                    // The inactive list is reloaded here, so the moved licences are added after
-                    // the reload instead of being lost.
                     NonActivelicences = new NotifyTaskCompletion<ICollectionView>(GetNonActivelicencesData());
-                    foreach (LicenceEntity item in inactiveList)
-                    {
-                        ((IList)NonActivelicences.Result.SourceCollection).Add(item);
-                    }
 
                     Activelicences.Result.Refresh();
                     NonActivelicences.Result.Refresh();
