@@ -1,6 +1,6 @@
-// Stand-in for Caliburn.Micro 3's WPF part: WindowManager, ViewModelBinder, ConventionManager and the XAML namespace.
-// Plain: a window shows the view named after the view model, with the view model as DataContext;
-// no name conventions are applied.
+// Stand-in for Caliburn.Micro 3's WPF part: WindowManager, the view locator and the XAML namespace.
+// A window shows the view named after the view model, bound by ViewModelBinder's name conventions;
+// its title follows DisplayName unless the view sets one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -27,7 +27,8 @@ namespace Caliburn.Micro
             ViewModelBinder.Bind(rootModel, window, context);
             foreach (var setting in settings ?? new Dictionary<string, object>())
                 window.GetType().GetProperty(setting.Key)?.SetValue(window, setting.Value);
-            if (rootModel is Screen screen) window.Title = screen.DisplayName;
+            if (rootModel is Screen && window.ReadLocalValue(Window.TitleProperty) == DependencyProperty.UnsetValue)
+                window.SetBinding(Window.TitleProperty, nameof(Screen.DisplayName));
             ScreenExtensions.TryActivate(rootModel);
             window.Closed += (sender, e) => ScreenExtensions.TryDeactivate(rootModel, true);
             return window;
@@ -48,7 +49,7 @@ namespace Caliburn.Micro
         }
 
         /// <summary>X.ViewModels.NameViewModel gives X.Views.NameView, looked up in AssemblySource and the model's assembly.</summary>
-        private static object LocateView(object model)
+        internal static object LocateView(object model)
         {
             var name = model.GetType().FullName.Split('`')[0].Replace(".ViewModels.", ".Views.");
             name = name.EndsWith("ViewModel") ? name.Substring(0, name.Length - "Model".Length) : name + "View";
@@ -58,20 +59,5 @@ namespace Caliburn.Micro
                 ? new TextBlock { Text = "Cannot find view for " + model.GetType() + "." }
                 : Activator.CreateInstance(type);
         }
-    }
-
-    public static class ViewModelBinder
-    {
-        public static void Bind(object viewModel, DependencyObject view, object context)
-        {
-            if (view is FrameworkElement element) element.DataContext = viewModel;
-            (viewModel as IViewAware)?.AttachView(view, context);
-        }
-    }
-
-    public static class ConventionManager
-    {
-        /// <summary>Names the property bound by name on elements of type T; this stand-in binds by no convention.</summary>
-        public static void AddElementConvention<T>(DependencyProperty bindableProperty, string parameterProperty, string eventName) { }
     }
 }
