@@ -13,8 +13,8 @@ namespace SolneTra.Import.Csv.ViewModels
 {
     /// <summary>
     /// Saves each imported row as its client's period summary (finalising it when doAutoSubmission
-    /// is set, and submitting it unless deferSubmission is set) and records the run in the bulk import history. Rows with errors are
-    /// listed first and skipped.
+    /// is set, and submitting it unless deferSubmission is set) and records the run in the bulk
+    /// import history. Rows with errors are listed first and skipped.
     /// </summary>
     internal class ProcessImportsViewModel : Screen
     {
