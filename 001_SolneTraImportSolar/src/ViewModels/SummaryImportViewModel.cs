@@ -123,7 +123,7 @@ namespace SolneTra.Import.Solar.ViewModels
 					}
 					while (reader.Read())
 					{
-						var c1 = reader.GetString(0);
+						var c1 = reader.GetValue(0)?.ToString();
 						if (!string.IsNullOrEmpty(c1))
 						{
 							string lowerCase = c1.Trim().ToLower();

@@ -98,7 +98,7 @@ namespace SolneTra.Tests.Import
             return path;
         }
 
-        /// <summary>A workbook of one sheet: each row a label in column A and an amount in column E.</summary>
+        /// <summary>A workbook of one sheet: each row a label in column A (a number cell where the label is a number) and an amount in column E.</summary>
         private string WriteWorkbook(params (string Label, string Amount)[] rows)
         {
             var path = Path.Combine(folder, "solar.xlsx");
@@ -109,7 +109,8 @@ namespace SolneTra.Tests.Import
                 Add("xl/workbook.xml", $"<workbook xmlns=\"{main}\" xmlns:r=\"{rel}\"><sheets><sheet name=\"VAT\" sheetId=\"1\" r:id=\"rId1\"/></sheets></workbook>");
                 Add("xl/_rels/workbook.xml.rels", $"<Relationships xmlns=\"http://schemas.openxmlformats.org/package/2006/relationships\"><Relationship Id=\"rId1\" Type=\"{rel}/worksheet\" Target=\"worksheets/sheet1.xml\"/></Relationships>");
                 Add("xl/worksheets/sheet1.xml", $"<worksheet xmlns=\"{main}\"><sheetData>" + string.Concat(rows.Select((x, i) =>
-                    $"<row r=\"{i + 1}\"><c r=\"A{i + 1}\" t=\"inlineStr\"><is><t>{x.Label}</t></is></c><c r=\"E{i + 1}\"><v>{x.Amount}</v></c></row>")) + "</sheetData></worksheet>");
+                    $"<row r=\"{i + 1}\">" + (decimal.TryParse(x.Label, out _) ? $"<c r=\"A{i + 1}\"><v>{x.Label}</v></c>" : $"<c r=\"A{i + 1}\" t=\"inlineStr\"><is><t>{x.Label}</t></is></c>") +
+                    $"<c r=\"E{i + 1}\"><v>{x.Amount}</v></c></row>")) + "</sheetData></worksheet>");
             }
             return path;
         }
@@ -125,7 +126,7 @@ namespace SolneTra.Tests.Import
         [Fact]
         public async Task Solar_ReadsTheBoxRowsOfTheWorkbook()
         {
-            var path = WriteWorkbook(new[] { ("VAT return for period 01/01/2024 to 31/03/2024", "0") }.Concat(Boxes.Select((x, i) => ($"Box {i + 1}", x))).ToArray());
+            var path = WriteWorkbook(new[] { ("2024", "0"), ("VAT return for period 01/01/2024 to 31/03/2024", "0") }.Concat(Boxes.Select((x, i) => ($"Box {i + 1}", x))).ToArray());
             var imported = await ImportAsync("Solar Accounts", screen => { ((SolarImport)screen).Path = path; UserAtDialogs.Click(((SolarImport)screen).ImportAsync); });
             await AssertSavedAsync(imported, "Solar");
         }
