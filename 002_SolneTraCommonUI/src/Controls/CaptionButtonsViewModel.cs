@@ -41,9 +41,9 @@ namespace SolneTra.Common.UI.Controls
 
         public void Handle(UserPermissionsLoadedEvent message)
         {
-            // Only the settings visibility is refreshed here; the account visibility is read once
-            // when it is first bound.
+            // Both the settings and the account visibility are refreshed here.
             NotifyOfPropertyChange(() => CanDisplaySettings);
+            NotifyOfPropertyChange(() => CanDisplayAccount);
         }
     }
 }
