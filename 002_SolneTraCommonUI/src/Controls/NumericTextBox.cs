@@ -80,11 +80,11 @@ namespace SolneTra.Common.UI.Controls
         /// </summary>
         private decimal GetValue(string value)
         {
-            // Uses the current culture, so the decimal and thousands separators follow the machine
-            // settings while the keystroke filter only lets "." through.
+            // Uses the invariant culture, so "." is the decimal separator on every machine, matching
+            // the keystroke filter that only lets "." through.
             decimal.TryParse(String.IsNullOrEmpty(value) ? "0" : value, NumberStyles.AllowLeadingSign |
                 NumberStyles.AllowParentheses | NumberStyles.AllowDecimalPoint | NumberStyles.AllowThousands,
-                CultureInfo.CurrentCulture, out var result);
+                CultureInfo.InvariantCulture, out var result);
             return result;
         }
         #endregion
