@@ -130,7 +130,7 @@ namespace SolneTra.Common.UI.Controls
 
             // Once we have the image loaded, there is no need to keep a file lock on it.
             // Once the stream has been destroyed, so does our lock on the file we loaded.
-            using (Stream imageStreamSource = File.Open(path, FileMode.Open))
+            using (Stream imageStreamSource = File.Open(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             {
                 // The bitmap is read while the stream is open and converted before the using ends,
                 // so the file is not left locked.
@@ -442,7 +442,11 @@ namespace SolneTra.Common.UI.Controls
                 pngEncoder.Frames.Add(BitmapFrame.Create(image));
                 pngEncoder.Save(memoryStream);
                 memoryStream.Flush();
-                return System.Drawing.Image.FromStream(memoryStream);
+                memoryStream.Position = 0;
+                using (var decoded = System.Drawing.Image.FromStream(memoryStream))
+                {
+                    return new Bitmap(decoded);
+                }
             }
         }
 
