@@ -33,8 +33,8 @@ namespace SolneTra.Common.UI.Converters
             {
                 numberFormat = "#,###,##0;(#,###,##0)";
             }
-            // Zero gives empty text only when allowBlank is false.
-            if (value == decimal.Zero && !allowBlank)
+            // Zero gives empty text only when allowBlank is true.
+            if (value == decimal.Zero && allowBlank)
             {
                 return string.Empty;
             }
