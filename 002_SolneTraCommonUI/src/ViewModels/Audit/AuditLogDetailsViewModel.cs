@@ -35,21 +35,33 @@ namespace SolneTra.Common.UI.ViewModels.Audit
         /// </summary>
         public void Initlise(UserAuditTrailLog userAuditTrailLog)
         {
-            Task.Run(() =>
+            Task.Run(async () =>
             {
                 UserAuditTrailLog = userAuditTrailLog;
+                Task<BindableCollection<AuditTrailLogItem>> load = null;
 
                 // With a null entry AuditTrailDetails keeps its earlier value, which is null on
                 // first use.
                 if (userAuditTrailLog != null)
                 {
-                    AuditTrailDetails = new NotifyTaskCompletion<BindableCollection<AuditTrailLogItem>>(GetData(UserAuditTrailLog.Id));
+                    load = GetData(UserAuditTrailLog.Id);
+                    AuditTrailDetails = new NotifyTaskCompletion<BindableCollection<AuditTrailLogItem>>(load);
                 }
 
                 Refresh();
 
-                // The load has only just started here, so IsSuccessfullyCompleted is usually still
-                // false and InnerException may still be null.
+                // Wait for the load to finish so IsSuccessfullyCompleted and InnerException reflect
+                // its outcome.
+                if (load != null)
+                {
+                    try
+                    {
+                        await load;
+                    }
+                    catch (Exception)
+                    {
+                    }
+                }
                 if (!AuditTrailDetails.IsSuccessfullyCompleted)
                 {
                     messagingService.DisplayException(AuditTrailDetails.InnerException);
