@@ -150,6 +150,11 @@ namespace SolneTra.Common.UI.ViewModels.Audit
         /// </summary>
         public void FilterOnEntity()
         {
+            if (SelectedUserAuditTrailLog == null)
+            {
+                return;
+            }
+
             filterEntityId = SelectedUserAuditTrailLog.EntityId;
             filterEntityName = SelectedUserAuditTrailLog.EntityName;
             AuditTrailItems.Result.Refresh();
