@@ -58,11 +58,11 @@ namespace SolneTra.Common.UI.Views
                     return;
                 }
 
-                int parentWindowWidth = (int)Math.Floor(parentWindow.Width * scaling);
+                int parentWindowWidth = (int)Math.Floor(parentWindow.Width);
 
                 // Centres on the owner horizontally and places the top 100 DIPs below the owner's
                 // top edge.
-                this.Left = (parentWindowWidth - this.Width * scaling) / 2 + parentWindow.Left * scaling;
+                this.Left = (parentWindowWidth - this.Width) / 2 + parentWindow.Left;
                 this.Top = (parentWindow.Top + 100);
             }
         }
