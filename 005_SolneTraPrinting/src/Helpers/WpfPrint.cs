@@ -106,10 +106,9 @@ namespace SolneTra.Printing.Helpers
     public void AddUIElement(UIElement element)
     {
       _curCanvas.Children.Add(element);
-      // Each element is pinned to the top-left corner of the canvas; CurX and CurY are not applied
-      // here.
-      element.SetValue(Canvas.LeftProperty, 0.0);
-      element.SetValue(Canvas.TopProperty, 0.0);
+      // Each element is placed at the current cursor position given by CurX and CurY.
+      element.SetValue(Canvas.LeftProperty, CurX);
+      element.SetValue(Canvas.TopProperty, CurY);
     }
 
     /// <summary>
