@@ -42,10 +42,9 @@ namespace SolneTra.Import.ViewModels
                 {
                     try
                     {
-                        // The whole clipboard text goes through the comma splitter, which keeps
-                        // line breaks inside its pieces, so a tab-separated block arrives here as
-                        // a single item.
-                        string[] results = SplitCommaText(data);
+                        // The clipboard text is split into lines first, and each line is then
+                        // read as one row.
+                        string[] results = data.Split(new[] { "\r\n", "\n", "\r" }, StringSplitOptions.RemoveEmptyEntries);
                         foreach (string item in results)
                         {
                             ImportPeriodItem period = ReadLine(item);
@@ -63,6 +62,10 @@ namespace SolneTra.Import.ViewModels
                                 parent.TryClose(true);
                             }
                         }
+                        else
+                        {
+                            NotifyOfPropertyChange(() => Errors);
+                        }
 
                     }
                     catch (Exception ex)
@@ -77,10 +80,9 @@ namespace SolneTra.Import.ViewModels
             }
             else
             {
-                // This list is not raised with NotifyOfPropertyChange, so a view bound to Errors
-                // may not show this message.
                 Errors.Add(
                     "The import data is blank, please ensure you copy data to memory before attempting the import");
+                NotifyOfPropertyChange(() => Errors);
             }
         }
 
