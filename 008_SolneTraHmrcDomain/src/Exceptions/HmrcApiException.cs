@@ -142,7 +142,7 @@ namespace SolneTra.Hmrc.Domain.Exceptions
             switch (response.StatusCode)
             {
                 case HttpStatusCode.BadRequest:
-                    return "Something unexpected went wrong.";
+                    return "Bad request";
                 case HttpStatusCode.Unauthorized:
                     return "Unauthorized";
                 case HttpStatusCode.Forbidden:
