@@ -369,7 +369,7 @@ namespace SolneTra.VAT.ViewModels
                                 VatPeriod = new VatPeriod();
                                 await VatPeriod.Initalise(updatePeriod.HmrcPeriodId, task.Result.SourceCollection.OfType<VatTransactionEntity>());
                             }
-                        });
+                        }).Unwrap();
                     }
                     else
                     {
