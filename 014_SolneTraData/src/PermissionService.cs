@@ -78,6 +78,8 @@ namespace SolneTra.Data
                 {
                     // A user with a null RoleId falls through to the system administrator branch
                     // of the private loader.
+                    this.CanNavigateToHomePage = true;
+                    this.IsAnonymousRole = false;
                     await this.LoadPermissionsAsync(context, user.RoleId);
                     // The event reports role id 0 when the user has no role.
                     await this.eventAggregator.PublishOnUIThreadAsync(new UserPermissionsLoadedEvent(user.RoleId.GetValueOrDefault(), this.RoleName, this.RoleDescription));
@@ -152,6 +154,7 @@ namespace SolneTra.Data
                     if (role != null)
                     {
                         this.RoleId = roleId.Value;
+                        this.isSystemAdmin = false;
                         this.RoleName = role.Name;
                         this.RoleDescription = role.Description;
 
