@@ -563,6 +563,8 @@ namespace SolneTra.Data
                     {
                         record.TotalAccepted = entity.TotalAccepted;
                         record.TotalRejected = entity.TotalRejected;
+                        record.TotalRows = entity.TotalRows;
+                        record.TotalRowsIgnored = entity.TotalRowsIgnored;
                         record.ImportStatus = entity.ImportStatus;
                         context.Entry(record).Property(x => x.TotalAccepted).IsModified = true;
                         context.Entry(record).Property(x => x.TotalRejected).IsModified = true;
