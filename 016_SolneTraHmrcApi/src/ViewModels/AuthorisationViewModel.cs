@@ -33,7 +33,7 @@ namespace SolneTra.Hmrc.Api.ViewModels
                 // The emulation value is keyed by the bare executable file name, not the full
                 // path.
                 var appName = Path.GetFileName(Process.GetCurrentProcess().MainModule.FileName);
-                using (RegistryKey key = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION", true))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey("SOFTWARE\\Microsoft\\Internet Explorer\\Main\\FeatureControl\\FEATURE_BROWSER_EMULATION"))
                 {
                     // GetValue returns null when no entry exists yet, so the comparison fails and
                     // the value gets written.
