@@ -19,6 +19,7 @@ using Environment = System.Environment;
 using System.Windows;
 using System.Windows.Threading;
 using System.IO;
+using System.Threading.Tasks;
 
 namespace SolneTra.Desktop.UI
 {
@@ -206,16 +207,19 @@ namespace SolneTra.Desktop.UI
     }
 
     /// <summary>
-    /// async void: the process may end before the awaited sign-out and settings save finish, so the
-    /// folder deletion after them may never run.
+    /// Waits for the sign-out and settings save to finish before deleting the invoice folder, so
+    /// the process does not end first.
     /// </summary>
-    protected override async void OnExit(object sender, EventArgs e)
+    protected override void OnExit(object sender, EventArgs e)
     {
       IDataRepository dataRepository = IoC.Get<IDataRepository>();
       IPrintingService printingService = IoC.Get<IPrintingService>();
-      await dataRepository.Users.SignOutAsync();
-      if (dataRepository.Settings.UserSettings != null)
-        await dataRepository.Settings.UserSettings.SaveAsync();
+      Task.Run(async () =>
+      {
+        await dataRepository.Users.SignOutAsync();
+        if (dataRepository.Settings.UserSettings != null)
+          await dataRepository.Settings.UserSettings.SaveAsync();
+      }).GetAwaiter().GetResult();
       printingService.DeleteInvoiceFolder();
     }
 
