@@ -65,7 +65,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Help
         {
             using (var iconStream = Application.GetResourceStream(new Uri("Resources/product.ico", UriKind.Relative)).Stream)
             {
-                var iconDecoder = new IconBitmapDecoder(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.None);
+                var iconDecoder = new IconBitmapDecoder(iconStream, BitmapCreateOptions.PreservePixelFormat, BitmapCacheOption.OnLoad);
                 if (iconDecoder.Frames.Count > 1)
                 {
                     double maxHeight = 0;
