@@ -66,20 +66,23 @@ namespace SolneTra.Desktop.UI.ViewModels
 
         public MainClientViewModel Initialize()
         {
-            // ExistingClients wraps the client load task; the filter is attached only when the
-            // task has already finished successfully at this point, otherwise the exception is
-            // shown and the view is left without a filter.
-            ExistingClients = new NotifyTaskCompletion<ListCollectionView>(GetClientData());
+            // ExistingClients wraps the client load task; the filter is attached once the task
+            // finishes successfully, otherwise the exception is shown and the view is left
+            // without a filter.
+            var clientDataTask = GetClientData();
+            ExistingClients = new NotifyTaskCompletion<ListCollectionView>(clientDataTask);
 
-            if (ExistingClients.IsSuccessfullyCompleted)
+            clientDataTask.ContinueWith(t =>
             {
-                ExistingClients.Result.Filter = new Predicate<object>(ClientFilter);
-                
-            }
-            else
-            {
-                messagingService.DisplayException(ExistingClients.InnerException);
-            }
+                if (t.Status == TaskStatus.RanToCompletion)
+                {
+                    t.Result.Filter = new Predicate<object>(ClientFilter);
+                }
+                else if (t.IsFaulted)
+                {
+                    messagingService.DisplayException(t.Exception.InnerException);
+                }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
 
             PracticeStats.RefreshPracticeStats();
 
