@@ -106,9 +106,16 @@ namespace SolneTra.Desktop.UI.ViewModels.Migration
             {
                 if (x.IsSelected)
                 {
-                    // GetClientDetailsAsync returns null when the database cannot be read, and
-                    // that null is passed on to SaveClientDetailsAsync.
+                    // GetClientDetailsAsync returns null when the database cannot be read; that
+                    // client is flagged and reported instead of being saved.
                     var client = await GetClientDetailsAsync(x);
+                    if (client == null)
+                    {
+                        x.HasError = true;
+                        x.LastError = "The client's details could not be read from its database file";
+                        messagingService.ShowMessage($"The details for {x.CompanyName} could not be read, so this client was not imported.", DialogType.Error);
+                        continue;
+                    }
                     await dataRepository.Clients.SaveClientDetailsAsync(client);
                 }
             }
