@@ -235,7 +235,7 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
 
         public async Task DeleteUserAsync()
         {
-            if (selectedUser != null)
+            if (selectedUser != null && selectedUser.Id != dataRepository.Users.LoggedInUser.Id)
                 try
                 {
                     //Confirm the user wishes to proceed
