@@ -146,7 +146,7 @@ namespace SolneTra.Desktop.UI.ViewModels
             // yesterday. For example, on a Wednesday it covers Sunday through Monday; on a Monday
             // it is empty because the start falls after the end.
             var endDate = GetEndDate(DateTime.Now.AddDays(-2));
-            var startDate = StartOfWeek(endDate, DayOfWeek.Sunday);
+            var startDate = StartOfWeek(DateTime.Now, DayOfWeek.Sunday);
             ThisWeekItems = new List<RecentItemViewModel>(allItems.Where(x => x.LastAccessed >= startDate && x.LastAccessed <= endDate));
             allItems = allItems.Except(ThisWeekItems).ToList();
 
