@@ -104,6 +104,18 @@ namespace SolneTra.Tests.Desktop
         }
 
         [Fact]
+        public async Task ForgottenPassword_RefusedMailIsShownAsAnError()
+        {
+            Server.SendGrid.ApiKey = "SG.revoked";
+            var profile = IoC.Get<LoginProfileViewModel>();
+            profile.User = await AddActiveUserAsync(OwnerEmail, "Olive Owner", null);
+            await profile.ForgotAccountPasswordAsync();
+            ScreenExtensions.TryActivate(Assert.IsType<ResetUserPasswordViewModel>(Showing));
+            for (var i = 0; i < 100 && !Messages.Errors.Any(); i++) await Task.Delay(50);
+            Assert.IsType<InvalidOperationException>(Assert.Single(Messages.Errors));
+        }
+
+        [Fact]
         public async Task SecondUser_VerifiesThenSignsIn()
         {
             await AddActiveUserAsync(OwnerEmail, "Olive Owner", null);

@@ -50,13 +50,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                 resetKey = SolneTraFunctions.GetUniqueKey(8);
                 overrideKey = SolneTraFunctions.GetOverrideVerificationKey(8);
                 await mailManager.MailResetPasswordAsync(this.user.Email, this.user.DisplayName, resetKey);
-
-                base.OnInitialize();
             }
-            catch (ArgumentNullException ex)
+            catch (Exception ex)
             {
                 messagingService.DisplayException(ex);
             }
+
+            base.OnInitialize();
         }
 
         public bool IsBusy
