@@ -1,5 +1,5 @@
 // Stand-in for CefSharp.Wpf's ChromiumWebBrowser (and CefSharp's LoadingStateChangedEventArgs), with
-// only what SolneTra's callers use (019 Views/Settings/PayPalView): the control in XAML, its Address
+// only what SolneTra's callers use (SolneTra.Desktop.UI Views/Settings/PayPalView): the control in XAML, its Address
 // with the AddressChanged event, and the LoadingStateChanged event whose IsLoading is read.
 // It holds the address set on it and loads and draws nothing, so it never raises LoadingStateChanged.
 using System;

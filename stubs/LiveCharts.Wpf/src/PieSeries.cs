@@ -1,5 +1,5 @@
 // Stand-in for LiveCharts.Wpf's PieSeries, with only what SolneTra's callers set
-// (013 PracticeStatsViewModel): Title, Values, DataLabels and Fill. It holds them and draws nothing.
+// (SolneTra.PracticeStats PracticeStatsViewModel): Title, Values, DataLabels and Fill. It holds them and draws nothing.
 using System.Windows.Media;
 
 namespace LiveCharts.Wpf

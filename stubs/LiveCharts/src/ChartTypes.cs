@@ -1,5 +1,5 @@
 // Stand-in for the LiveCharts package's non-visual types, with only what SolneTra's callers use
-// (013 PracticeStatsViewModel): a SeriesCollection filled with series, ChartValues<T> built with
+// (SolneTra.PracticeStats PracticeStatsViewModel): a SeriesCollection filled with series, ChartValues<T> built with
 // a collection initialiser, and the ChartPoint handed to a slice click, whose SeriesView.Title is read.
 // It holds the values set on it and computes nothing.
 using System.Collections;

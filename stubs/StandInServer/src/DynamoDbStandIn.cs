@@ -1,5 +1,5 @@
 // Stand-in for AWS DynamoDB's low-level API (JSON 1.0 protocol, operation in the X-Amz-Target header) as the
-// AWSSDK.DynamoDBv2 client of 017 NotificationService calls it: PutItem, UpdateItem (SET), Query on a global
+// AWSSDK.DynamoDBv2 client of SolneTra.Services NotificationService calls it: PutItem, UpdateItem (SET), Query on a global
 // secondary index, DeleteItem; tables held in memory; errors as {"__type","message"}. Request signatures are not checked.
 using System;
 using System.Collections.Generic;

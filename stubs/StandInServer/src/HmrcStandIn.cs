@@ -1,4 +1,4 @@
-// Stand-in for HMRC's Making Tax Digital API as SolneTra's 016 ApiCore/VatApi/AuthorisationViewModel call it:
+// Stand-in for HMRC's Making Tax Digital API as SolneTra.Hmrc.Api's ApiCore/VatApi/AuthorisationViewModel call it:
 // OAuth 2.0 (oauth/authorize, oauth/token with the authorization_code and refresh_token grants), VAT (MTD) 1.0
 // obligations, liabilities, payments, view and submit return, and the Test Fraud Prevention Headers API;
 // answers and error bodies in HMRC's shapes ({"code","message","errors":[{"code","message","path"}]}).

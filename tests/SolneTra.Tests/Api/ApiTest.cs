@@ -27,7 +27,7 @@ using Xunit;
 namespace SolneTra.Tests.Api
 {
     /// <summary>
-    /// The HMRC, services and mail parts as the desktop bootstrapper composes them (016 by a TypeCatalog,
+    /// The HMRC, services and mail parts as the desktop bootstrapper composes them (SolneTra.Hmrc.Api by a TypeCatalog,
     /// since it holds WPF types), pointed by the app settings at a stand-in server started per test; the
     /// credentials come from the local settings file, and the signed-in owner has a business client.
     /// </summary>

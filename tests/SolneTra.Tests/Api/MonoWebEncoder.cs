@@ -1,4 +1,4 @@
-// Under Mono, System.Web's HttpUtility (used by 016 ApiCore and the sign-in view model) looks its encoder up in the
+// Under Mono, System.Web's HttpUtility (used by SolneTra.Hmrc.Api ApiCore and the sign-in view model) looks its encoder up in the
 // web configuration on first use, and doing so swaps the process's configuration system: App.config's appSettings
 // (DataPath, the server addresses) read empty from then on. Setting the encoder once, as the test assembly loads,
 // keeps them.

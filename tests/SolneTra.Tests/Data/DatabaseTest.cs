@@ -25,7 +25,7 @@ namespace SolneTra.Tests.Data
 
     /// <summary>
     /// Each test starts on a new database file, with SolneTra.Data's services as MEF composes them
-    /// (the event aggregator and 002's logger as the desktop bootstrapper supplies them). A derived
+    /// (the event aggregator and SolneTra.Common.UI's logger as the desktop bootstrapper supplies them). A derived
     /// class needs [Collection("Database")] itself: xunit does not inherit it.
     /// </summary>
     public abstract class DatabaseTest

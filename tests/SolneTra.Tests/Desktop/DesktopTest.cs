@@ -52,7 +52,7 @@ namespace SolneTra.Tests.Desktop
     }
 
     /// <summary>
-    /// Stands in for 002's MessagingService, whose DisplayException holds WPF types Mono cannot load: records
+    /// Stands in for SolneTra.Common.UI's MessagingService, whose DisplayException holds WPF types Mono cannot load: records
     /// each message and exception; questions are answered Yes.
     /// </summary>
     internal class Messages : IMessagingService
@@ -77,7 +77,7 @@ namespace SolneTra.Tests.Desktop
         public bool? DisplayDialog<T>(bool displayCaption = false) where T : Screen => DisplayDialog(IoC.Get<T>(), displayCaption);
         public bool? DisplayWindow(Screen window, bool isModal = false) { Dialogs.Add(window); return null; }
 
-        /// <summary>As 002's dialog host: the dialog's Parent is a screen whose window result is returned.</summary>
+        /// <summary>As SolneTra.Common.UI's dialog host: the dialog's Parent is a screen whose window result is returned.</summary>
         public bool? DisplayDialog(Screen dialog, bool displayCaption = true)
         {
             Dialogs.Add(dialog);
@@ -98,7 +98,7 @@ namespace SolneTra.Tests.Desktop
     }
 
     /// <summary>
-    /// The desktop program's account screens as its bootstrapper composes them (019 by a TypeCatalog, since it
+    /// The desktop program's account screens as its bootstrapper composes them (SolneTra.Desktop.UI by a TypeCatalog, since it
     /// holds WPF types), with the Mailer pointed at the stand-in server. The shell is the event catcher: the
     /// view last navigated to, and the banner. Screens that IoC cannot give here (their types hold WPF types)
     /// come back null and are only recorded in Asked.

@@ -15,7 +15,7 @@ namespace SolneTra.Tests.Excel
     /// Excel played here: a sheet holding a VAT registration number (B1), a period end (B2, kept as Excel keeps
     /// a date) and the nine box figures (B3:B11); the add-in loaded, the cells mapped in its pane and the
     /// ribbon pressed. WinForms needs an X display (xvfb-run). Display Client and the declaration's
-    /// acceptance start 009's DomainSession, which Mono cannot build (its MefBootstrapper calls WPF).
+    /// acceptance start SolneTra.Session's DomainSession, which Mono cannot build (its MefBootstrapper calls WPF).
     /// </summary>
     public class ExcelAddInTests
     {

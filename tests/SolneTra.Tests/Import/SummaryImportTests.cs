@@ -20,7 +20,7 @@ using SolarImport = SolneTra.Import.Solar.ViewModels.SummaryImportViewModel;
 
 namespace SolneTra.Tests.Import
 {
-    /// <summary>Stands in for the dialogs (002's WPF messaging service does not load under Mono): the test acts as the user on each screen shown.</summary>
+    /// <summary>Stands in for the dialogs (SolneTra.Common.UI's WPF messaging service does not load under Mono): the test acts as the user on each screen shown.</summary>
     public class UserAtDialogs : IMessagingService
     {
         public Action<Screen> User = screen => { };
