@@ -351,13 +351,13 @@ namespace SolneTra.Common.UI.Controls
             {
                 var ratio = Decimal.Divide((decimal)Height, (decimal)height);
                 size.Height = Height;
-                size.Width = (double)Decimal.Truncate(Decimal.Multiply((decimal)width, (decimal)ratio));
+                size.Width = (double)Decimal.Truncate(Decimal.Multiply((decimal)width, ratio));
             }
             else
             {
                 var ratio = Decimal.Divide((decimal)Width, (decimal)width);
                 size.Width = Width;
-                size.Height = (double)Decimal.Truncate(Decimal.Multiply((decimal)height, (decimal)ratio));
+                size.Height = (double)Decimal.Truncate(Decimal.Multiply((decimal)height, ratio));
             }
 
             return size;
