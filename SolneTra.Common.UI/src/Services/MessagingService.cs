@@ -196,9 +196,9 @@ namespace SolneTra.Common.UI.Services
 
         public void DisplayValidationErrors(System.Collections.Generic.IEnumerable<DataValidation> validations)
         {
-            var popupSettings = new DataValidationViewModel(validations);
+            var validationViewModel = new DataValidationViewModel(validations);
 
-            DisplayDialog(popupSettings, false);
+            DisplayDialog(validationViewModel, false);
         }
 
         /// <summary>
