@@ -46,11 +46,11 @@ namespace SolneTra.Desktop.UI
       // One catalog per assembly from SelectAssemblies; if that list is empty, only the values
       // added in the batch below can be resolved.
       _container = new CompositionContainer(new AggregateCatalog(
-        AssemblySource.Instance.Select<Assembly, AssemblyCatalog>((Func<Assembly, AssemblyCatalog>) (x => new AssemblyCatalog(x))).OfType<ComposablePartCatalog>()
+        AssemblySource.Instance.Select<Assembly, AssemblyCatalog>(x => new AssemblyCatalog(x)).OfType<ComposablePartCatalog>()
       ));
       CompositionBatch batch = new CompositionBatch();
-      batch.AddExportedValue<IWindowManager>((IWindowManager) new SolneTra.Desktop.UI.Utilities.SolneTraWindowManager());
-      batch.AddExportedValue<IEventAggregator>((IEventAggregator) new EventAggregator());
+      batch.AddExportedValue<IWindowManager>(new SolneTra.Desktop.UI.Utilities.SolneTraWindowManager());
+      batch.AddExportedValue<IEventAggregator>(new EventAggregator());
       // Exports the container itself so parts can import it and compose further.
       batch.AddExportedValue<CompositionContainer>(_container);
       _container.Compose(batch);
@@ -66,7 +66,7 @@ namespace SolneTra.Desktop.UI
         IEnumerable<object> exportedValues = _container.GetExportedValues<object>(contractName);
         // When several exports match, the first one found is returned.
         if (exportedValues.Any<object>())
-          return (object) exportedValues.First<object>();
+          return exportedValues.First<object>();
       }
       catch (Exception ex)
       {
@@ -75,7 +75,7 @@ namespace SolneTra.Desktop.UI
         if (ex is ReflectionTypeLoadException)
         {
           Exception[] loaderExceptions = (ex as ReflectionTypeLoadException).LoaderExceptions;
-          if (loaderExceptions != null && ((IEnumerable<Exception>) loaderExceptions).Any<Exception>())
+          if (loaderExceptions != null && loaderExceptions.Any<Exception>())
           {
             foreach (Exception exception in loaderExceptions)
               MessageBox.Show(exception.Message, "Loader exception", MessageBoxButton.OK, MessageBoxImage.Hand);
@@ -86,7 +86,7 @@ namespace SolneTra.Desktop.UI
       }
       // Reached both when nothing matched and after a shown error, so callers always get an
       // exception rather than null.
-      throw new InvalidOperationException(string.Format("Could not locate any instances of contract {0}.", (object) contractName));
+      throw new InvalidOperationException(string.Format("Could not locate any instances of contract {0}.", contractName));
     }
 
     /// <summary>
@@ -94,7 +94,7 @@ namespace SolneTra.Desktop.UI
     /// </summary>
     protected override IEnumerable<object> GetAllInstances(Type service) => _container.GetExportedValues<object>(AttributedModelServices.GetContractName(service));
 
-    protected override void BuildUp(object instance) => AttributedModelServices.SatisfyImportsOnce((ICompositionService) _container, instance);
+    protected override void BuildUp(object instance) => AttributedModelServices.SatisfyImportsOnce(_container, instance);
 
     protected override void OnStartup(object sender, StartupEventArgs e)
     {
@@ -138,7 +138,7 @@ namespace SolneTra.Desktop.UI
           assemblyList.Add(Assembly.Load("SolneTra.Services"));
           assemblyList.Add(Assembly.Load("SolneTra.Mailer"));
           assemblyList.Add(Assembly.Load("SolneTra.Printing"));
-          assemblies = (IEnumerable<Assembly>) assemblyList;
+          assemblies = assemblyList;
         }
         else
         {
@@ -167,7 +167,7 @@ namespace SolneTra.Desktop.UI
             selfEmploymentModular.Add(Assembly.Load("SolneTra.SelfEmployment"));
           if (File.Exists("SolneTra.Services.SelfEmployment.dll"))
             selfEmploymentModular.Add(Assembly.Load("SolneTra.Services.SelfEmployment"));
-          assemblies = (IEnumerable<Assembly>) selfEmploymentModular;
+          assemblies = selfEmploymentModular;
         }
       }
       catch (Exception ex)
@@ -175,7 +175,7 @@ namespace SolneTra.Desktop.UI
         // Any load failure leaves an empty assembly list, and the container then holds only the
         // batch values.
         MessageBox.Show(ex.Message, "MTD SolneTra - Startup Error", MessageBoxButton.OK, MessageBoxImage.Hand);
-        assemblies = (IEnumerable<Assembly>) new List<Assembly>();
+        assemblies = new List<Assembly>();
       }
       return assemblies;
     }
@@ -229,7 +229,7 @@ namespace SolneTra.Desktop.UI
       {
         // Reads the non-public SystemParameters.Dpi by reflection and divides by 96 to get a
         // scale, e.g. 144 / 96 = 1.5 picks splash150.
-        double num1 = (double) decimal.Divide((int) typeof (SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic).GetValue((object) null, (object[]) null), 96M);
+        double num1 = (double) decimal.Divide((int) typeof (SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null, null), 96M);
         if (num1 <= 1.24)
           return "/Resources/splash100.png";
         if (num1 >= 1.25 && num1 <= 1.49)
