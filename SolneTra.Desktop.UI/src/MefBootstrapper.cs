@@ -229,13 +229,13 @@ namespace SolneTra.Desktop.UI
       {
         // Reads the non-public SystemParameters.Dpi by reflection and divides by 96 to get a
         // scale, e.g. 144 / 96 = 1.5 picks splash150.
-        double num1 = (double) decimal.Divide((int) typeof (SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null, null), 96M);
-        if (num1 <= 1.24)
+        double scale = (double) decimal.Divide((int) typeof (SystemParameters).GetProperty("Dpi", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null, null), 96M);
+        if (scale <= 1.24)
           return "/Resources/splash100.png";
-        if (num1 >= 1.25 && num1 <= 1.49)
+        if (scale >= 1.25 && scale <= 1.49)
           return "/Resources/splash125.png";
         // Scales falling in gaps such as 1.245 or 1.995 drop through to splash200.
-        return !(num1 >= 1.5 && num1 <= 1.99) ? "/Resources/splash200.png" : "/Resources/splash150.png";
+        return !(scale >= 1.5 && scale <= 1.99) ? "/Resources/splash200.png" : "/Resources/splash150.png";
       }
       catch
       {
