@@ -103,12 +103,12 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                         return;
                     }
 
-                    bool vispac = dataRepository.Settings.DoVSPClientCheck;
+                    bool hasVSPClients = dataRepository.Settings.DoVSPClientCheck;
 
-                    if (vispac)
-                        vispac = await Functions.HasVspClientFilesAsync();
+                    if (hasVSPClients)
+                        hasVSPClients = await Functions.HasVspClientFilesAsync();
 
-                    if (vispac)
+                    if (hasVSPClients)
                     {
                         await this.navigationService.NavigateToViewAsync<Migration.DoVspImportViewModel>();
                         return;

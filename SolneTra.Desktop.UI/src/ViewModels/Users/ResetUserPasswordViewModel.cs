@@ -137,12 +137,12 @@ namespace SolneTra.Desktop.UI.ViewModels.Users
                         return;
                     }
 
-                    bool vspac = dataRepository.Settings.DoVSPClientCheck;
+                    bool hasVSPClients = dataRepository.Settings.DoVSPClientCheck;
 
-                    if (vspac)
-                        vspac = await Utilities.Functions.HasVspClientFilesAsync();
+                    if (hasVSPClients)
+                        hasVSPClients = await Utilities.Functions.HasVspClientFilesAsync();
 
-                    if (vspac)
+                    if (hasVSPClients)
                     {
                         await this.navigationService.SetHomeViewAsync<Migration.DoVspImportViewModel>();
                         return;
