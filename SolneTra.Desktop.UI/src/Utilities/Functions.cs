@@ -174,11 +174,11 @@ namespace SolneTra.Desktop.UI.Utilities
         private static string GetConfigDBConnectionString()
         {
             // Fixed location of the older product's config database under common application data.
-            var ffh = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"FenroTor\VAT SolneTra\config.dat");
+            var configDbPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), @"FenroTor\VAT SolneTra\config.dat");
 
             return
                 "Provider=Microsoft.Jet.OLEDB.4.0;" +
-                "Data Source=" + ffh + ";" +
+                "Data Source=" + configDbPath + ";" +
                 @"Jet OLEDB:Database Password=<config-db-password>";
         }
 
