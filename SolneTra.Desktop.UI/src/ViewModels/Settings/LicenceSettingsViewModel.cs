@@ -219,13 +219,13 @@ namespace SolneTra.Desktop.UI.ViewModels.Settings
         {
             if (source != null)
             {
-                var j = source as DataGrid;
+                var dataGrid = source as DataGrid;
 
-                if (j != null && j.SelectedItems?.Count == 1)
+                if (dataGrid != null && dataGrid.SelectedItems?.Count == 1)
                 {
                     // Clicking an already-selected row deselects it; this works only when exactly
                     // one row is selected.
-                    var row = j.ItemContainerGenerator.ContainerFromItem(j.SelectedItem) as DataGridRow;
+                    var row = dataGrid.ItemContainerGenerator.ContainerFromItem(dataGrid.SelectedItem) as DataGridRow;
                     if (row.IsMouseOver)
                     {
                         row.IsSelected = false;
