@@ -83,9 +83,7 @@ namespace SolneTra.Hmrc.Api
             {
                 DateTime dateTimeNow = DateTime.Now;
                 dateTimeNow = dateTimeNow.ToUniversalTime();
-                var gov = dateTimeNow.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'");
-
-                return gov;
+                return dateTimeNow.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss'.'fff'Z'");
             }
         }
 
