@@ -120,8 +120,7 @@ namespace SolneTra.Hmrc.Api
 
 			// Clears any query parameters so none are sent with the post.
 			core.SetQueryParameters(null);
-	        var result = await core.PostAsync($"organisations/vat/{client.VATNumber}/returns", submissionId, testfile, "1.0");
-	        return result;
+	        return await core.PostAsync($"organisations/vat/{client.VATNumber}/returns", submissionId, testfile, "1.0");
         }
 
         public async Task<HmrcVatPeriod> ViewVATReturnAsync(BusinessEntity client, string periodId)
