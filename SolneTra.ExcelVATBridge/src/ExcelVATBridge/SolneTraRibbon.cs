@@ -84,13 +84,13 @@ namespace SolneTra.ExcelVATBridge
         {
             var result = string.Empty;
 
-            var value = activeSheet.Range[cell];
+            var range = activeSheet.Range[cell];
 
-            if (value == null)
+            if (range == null)
                 throw new InvalidCastException();
 
-            if (value.Value2 != null)
-                result = value.Value2.ToString().Trim();
+            if (range.Value2 != null)
+                result = range.Value2.ToString().Trim();
 
             return result;
         }
