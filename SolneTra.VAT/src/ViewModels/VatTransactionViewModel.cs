@@ -218,9 +218,8 @@ namespace SolneTra.VAT.ViewModels
         {
             if (this.Validate())
             {
-                var x = this.refreshTransactionsFunc;
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
-                await x.UpdateTransactionDetailsAsync(result, DBAction.Created);
+                await this.refreshTransactionsFunc.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 return true;
             }
             return false;
@@ -230,9 +229,8 @@ namespace SolneTra.VAT.ViewModels
         {
             if (this.Validate())
             {
-                var x = this.refreshTransactionsFunc;
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
-                await x.UpdateTransactionDetailsAsync(result, DBAction.Created);
+                await this.refreshTransactionsFunc.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 // After saving, a fresh transaction replaces the current one and Refresh rebinds
                 // every property to it. The chosen VAT type carries over in the view model and the
                 // chosen transaction type in the new entity too.
