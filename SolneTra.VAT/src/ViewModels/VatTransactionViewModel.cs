@@ -21,20 +21,20 @@ namespace SolneTra.VAT.ViewModels
     {
         private VatTransactionEntity transaction;
         private readonly IDataRepository dataRepository;
-        private readonly VatPeriodViewModel refreshTransactionsFunc;
+        private readonly VatPeriodViewModel vatPeriodViewModel;
         
         private readonly int clientId;
         private string selectedVatType;
         private EnumWrapper transactionType;
 
         public VatTransactionViewModel(IDataRepository dataRepository, int clientId, DateTime periodStart, DateTime periodEnd,
-            VatPeriodViewModel refreshTransactionsFunc, VatTransactionEntity transaction = null, bool isReadOnly = false) : base()
+            VatPeriodViewModel vatPeriodViewModel, VatTransactionEntity transaction = null, bool isReadOnly = false) : base()
         {
             this.DisplayCaption = false;
             this.dataRepository = dataRepository;
             this.transaction = transaction;
             this.clientId = clientId;
-            this.refreshTransactionsFunc = refreshTransactionsFunc;
+            this.vatPeriodViewModel = vatPeriodViewModel;
             this.PeriodStart = periodStart;
             this.PeriodEnd = periodEnd;
             this.IsReadOnly = isReadOnly;
@@ -219,7 +219,7 @@ namespace SolneTra.VAT.ViewModels
             if (this.Validate())
             {
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
-                await this.refreshTransactionsFunc.UpdateTransactionDetailsAsync(result, DBAction.Created);
+                await this.vatPeriodViewModel.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 return true;
             }
             return false;
@@ -230,7 +230,7 @@ namespace SolneTra.VAT.ViewModels
             if (this.Validate())
             {
                 var result = await this.dataRepository.VAT.SaveTransactionAsync(this.transaction);
-                await this.refreshTransactionsFunc.UpdateTransactionDetailsAsync(result, DBAction.Created);
+                await this.vatPeriodViewModel.UpdateTransactionDetailsAsync(result, DBAction.Created);
                 // After saving, a fresh transaction replaces the current one and Refresh rebinds
                 // every property to it. The chosen VAT type carries over in the view model and the
                 // chosen transaction type in the new entity too.
