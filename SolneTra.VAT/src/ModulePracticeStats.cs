@@ -33,8 +33,7 @@ namespace SolneTra.VAT
 
         public async Task<IEnumerable<KeyValuePair<string, int>>> GetUpdatePeriodStatsForMonthAsync(int month, int year)
         {
-            var periodStats = await dataRepository.VAT.GetUpdatePeriodStatsForMonthAsync(month, year);
-            return periodStats;
+            return await dataRepository.VAT.GetUpdatePeriodStatsForMonthAsync(month, year);
         }
 
         public async Task RefreshDetailsAsync()
