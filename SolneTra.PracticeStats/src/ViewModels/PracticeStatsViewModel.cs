@@ -156,11 +156,11 @@ namespace SolneTra.PracticeStats.ViewModels
             {
                 // Only BusinessEntity clients are counted; other client kinds add nothing to the
                 // totals.
-                var b = allClients.Where(x => x is BusinessEntity).Cast<BusinessEntity>();
-                total = b.Count();
-                soleTrades = b.Count(x => x.BusinessType == BusinessType.SoleTrader);
-                partnerships = b.Count(x => x.BusinessType == BusinessType.Partnership);
-                llps = b.Count(x => x.BusinessType == BusinessType.LimitedCompany);
+                var businessClients = allClients.Where(x => x is BusinessEntity).Cast<BusinessEntity>();
+                total = businessClients.Count();
+                soleTrades = businessClients.Count(x => x.BusinessType == BusinessType.SoleTrader);
+                partnerships = businessClients.Count(x => x.BusinessType == BusinessType.Partnership);
+                llps = businessClients.Count(x => x.BusinessType == BusinessType.LimitedCompany);
             }
             var seriesCollection = new SeriesCollection();
 
