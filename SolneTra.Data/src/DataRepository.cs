@@ -87,10 +87,10 @@ namespace SolneTra.Data
             {
                 // At most one row is expected per client, module and sync type; if several exist,
                 // an arbitrary one is read.
-                var d = await context.ClientHmrcSyncs.FirstOrDefaultAsync(x => x.ClientId == clientId && x.ModuleType == moduleType && x.SyncType == syncType).ConfigureAwait(false);
-                if (d != null)
+                var syncRecord = await context.ClientHmrcSyncs.FirstOrDefaultAsync(x => x.ClientId == clientId && x.ModuleType == moduleType && x.SyncType == syncType).ConfigureAwait(false);
+                if (syncRecord != null)
                 {
-                    rtn = d.LastHmrcSync;
+                    rtn = syncRecord.LastHmrcSync;
                 }
             }
 
@@ -103,17 +103,17 @@ namespace SolneTra.Data
             {
                 // Updates the existing row for this client, module and sync type, or inserts one
                 // when none exists, so repeated calls keep a single row.
-                var d = await context.ClientHmrcSyncs.FirstOrDefaultAsync(x => x.ClientId == clientId
+                var syncRecord = await context.ClientHmrcSyncs.FirstOrDefaultAsync(x => x.ClientId == clientId
                                                                                && x.ModuleType == moduleType
                                                                                && x.SyncType == syncType).ConfigureAwait(false);
 
-                if (d != null)
+                if (syncRecord != null)
                 {
                     // Stamps the local machine time, not UTC, so values compare correctly only
                     // with other local times.
-                    d.LastHmrcSync = DateTime.Now;
+                    syncRecord.LastHmrcSync = DateTime.Now;
                     // Marks only LastHmrcSync as modified so SaveChanges writes that one column.
-                    context.Entry(d).Property(x => x.LastHmrcSync).IsModified = true;
+                    context.Entry(syncRecord).Property(x => x.LastHmrcSync).IsModified = true;
                 }
                 else
                 {
