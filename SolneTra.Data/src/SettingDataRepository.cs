@@ -355,15 +355,15 @@ namespace SolneTra.Data
             {
                 if (File.Exists(fullPath))
                 {
-                    var lines = File.ReadAllText(fullPath).Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
+                    var dateParts = File.ReadAllText(fullPath).Split(new[] { ":" }, StringSplitOptions.RemoveEmptyEntries);
                     // A malformed file leaves the result false and skips the check. A missing file
                     // forces it.
-                    if (lines.Count() == 3)
+                    if (dateParts.Count() == 3)
                     {
                         // The date counts as passed only after 23:59:59 on the stored day. For
                         // example, "5:3:2024" triggers the check from 6 March 2024 onwards.
-                        var lastChecked = new DateTime(int.Parse(lines[2]), int.Parse(lines[1]), int.Parse(lines[0]), 23, 59, 59);
-                        result = lastChecked < DateTime.Now; // Only run if it has passed.
+                        var nextCheck = new DateTime(int.Parse(dateParts[2]), int.Parse(dateParts[1]), int.Parse(dateParts[0]), 23, 59, 59);
+                        result = nextCheck < DateTime.Now; // Only run if it has passed.
                     }
                 }
                 else
