@@ -81,7 +81,7 @@ namespace SolneTra.VAT.ViewModels
         public async void SetupView(int id)
         {
             // Shows details only when the summary reports a matching period it could select.
-            var showDetails = vatSummaryViewModel.SetSelectedUpdatePeriod2(id);
+            var showDetails = vatSummaryViewModel.SetSelectedUpdatePeriod(id);
             if (showDetails)
                 await DisplayPeriodDetails();
         }

@@ -150,7 +150,7 @@ namespace SolneTra.VAT.ViewModels
         /// Synchronous form that selects only if the load has already completed without fault;
         /// otherwise it just reports whether anything is selected.
         /// </summary>
-        public bool SetSelectedUpdatePeriod2(int id)
+        public bool SetSelectedUpdatePeriod(int id)
         {
             try
             {
