@@ -178,7 +178,8 @@ namespace SolneTra.Services
 
                     // As in AccountCreatedAsync, a field is only sent when it has text: DynamoDB
                     // refuses a null or empty value.
-                    var sent = itemvalue.Where(x => string.IsNullOrEmpty(x.Value.S) == false).Select(x => x.Key.Substring(":new".Length)).ToList();
+                    var sentValues = itemvalue.Where(x => string.IsNullOrEmpty(x.Value.S) == false).ToDictionary(x => x.Key, x => x.Value);
+                    var sent = sentValues.Keys.Select(x => x.Substring(":new".Length)).ToList();
 
                     var request = new UpdateItemRequest
                     {
@@ -188,7 +189,7 @@ namespace SolneTra.Services
                         },
                         TableName = "Clients",
                         ExpressionAttributeNames = item.Where(x => sent.Contains(x.Key.Substring(1))).ToDictionary(x => x.Key, x => x.Value),
-                        ExpressionAttributeValues = itemvalue.Where(x => sent.Contains(x.Key.Substring(":new".Length))).ToDictionary(x => x.Key, x => x.Value),
+                        ExpressionAttributeValues = sentValues,
                         UpdateExpression = "SET " + string.Join(", ", sent.Select(x => $"#{x} = :new{x}"))
                     };
 
