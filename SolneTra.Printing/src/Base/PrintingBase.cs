@@ -111,7 +111,9 @@ namespace SolneTra.Printing.Base
       }
       else
       {
-        // Each render starts a new document, so saving again holds the pages once.
+        // Each render starts a new document, so saving again holds the pages once; the one it
+        // replaces is released here, as Dispose releases only the last.
+        pdfDoc?.Dispose();
         pdfDoc = new PdfDocument();
         AddNewPdfPage();
       }
