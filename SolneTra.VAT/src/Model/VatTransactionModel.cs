@@ -50,9 +50,9 @@ namespace SolneTra.VAT.Model
                 // assigned after them, so the stored values replace the derived ones instead of
                 // being recalculated.
                 this.GrossAmount = entity.GrossAmount;
+                this.VatRate = entity.VatRate;
                 this.NetAmount = entity.NetAmount;
                 this.VatPaid = entity.VatPaid;
-                this.VatRate = entity.VatRate;
                 this.OverrideCalculation = entity.OverrideCalculation;
                 this.UpdatePeriodId = entity.UpdatePeriodId;
                 this.IsECTransaction = entity.IsECTransaction;
