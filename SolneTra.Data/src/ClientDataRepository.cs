@@ -14,6 +14,9 @@ namespace SolneTra.Data
 {
     internal class ClientDataRepository : RepositoryBase, IClientDataRepository
     {
+        // A sole trader's business saved from HMRC's details has no VAT number of its own.
+        private const string NoVatNumber = "000000000";
+
         public ClientDataRepository(AuditDetails auditDetails) : base(auditDetails)
         {
         }
@@ -143,7 +146,7 @@ namespace SolneTra.Data
                         var existing = await context.Clients.OfType<BusinessEntity>().FirstOrDefaultAsync(x =>
                             x.VATNumber == business.VATNumber && !x.IsDeleted && x.Id != business.Id);
 
-                        if (existing != null)
+                        if (existing != null && business.VATNumber != NoVatNumber)
                         {
                             throw new DataValidationException(
                                 new List<DataValidation>
@@ -204,7 +207,7 @@ namespace SolneTra.Data
                 ClientName = entity.TradingName,
                 BusinessType = BusinessType.SoleTrader,
                 DoNotActFor = true,
-                VATNumber = "000000000"
+                VATNumber = NoVatNumber
             };
             var savedClient = await SaveClientDetailsAsync(client);
 
