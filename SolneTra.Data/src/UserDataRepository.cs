@@ -109,7 +109,7 @@ namespace SolneTra.Data
                 {
                     using (var context = new SolneTraContext(auditDetails))
                     {
-                        await CheckIfEmailAddrerssIsInUseAsync(context, user.Email);
+                        await CheckIfEmailAddrerssIsInUseAsync(context, user.Email, user.Id);
 
                         // Marking the whole entity Modified writes all properties, so the caller
                         // must supply a fully populated user, including Password and
@@ -1075,21 +1075,22 @@ namespace SolneTra.Data
 
         /// <summary>
         /// Throws DataValidationException when another non-deleted account already uses the email
-        /// (ignoring case); when someone is signed in, that user's own row is excluded from the
-        /// check.
+        /// (ignoring case). The row of the user being updated is excluded from the check; for an
+        /// added user, the signed-in user's row is excluded when someone is signed in.
         /// </summary>
-        private async Task CheckIfEmailAddrerssIsInUseAsync(SolneTraContext context, string email)
+        private async Task CheckIfEmailAddrerssIsInUseAsync(SolneTraContext context, string email, int? userId = null)
         {
             //check the email is not already in use
             bool alreadyInUse = false;
+            userId = userId ?? LoggedInUser?.Id;
             
-            if (LoggedInUser == null)
+            if (userId == null)
             {
                 alreadyInUse = await context.Users.AnyAsync(x => x.Email.ToLower() == email.ToLower() && x.AccountStatus != AccountStatus.Deleted).ConfigureAwait(false);
             }
             else
             {
-                alreadyInUse = await context.Users.AnyAsync(x => x.Email.ToLower() == email.ToLower() && x.AccountStatus != AccountStatus.Deleted && x.Id != LoggedInUser.Id).ConfigureAwait(false);
+                alreadyInUse = await context.Users.AnyAsync(x => x.Email.ToLower() == email.ToLower() && x.AccountStatus != AccountStatus.Deleted && x.Id != userId).ConfigureAwait(false);
             }
             
             if (alreadyInUse)
