@@ -193,10 +193,9 @@ namespace SolneTra.Submissions.ViewModels
         /// </summary>
         public async Task SubmitToHMRCAsync()
         {
-            // This query is deferred, so it runs again in finally against the reloaded
-            // PendingSubmissions. If nothing ticked remains, First() throws inside finally and
-            // IsBusy stays true.
-            var submissionsToSubmit = this.PendingSubmissions.Where(x => x.IsSelected).Select(x => x.Model);
+            // The ticked submissions are taken once, so finally still finds them after the
+            // reload replaces PendingSubmissions.
+            var submissionsToSubmit = this.PendingSubmissions.Where(x => x.IsSelected).Select(x => x.Model).ToList();
 
             try
             {
