@@ -367,7 +367,7 @@ namespace SolneTra.Hmrc.Api
 
                                 try
                                 {
-                                    apiRunStatus = await ProcessErrorResponseAsync(response);
+                                    apiRunStatus = await ProcessErrorResponseAsync(response, apiRunStatus);
                                     if (apiRunStatus == ApiRunStatus.Redirect)
                                     {
                                         // The new location is passed through BuildUri, which puts
@@ -427,7 +427,7 @@ namespace SolneTra.Hmrc.Api
 
                             try
                             {
-                                apiRunStatus = await ProcessErrorResponseAsync(response);
+                                apiRunStatus = await ProcessErrorResponseAsync(response, apiRunStatus);
                                 if (apiRunStatus == ApiRunStatus.Redirect)
                                 {
                                     uri = response?.Headers?.Location?.ToString();
@@ -484,7 +484,7 @@ namespace SolneTra.Hmrc.Api
                         {
                             logger.Info("The response returned = [{0}]", webResponse.Content);
 
-                            apiRunStatus = await ProcessErrorResponseAsync(webResponse);
+                            apiRunStatus = await ProcessErrorResponseAsync(webResponse, apiRunStatus);
                             if (apiRunStatus == ApiRunStatus.Redirect)
                             {
                                 uri = webResponse?.Headers?.Location?.ToString();
@@ -543,7 +543,7 @@ namespace SolneTra.Hmrc.Api
 
                             await dataRepository.Submissions.UpdateSubmissionStatusAsync(submissionId, await webResponse.Content.ReadAsStringAsync(), string.Empty, false);
 
-                            apiRunStatus = await ProcessErrorResponseAsync(webResponse);
+                            apiRunStatus = await ProcessErrorResponseAsync(webResponse, apiRunStatus);
                             status = SubmissionStatus.Rejected;
                             if (apiRunStatus == ApiRunStatus.Redirect)
                             {
@@ -677,10 +677,10 @@ namespace SolneTra.Hmrc.Api
         /// <summary>
         /// Turns an error response into the next loop step. INVALID_CREDENTIALS asks for a token
         /// refresh, UNAUTHORIZED asks for a new token, and 301, 302, 303 or 307 asks for a
-        /// redirect. Anything else is thrown as HmrcApiException, as is an empty body or a body
-        /// that cannot be parsed into an error.
+        /// redirect, each unless it is the step the caller is already on. Anything else is thrown
+        /// as HmrcApiException, as is an empty body or a body that cannot be parsed into an error.
         /// </summary>
-        private async Task<ApiRunStatus> ProcessErrorResponseAsync(HttpResponseMessage response)
+        private async Task<ApiRunStatus> ProcessErrorResponseAsync(HttpResponseMessage response, ApiRunStatus currentStatus)
         {
             logger.ProcedureInitiated();
 
@@ -703,12 +703,12 @@ namespace SolneTra.Hmrc.Api
                     {
                         var apiEx = new HmrcApiException(apiResponse);
 
-                        if (apiEx.Status == "INVALID_CREDENTIALS" && apiRunStatus != ApiRunStatus.RefreshToken)
+                        if (apiEx.Status == "INVALID_CREDENTIALS" && currentStatus != ApiRunStatus.RefreshToken)
                         {
                             logger.Info("Invalid credentials, requesting retry with refreshed token");
                             apiRunStatus = ApiRunStatus.RefreshToken;
                         }
-                        else if (apiEx.Status == "UNAUTHORIZED" && apiRunStatus != ApiRunStatus.RecreateToken)
+                        else if (apiEx.Status == "UNAUTHORIZED" && currentStatus != ApiRunStatus.RecreateToken)
                         {
                             logger.Info("Unauthorised, requesting retry with new token");
                             apiRunStatus = ApiRunStatus.RecreateToken;
@@ -717,7 +717,7 @@ namespace SolneTra.Hmrc.Api
                         {
                             if (apiEx.Code == 301 || apiEx.Code == 302 || apiEx.Code == 303 || apiEx.Code == 307)
                             {
-                                if (apiRunStatus != ApiRunStatus.Redirect)
+                                if (currentStatus != ApiRunStatus.Redirect)
                                 {
                                     logger.Info("redirecting to new resource location");
                                     apiRunStatus = ApiRunStatus.Redirect;
