@@ -100,8 +100,9 @@ namespace SolneTra.Hmrc.Api
         /// <summary>
         /// Makes sure authToken is usable before a request and saves it whenever it changes. With
         /// RecreateToken or no token, the user signs in again through the browser window. With
-        /// RefreshToken, the refresh grant is tried first and sign-in is the fallback. The method
-        /// throws HmrcApiException whenever it ends without a token.
+        /// RefreshToken, the refresh grant is tried first and sign-in is the fallback. When it ends
+        /// without a token, the method throws HmrcApiException if ensureIsAuthorised is set, and
+        /// otherwise returns and saves nothing, so the caller can abort quietly.
         /// </summary>
         private async Task EnsureIsAuthorisedAsync(ApiRunStatus apiRunStatus, bool ensureIsAuthorised = true)
         {
@@ -148,7 +149,7 @@ namespace SolneTra.Hmrc.Api
                 }
             }
 
-            if (authToken == null)
+            if (authToken == null && ensureIsAuthorised)
             {
                 throw new HmrcApiException("The required authorisation to complete the requested task was not granted.", true);
             }
@@ -156,7 +157,7 @@ namespace SolneTra.Hmrc.Api
             // The token is saved where Initalise read it from: the client record when credentials
             // are overridden, otherwise the shared setting. A later Initalise then reloads the
             // same token.
-            if (updateAuthToken)
+            if (updateAuthToken && authToken != null)
             {
                 if(overrideDefaultAuthToken)
                 {
