@@ -68,8 +68,8 @@ namespace SolneTra.Hmrc.Api
 
         /// <summary>
         /// A null client means the shared token from the settings is used. A client with
-        /// OverrideHMRCCredentials set uses its own stored token instead. In that case the current
-        /// token is left as it is when the client has no token stored.
+        /// OverrideHMRCCredentials set uses its own stored token instead. In that case no token is
+        /// held when the client has none stored, so the client signs in for its own.
         /// </summary>
         public void Initalise(ClientEntity client)
         {
@@ -86,6 +86,7 @@ namespace SolneTra.Hmrc.Api
 
             if (overrideDefaultAuthToken)
             {
+                authToken = null;
                 if (!string.IsNullOrEmpty(client.AuthToken))
                 {
                     authToken = JsonConvert.DeserializeObject<AuthorisationToken>(client.AuthToken);
