@@ -161,6 +161,7 @@ namespace SolneTra.Services
                     {
                         // remove the submission
                         await this.dataRepository.Submissions.DeleteSubmissionAsync(submission);
+                        submission = null;
                     }
                 }
             }
