@@ -181,6 +181,7 @@ namespace SolneTra.Services
             this.logger.ProcedureInitiated();
 
             var exceptions = new List<Exception>();
+            var isFatal = false;
 
             ISubmissionObject submissionObject = default(ISubmissionObject);
             ModuleType moduleType = ModuleType.VAT;
@@ -261,14 +262,10 @@ namespace SolneTra.Services
                         this.logger.Error(ex);
                         exceptions.Add(ex);
 
-                        // we can leave the loop if this is fatal (no point wasting time)
-                        if (ex.IsFatal)
-                        {
-                            // Break leaves the loop at once. The status reset below does not run
-                            // for this submission, and the submissions that follow are not
-                            // attempted.
-                            break;
-                        }
+                        // we can leave the loop if this is fatal (no point wasting time): the
+                        // status reset below still runs for this submission, and the submissions
+                        // that follow are not attempted.
+                        isFatal = ex.IsFatal;
                     }
                     catch (Exception ex)
                     {
@@ -295,6 +292,11 @@ namespace SolneTra.Services
                                     null,
                                     PeriodStatus.None));
                         }
+                    }
+
+                    if (isFatal)
+                    {
+                        break;
                     }
                 }
 
