@@ -335,14 +335,14 @@ namespace SolneTra.VAT.ViewModels
 
         /// <summary>
         /// Patches the matching loaded row in place and refreshes the view. Only fields present in
-        /// the message are applied; a null or empty status leaves the stored value. This assumes
-        /// the period load has already completed.
+        /// the message are applied; a null or empty status leaves the stored value. Before a period
+        /// load has completed there is no row to patch, and the load reads the stored values.
         /// </summary>
         public void Handle(UpdatePeriodStatusChangedEvent message)
         {
             if (message != null && message.ModuleType == ModuleType.VAT)
             {
-                var item = this.updatePeriods.Result.SourceCollection.Cast<VatUpdatePeriodEntity>().FirstOrDefault(x => x.Id == message.Id);
+                var item = this.updatePeriods?.Result?.SourceCollection.Cast<VatUpdatePeriodEntity>().FirstOrDefault(x => x.Id == message.Id);
                 if (item != null)
                 {
                     if (message.Liability.HasValue)
