@@ -976,9 +976,10 @@ namespace SolneTra.Data
         {
             using (var context = new SolneTraContext())
             {
-                // Session.Id is 0 for the constructor placeholder, so the update happens only for
-                // a session written by CreateSessionAsync.
-                var session = context.UserSessions.FirstOrDefault(x => x.Id == Session.Id);
+                // Session.Id is 0 for the constructor placeholder, and Session is null after an
+                // earlier sign-out, so the update happens only for a session written by
+                // CreateSessionAsync.
+                var session = Session == null ? null : context.UserSessions.FirstOrDefault(x => x.Id == Session.Id);
 
                 if (session != null)
                 {
