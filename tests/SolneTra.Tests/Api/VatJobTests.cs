@@ -61,6 +61,17 @@ namespace SolneTra.Tests.Api
         }
 
         [Fact]
+        public async Task Liabilities_WithoutTokenEndQuietlyWithoutSigningIn()
+        {
+            Server.Hmrc.AddLiability(Vrn, QuarterStart, QuarterStart.AddMonths(3).AddDays(-1), 1500.25m, 500m, DateTime.Today);
+
+            await Domain.CheckLiabilitiesAsync(Client.Id, true, false);
+
+            Assert.Empty(await Data.GetLiabilitiesAsync(Client.Id));
+            Assert.Empty(Window.Shown);
+        }
+
+        [Fact]
         public async Task FinaliseAndSubmit_WithBoughtLicenceIsAcceptedAndReceiptStored()
         {
             await BuyLicenceAsync();
@@ -133,6 +144,26 @@ namespace SolneTra.Tests.Api
         }
 
         [Fact]
+        public async Task Submit_SignInRefusedAfterHmrcRefusedTheTokenReopensThePeriod()
+        {
+            await BuyLicenceAsync();
+            var period = await PeriodWithSummaryAsync(100m, 20m);
+            await Domain.FinaliseVatPeriodAsync(period);
+            // The access token has run out and HMRC no longer takes the refresh token, and the user closes the sign-in window.
+            Server.Hmrc.ExpireAccessTokens();
+            var token = JObject.Parse(Data.Settings.AuthToken);
+            token["refresh_token"] = "expired";
+            await Data.Settings.SaveSettingAsync("AuthToken", token.ToString());
+            Window.User = model => { };
+
+            var failure = await Assert.ThrowsAsync<AggregateException>(async () => await Domain.SubmitPendingSubmissionsAsync(await Data.Submissions.GetAllPendingSubmissionsAsync(Client.Id)));
+
+            Assert.True(Assert.IsType<HmrcApiException>(failure.InnerExceptions.Single()).IsFatal);
+            Assert.Equal(SubmissionStatus.Rejected, (await Data.Submissions.GetAllCompletedSubmissionsAsync(Client.Id)).Single().Status);
+            Assert.Equal(PeriodStatus.None, (await Data.VAT.GetUpdatePeriodAsync(period.Id)).Status);
+        }
+
+        [Fact]
         public async Task ResetPendingSubmission_ReopensThePeriod()
         {
             var period = await PeriodWithSummaryAsync(100m, 20m);
@@ -171,6 +202,19 @@ namespace SolneTra.Tests.Api
             Assert.Single(await Data.VAT.GetUpdatePeriodsAsync(Client.Id));
             Assert.Single(Window.Shown);
             Assert.NotEqual(firstToken, Data.Settings.AuthToken);
+        }
+
+        [Fact]
+        public async Task TokensRefusedAfterRefresh_EndInAnErrorNotEndlessRetries()
+        {
+            await Domain.CheckObligationPeriodsAsync(Client.Id, true, false, true);
+            Server.Hmrc.TokenLifetime = TimeSpan.FromSeconds(-1);
+            Server.Hmrc.ExpireAccessTokens();
+
+            var sync = Domain.CheckObligationPeriodsAsync(Client.Id, true, false, true);
+
+            Assert.Same(sync, await Task.WhenAny(sync, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal("INVALID_CREDENTIALS", (await Assert.ThrowsAsync<HmrcApiException>(() => sync)).Status);
         }
 
         [Fact]

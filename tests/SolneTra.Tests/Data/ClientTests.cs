@@ -5,6 +5,7 @@ using System.Threading.Tasks;
 using SolneTra.Domain;
 using SolneTra.Domain.Exceptions;
 using SolneTra.Domain.Models;
+using SolneTra.Domain.Models.SelfEmployment;
 using Xunit;
 
 namespace SolneTra.Tests.Data
@@ -98,6 +99,19 @@ namespace SolneTra.Tests.Data
 
             var ex = await Assert.ThrowsAsync<DataValidationException>(() => Data.Clients.SaveClientDetailsAsync(Business("Copy Ltd", "123456789")));
             Assert.Equal("VAT Number", ex.Validations.Single().PropertyName);
+        }
+
+        [Fact]
+        public async Task SaveIndividualBusiness_SoleTradesOfTwoIndividualsAreBothSaved()
+        {
+            await SignInOwnerAsync();
+            var ivy = await AddIndividualAsync();
+            var sam = await Data.Clients.SaveClientDetailsAsync(new IndividualEntity { Title = "Mr", FirstName = "Sam", LastName = "Second", NINO = "CD123456A" });
+
+            var cakes = await Data.Clients.SaveIndividualBusinessAsync(new HmrcBusinessDetails { BusinessId = "XAIS01", TradingName = "Ivy's Cakes" }, ivy.Id);
+            var vans = await Data.Clients.SaveIndividualBusinessAsync(new HmrcBusinessDetails { BusinessId = "XAIS02", TradingName = "Sam's Vans" }, sam.Id);
+
+            Assert.Equal(new[] { "Ivy's Cakes", "Sam's Vans" }, new[] { (await Data.Clients.GetClientAsync(cakes.Id)).DisplayName, (await Data.Clients.GetClientAsync(vans.Id)).DisplayName });
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using SolneTra.Domain;
 using SolneTra.Domain.Exceptions;
+using SolneTra.Domain.Models;
 using Xunit;
 
 namespace SolneTra.Tests.Data
@@ -30,6 +31,8 @@ namespace SolneTra.Tests.Data
             Assert.True(saved.HasPermission(SolneTraPermission.CanViewVatModule));
             Assert.False(saved.HasPermission(SolneTraPermission.CanCreateClient));
             await Data.Users.SignOutAsync();
+            // A data location change signs out, and the program's exit then signs out again.
+            await Data.Users.SignOutAsync();
 
             StartProgram();
             var signedIn = await Data.Users.SignInAsync("clerk@practice.example", Secure("Secret#1"), Environment.MachineName);
@@ -39,6 +42,20 @@ namespace SolneTra.Tests.Data
             Assert.False(Permissions.HasPermission(SolneTraPermission.CanCreateClient));
             Assert.Empty(await Data.Clients.GetAllClientsAsync());
             await Assert.ThrowsAsync<InvalidPermissionException>(() => Data.Clients.SaveClientDetailsAsync(Business("Acme Ltd", "123456789")));
+        }
+
+        [Fact]
+        public async Task UpdateUser_AdministratorSavesAnotherUserWithTheirOwnEmail()
+        {
+            await SignInOwnerAsync();
+            var clerk = await AddActiveUserAsync("clerk@practice.example", "Carl Clerk", null);
+            var edited = (await Data.Users.GetAllUsersAsync()).Single(x => x.Id == clerk.Id);
+            edited.DisplayName = "Carl Clark";
+
+            await Data.Users.UpdateUserAsync(edited);
+
+            Assert.Equal("Carl Clark", (await Data.Users.GetAllUsersAsync()).Single(x => x.Id == clerk.Id).DisplayName);
+            await Assert.ThrowsAsync<DataValidationException>(() => Data.Users.UpdateUserAsync(new UserEntity { Id = clerk.Id, DisplayName = "Carl Clerk", Email = OwnerEmail }));
         }
 
         [Fact]

@@ -12,6 +12,7 @@ using SolneTra.Payments.Models;
 using SolneTra.Submissions.ViewModels;
 using SolneTra.Tests.CommonUI;
 using SolneTra.VAT.Model;
+using SolneTra.VAT.ViewModels;
 using Xunit;
 using PaymentsScreen = SolneTra.Payments.ViewModels.ClientHomeScreenViewModel;
 using SubmissionsScreen = SolneTra.Submissions.ViewModels.ClientHomeScreenViewModel;
@@ -59,6 +60,16 @@ namespace SolneTra.Tests.Modules
         }
 
         [Fact]
+        public async Task Vat_OverriddenTransactionOpenedKeepsItsSavedAmounts()
+        {
+            await Data.VAT.SaveTransactionAsync(new VatTransactionEntity { ClientId = Client.Id, TransactionType = VatTransactionType.Sale, TransactionDate = DateTime.Today, Description = "Mixed rates", NetAmount = 100m, VatPaid = 10m, GrossAmount = 110m, VatRate = 20m, OverrideCalculation = true });
+
+            var opened = new VatTransactionModel((await Data.VAT.GetAllAvailableVatTransactionAsync(Client.Id, DateTime.Today)).Single()).GetModel();
+
+            Assert.Equal((100m, 10m), (opened.NetAmount, opened.VatPaid));
+        }
+
+        [Fact]
         public void Vat_PeriodNotLinkedToAnHmrcObligationCannotBeFinalised()
         {
             Assert.Equal("PeriodKey", new VatPeriod(null, new VatSummaryEntity()).Validate().Single().Path);
@@ -86,6 +97,21 @@ namespace SolneTra.Tests.Modules
             Events.Subscribe(opened);
             await screen.ViewRelatedPeriodAsync();
             Assert.Equal((ModuleType.VAT, period.Id), (opened.Received.Single().View, opened.Received.Single().Id));
+        }
+
+        [Fact]
+        public async Task Submissions_AcceptedBeforeTheVatSummaryHasLoadedStaysAccepted()
+        {
+            await BuyLicenceAsync();
+            var (period, _) = await PeriodWithBoxesAsync(100m, 20m);
+            await Domain.FinaliseVatPeriodAsync(period);
+            // The VAT tab's summary listens for status changes from the moment it is made, before its periods load.
+            var vatSummary = new VatSummaryViewModel(Data, Desk, Domain, Events, null);
+
+            await Domain.SubmitPendingSubmissionsAsync(await Data.Submissions.GetAllPendingSubmissionsAsync(Client.Id));
+
+            Assert.Equal(PeriodStatus.Accepted, (await Data.VAT.GetUpdatePeriodAsync(period.Id)).Status);
+            GC.KeepAlive(vatSummary);
         }
 
         [Fact]
