@@ -109,7 +109,7 @@ namespace SolneTra.Data
                 {
                     using (var context = new SolneTraContext(auditDetails))
                     {
-                        await CheckIfEmailAddrerssIsInUseAsync(context, user.Email);
+                        await CheckIfEmailAddrerssIsInUseAsync(context, user.Email, user.Id);
 
                         // Marking the whole entity Modified writes all properties, so the caller
                         // must supply a fully populated user, including Password and
@@ -976,9 +976,10 @@ namespace SolneTra.Data
         {
             using (var context = new SolneTraContext())
             {
-                // Session.Id is 0 for the constructor placeholder, so the update happens only for
-                // a session written by CreateSessionAsync.
-                var session = context.UserSessions.FirstOrDefault(x => x.Id == Session.Id);
+                // Session.Id is 0 for the constructor placeholder, and Session is null after an
+                // earlier sign-out, so the update happens only for a session written by
+                // CreateSessionAsync.
+                var session = Session == null ? null : context.UserSessions.FirstOrDefault(x => x.Id == Session.Id);
 
                 if (session != null)
                 {
@@ -1075,21 +1076,22 @@ namespace SolneTra.Data
 
         /// <summary>
         /// Throws DataValidationException when another non-deleted account already uses the email
-        /// (ignoring case); when someone is signed in, that user's own row is excluded from the
-        /// check.
+        /// (ignoring case). The row of the user being updated is excluded from the check; for an
+        /// added user, the signed-in user's row is excluded when someone is signed in.
         /// </summary>
-        private async Task CheckIfEmailAddrerssIsInUseAsync(SolneTraContext context, string email)
+        private async Task CheckIfEmailAddrerssIsInUseAsync(SolneTraContext context, string email, int? userId = null)
         {
             //check the email is not already in use
             bool alreadyInUse = false;
+            userId = userId ?? LoggedInUser?.Id;
             
-            if (LoggedInUser == null)
+            if (userId == null)
             {
                 alreadyInUse = await context.Users.AnyAsync(x => x.Email.ToLower() == email.ToLower() && x.AccountStatus != AccountStatus.Deleted).ConfigureAwait(false);
             }
             else
             {
-                alreadyInUse = await context.Users.AnyAsync(x => x.Email.ToLower() == email.ToLower() && x.AccountStatus != AccountStatus.Deleted && x.Id != LoggedInUser.Id).ConfigureAwait(false);
+                alreadyInUse = await context.Users.AnyAsync(x => x.Email.ToLower() == email.ToLower() && x.AccountStatus != AccountStatus.Deleted && x.Id != userId).ConfigureAwait(false);
             }
             
             if (alreadyInUse)

@@ -68,8 +68,8 @@ namespace SolneTra.Hmrc.Api
 
         /// <summary>
         /// A null client means the shared token from the settings is used. A client with
-        /// OverrideHMRCCredentials set uses its own stored token instead. In that case the current
-        /// token is left as it is when the client has no token stored.
+        /// OverrideHMRCCredentials set uses its own stored token instead. In that case no token is
+        /// held when the client has none stored, so the client signs in for its own.
         /// </summary>
         public void Initalise(ClientEntity client)
         {
@@ -86,6 +86,7 @@ namespace SolneTra.Hmrc.Api
 
             if (overrideDefaultAuthToken)
             {
+                authToken = null;
                 if (!string.IsNullOrEmpty(client.AuthToken))
                 {
                     authToken = JsonConvert.DeserializeObject<AuthorisationToken>(client.AuthToken);
@@ -100,8 +101,9 @@ namespace SolneTra.Hmrc.Api
         /// <summary>
         /// Makes sure authToken is usable before a request and saves it whenever it changes. With
         /// RecreateToken or no token, the user signs in again through the browser window. With
-        /// RefreshToken, the refresh grant is tried first and sign-in is the fallback. The method
-        /// throws HmrcApiException whenever it ends without a token.
+        /// RefreshToken, the refresh grant is tried first and sign-in is the fallback. When it ends
+        /// without a token, the method throws HmrcApiException if ensureIsAuthorised is set, and
+        /// otherwise returns and saves nothing, so the caller can abort quietly.
         /// </summary>
         private async Task EnsureIsAuthorisedAsync(ApiRunStatus apiRunStatus, bool ensureIsAuthorised = true)
         {
@@ -148,7 +150,7 @@ namespace SolneTra.Hmrc.Api
                 }
             }
 
-            if (authToken == null)
+            if (authToken == null && ensureIsAuthorised)
             {
                 throw new HmrcApiException("The required authorisation to complete the requested task was not granted.", true);
             }
@@ -156,7 +158,7 @@ namespace SolneTra.Hmrc.Api
             // The token is saved where Initalise read it from: the client record when credentials
             // are overridden, otherwise the shared setting. A later Initalise then reloads the
             // same token.
-            if (updateAuthToken)
+            if (updateAuthToken && authToken != null)
             {
                 if(overrideDefaultAuthToken)
                 {
@@ -367,7 +369,7 @@ namespace SolneTra.Hmrc.Api
 
                                 try
                                 {
-                                    apiRunStatus = await ProcessErrorResponseAsync(response);
+                                    apiRunStatus = await ProcessErrorResponseAsync(response, apiRunStatus);
                                     if (apiRunStatus == ApiRunStatus.Redirect)
                                     {
                                         // The new location is passed through BuildUri, which puts
@@ -427,7 +429,7 @@ namespace SolneTra.Hmrc.Api
 
                             try
                             {
-                                apiRunStatus = await ProcessErrorResponseAsync(response);
+                                apiRunStatus = await ProcessErrorResponseAsync(response, apiRunStatus);
                                 if (apiRunStatus == ApiRunStatus.Redirect)
                                 {
                                     uri = response?.Headers?.Location?.ToString();
@@ -484,7 +486,7 @@ namespace SolneTra.Hmrc.Api
                         {
                             logger.Info("The response returned = [{0}]", webResponse.Content);
 
-                            apiRunStatus = await ProcessErrorResponseAsync(webResponse);
+                            apiRunStatus = await ProcessErrorResponseAsync(webResponse, apiRunStatus);
                             if (apiRunStatus == ApiRunStatus.Redirect)
                             {
                                 uri = webResponse?.Headers?.Location?.ToString();
@@ -543,7 +545,7 @@ namespace SolneTra.Hmrc.Api
 
                             await dataRepository.Submissions.UpdateSubmissionStatusAsync(submissionId, await webResponse.Content.ReadAsStringAsync(), string.Empty, false);
 
-                            apiRunStatus = await ProcessErrorResponseAsync(webResponse);
+                            apiRunStatus = await ProcessErrorResponseAsync(webResponse, apiRunStatus);
                             status = SubmissionStatus.Rejected;
                             if (apiRunStatus == ApiRunStatus.Redirect)
                             {
@@ -677,10 +679,10 @@ namespace SolneTra.Hmrc.Api
         /// <summary>
         /// Turns an error response into the next loop step. INVALID_CREDENTIALS asks for a token
         /// refresh, UNAUTHORIZED asks for a new token, and 301, 302, 303 or 307 asks for a
-        /// redirect. Anything else is thrown as HmrcApiException, as is an empty body or a body
-        /// that cannot be parsed into an error.
+        /// redirect, each unless it is the step the caller is already on. Anything else is thrown
+        /// as HmrcApiException, as is an empty body or a body that cannot be parsed into an error.
         /// </summary>
-        private async Task<ApiRunStatus> ProcessErrorResponseAsync(HttpResponseMessage response)
+        private async Task<ApiRunStatus> ProcessErrorResponseAsync(HttpResponseMessage response, ApiRunStatus currentStatus)
         {
             logger.ProcedureInitiated();
 
@@ -703,12 +705,12 @@ namespace SolneTra.Hmrc.Api
                     {
                         var apiEx = new HmrcApiException(apiResponse);
 
-                        if (apiEx.Status == "INVALID_CREDENTIALS" && apiRunStatus != ApiRunStatus.RefreshToken)
+                        if (apiEx.Status == "INVALID_CREDENTIALS" && currentStatus != ApiRunStatus.RefreshToken)
                         {
                             logger.Info("Invalid credentials, requesting retry with refreshed token");
                             apiRunStatus = ApiRunStatus.RefreshToken;
                         }
-                        else if (apiEx.Status == "UNAUTHORIZED" && apiRunStatus != ApiRunStatus.RecreateToken)
+                        else if (apiEx.Status == "UNAUTHORIZED" && currentStatus != ApiRunStatus.RecreateToken)
                         {
                             logger.Info("Unauthorised, requesting retry with new token");
                             apiRunStatus = ApiRunStatus.RecreateToken;
@@ -717,7 +719,7 @@ namespace SolneTra.Hmrc.Api
                         {
                             if (apiEx.Code == 301 || apiEx.Code == 302 || apiEx.Code == 303 || apiEx.Code == 307)
                             {
-                                if (apiRunStatus != ApiRunStatus.Redirect)
+                                if (currentStatus != ApiRunStatus.Redirect)
                                 {
                                     logger.Info("redirecting to new resource location");
                                     apiRunStatus = ApiRunStatus.Redirect;
